@@ -1,0 +1,13 @@
+using RalraNex;
+using Funfair;
+using UnityEngine;
+using EndlessRunner;
+using StringName = System.String;
+
+public class GrindComboPage : MonoBehaviour
+{
+	/// <summary>
+	/// Combo objects set in the Inspector; this class has no logic.
+	/// </summary>
+	public GameObject[] grindCombos;
+}
