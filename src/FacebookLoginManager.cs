@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SelnoRelClient;
-using SelnoRelClient.Facebook;
-using SelnoRelClient.Facebook.SignIn;
+using FuzzNetClient;
+using FuzzNetClient.Facebook;
+using FuzzNetClient.Facebook.SignIn;
 
 /// <summary>
 /// Drives the Facebook SDK, logging the user into facebook and acquiring an
@@ -25,7 +25,7 @@ public class FacebookLoginManager : MonoBehaviour
 
     public string facebookAppId = string.Empty;
 
-    private BasicSelnoRelter _selnorel; // The SelnoRelter to push login requests through
+    private BasicFuzzNetter _selnorel; // The FuzzNetter to push login requests through
 
     [System.NonSerialized] public string facebookConnectedUserId = string.Empty;
     [System.NonSerialized] public string facebookConnectedAuthToken = string.Empty;
@@ -110,7 +110,7 @@ public class FacebookLoginManager : MonoBehaviour
     /// <param name="selnorel">
     /// The selnorelter to push login requests through.
     /// </param>
-    public void Login(BasicSelnoRelter selnorel)
+    public void Login(BasicFuzzNetter selnorel)
     {
         
 		SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(true);
@@ -236,7 +236,7 @@ public class FacebookLoginManager : MonoBehaviour
     /// If the Facebook SDK still holds a session, LoginToFacebookWithAuthToken is called with the SDK's user id and access token;
     /// otherwise the callback receives null.
     /// </summary>    
-    public void RestoreFacebookSession(AuthenticatedSelnoRelter selnorel, Action<ConnectFacebook> callback)
+    public void RestoreFacebookSession(AuthenticatedFuzzNetter selnorel, Action<ConnectFacebook> callback)
     {
         // Later Sends use whichever selnorelter was passed most recently, whether here or in Login.
         _selnorel = selnorel; // We need the authenticated selnorelter for this function.        
@@ -282,16 +282,16 @@ public class FacebookLoginManager : MonoBehaviour
         }
     }
 
-    public void DisconnectFacebook(AuthenticatedSelnoRelter selnorel, Action<bool> callback)
+    public void DisconnectFacebook(AuthenticatedFuzzNetter selnorel, Action<bool> callback)
     {
         DisconnectFacebook disconnectFacebook = new DisconnectFacebook();
         disconnectFacebook.UserId = facebookConnectedUserId;
-        disconnectFacebook.selnorelRequestCompleteCallback =
+        disconnectFacebook.fuzznetRequestCompleteCallback =
             (request) =>
             {
                 // A FacebookRequiresLogin error also counts as disconnected, so the local details
                 // are cleared either way.
-                if (request.selnorelError == null || request.selnorelError is FacebookRequiresLogin)
+                if (request.fuzznetError == null || request.fuzznetError is FacebookRequiresLogin)
                 {
                     Debug.Log("[Facebook] Logged out successfully");
                     // Keeping the old id lets FBLoginCallback spot a different account at the next
@@ -306,7 +306,7 @@ public class FacebookLoginManager : MonoBehaviour
                 }
                 else
                 {
-                    Debug.LogError("[Facebook] Failed to log out with error: " + request.selnorelError.message);
+                    Debug.LogError("[Facebook] Failed to log out with error: " + request.fuzznetError.message);
                     callback(false);
                 }
             };
@@ -323,7 +323,7 @@ public class FacebookLoginManager : MonoBehaviour
     public void LoginToFacebookWithAuthToken(string facebookUserId, string facebookAccessToken)
     {        
         ConnectFacebook connectFacebook = new ConnectFacebook(facebookUserId, facebookAccessToken);
-        connectFacebook.selnorelRequestCompleteCallback =
+        connectFacebook.fuzznetRequestCompleteCallback =
                (request) =>
                {
                    // Every reply, including an error, goes to CompleteFacebookLogin, which always
@@ -337,16 +337,16 @@ public class FacebookLoginManager : MonoBehaviour
     void LoginToFacebookWithUserIdOnly(string facebookUserId)
     {
         ConnectFacebook connectFacebook = new ConnectFacebook(facebookUserId);
-        connectFacebook.selnorelRequestCompleteCallback =
+        connectFacebook.fuzznetRequestCompleteCallback =
            (request) =>
            {
-               SelnoRelError selnorelError = request.selnorelError;
-               if (selnorelError != null)
+               FuzzNetError fuzznetError = request.fuzznetError;
+               if (fuzznetError != null)
                {
-                   Debug.LogError(selnorelError.message);
+                   Debug.LogError(fuzznetError.message);
                }
 
-               Debug.Log("[Facebook] Completing facebook login, new access token received: " + ((request.selnorelResponse as ConnectFacebookResponse).NewAccessToken != null));
+               Debug.Log("[Facebook] Completing facebook login, new access token received: " + ((request.fuzznetResponse as ConnectFacebookResponse).NewAccessToken != null));
                CompleteFacebookLogin(connectFacebook);
            };
 
@@ -361,24 +361,24 @@ public class FacebookLoginManager : MonoBehaviour
     {
         // Without a ConnectFacebookResponse, PlayerPrefs and the connected id and token are left
         // unchanged. Listeners get the request with its error.
-        if (connectFacebook.selnorelResponse != null &&
-            connectFacebook.selnorelResponse is ConnectFacebookResponse)
+        if (connectFacebook.fuzznetResponse != null &&
+            connectFacebook.fuzznetResponse is ConnectFacebookResponse)
         {
             Debug.Log("[Facebook] Success, storing facebook details in PlayerPrefs");
             PlayerPrefs.SetString("FacebookUserId", connectFacebook.UserId);
-            PlayerPrefs.SetString("FacebookName", (connectFacebook.selnorelResponse as ConnectFacebookResponse).DisplayName);
+            PlayerPrefs.SetString("FacebookName", (connectFacebook.fuzznetResponse as ConnectFacebookResponse).DisplayName);
             PlayerPrefs.Save();
 
             Debug.Log("[Facebook] PlayerPrefs saved.");
 
             facebookConnectedUserId = connectFacebook.UserId;
-            facebookConnectedAuthToken = (connectFacebook.selnorelResponse as ConnectFacebookResponse).NewAccessToken;
+            facebookConnectedAuthToken = (connectFacebook.fuzznetResponse as ConnectFacebookResponse).NewAccessToken;
             Debug.Log("[Facebook] Updating IdentifierManager");
 
             // Listeners are told only after the identifier manager calls back. The wait panel is
             // hidden at that point.
             AnonymousIdentifierManager.OnSocialNetworkLogin(
-                (connectFacebook.selnorelResponse as ConnectFacebookResponse).ExistingIdentifier,
+                (connectFacebook.fuzznetResponse as ConnectFacebookResponse).ExistingIdentifier,
                 delegate()
                 {
                     SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(false);

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
-using SelnoRelClient;
-using SelnoRelClient.CloudDocument;
-using SelnoRelClient.Core.Authentication;
-using SelnoRelClient.Facebook;
-using SelnoRelClient.Facebook.SignIn;
-using SelnoRelClient.Facebook.SignInObtainDataAccessToken;
-using SelnoRelClient.MiderelTrollRace2;
+using FuzzNetClient;
+using FuzzNetClient.CloudDocument;
+using FuzzNetClient.Core.Authentication;
+using FuzzNetClient.Facebook;
+using FuzzNetClient.Facebook.SignIn;
+using FuzzNetClient.Facebook.SignInObtainDataAccessToken;
+using FuzzNetClient.HugoTrollRace2;
+using LeaderboardOverride = FuzzNetClient.HugoTrollRace2.LeaderboardOverride;
+using Leaderboard = FuzzNetClient.HugoTrollRace2.Leaderboard;
 using UnityEngine;
 
 /// <summary>
@@ -87,7 +89,7 @@ public class FacebookLoginOperation {
             // In the conflict state the account-switch sync callback finalises instead, so
             // finalising here too would finish the operation twice.
             if(State == eState.FacebookLogin) {
-                FinaliseFacebookLogin(lConnectFacebookRequest.selnorelError == null ? eResult.Complete : eResult.Error);
+                FinaliseFacebookLogin(lConnectFacebookRequest.fuzznetError == null ? eResult.Complete : eResult.Error);
             } else if(State == eState.FacebookAccountConflict) {
                 //This is okay
             }
@@ -101,7 +103,7 @@ public class FacebookLoginOperation {
         FacebookLoginManager.Instance.FacebookLoginComplete += lInternalCompleteHandler;
         FacebookLoginManager.Instance.FacebookLoginCancelled += lInternalCancelledHandler;
         FacebookLoginManager.Instance.FacebookLoginPreviousAccountConflict += lInternalConflictHandler;
-        FacebookLoginManager.Instance.Login(SingletonMonoBehaviour<GameController>.Instance.selnoRelter);
+        FacebookLoginManager.Instance.Login(SingletonMonoBehaviour<GameController>.Instance.fuzzNetter);
     }
 
     /// <summary>
@@ -137,14 +139,14 @@ public class FacebookLoginOperation {
                 LeaderboardKey = Leaderboard.LeaderboardType.BestScore.ToString(),
                 Score = SingletonMonoBehaviour<User>.Instance.BestScore,
             };
-            lSubmitScoreRequest.selnorelRequestCompleteCallback = (lRequest) => {
-                if(lRequest.selnorelError == null) {
+            lSubmitScoreRequest.fuzznetRequestCompleteCallback = (lRequest) => {
+                if(lRequest.fuzznetError == null) {
                     Debug.Log("No error, BestScore posted to server for new facebook login");
                 } else {
                     Debug.LogError("An error occurred posting the BestScore to the server for the first facebook login.");
                 }
             };
-            SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(lSubmitScoreRequest);
+            SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(lSubmitScoreRequest);
         }
         Debug.Log("[Facebook] ConnectFacebookRequest succeeded.");
 
@@ -193,7 +195,7 @@ public class FacebookLoginOperation {
                 // Leaves WaitForSync either here, once a cloud action is pending, or through the
                 // CloudSyncForce callback. The waiting callback fires at most once because it is
                 // cleared after use.
-                if(SingletonMonoBehaviour<User>.Instance.CloudActionRequired != User.ActionRequired.None) {
+                if(SingletonMonoBehaviour<User>.Instance.CloudActionRequired != eCloudActionRequired.None) {
                     if(m_OnWaitingForCloudActionsCallback != null) {
                         m_OnWaitingForCloudActionsCallback();
                         m_OnWaitingForCloudActionsCallback = null;
@@ -202,7 +204,7 @@ public class FacebookLoginOperation {
                 }
                 break;
             case eState.WaitForCloudActions:
-                if(SingletonMonoBehaviour<User>.Instance.CloudActionRequired == User.ActionRequired.None) {
+                if(SingletonMonoBehaviour<User>.Instance.CloudActionRequired == eCloudActionRequired.None) {
 					// The reward screen appears only until RewardReceived is set. After that,
 					// later logins finish directly.
 					if(!UISingletonScreen<FacebookReward>.Instance.RewardReceived)

@@ -4,6 +4,7 @@ using UnityEngine;
 using FuzzNetClient.HugoTrollRace2.GameBulletins;
 using FuzzNetClient.Bulletin.Core;
 using FuzzNetClient;
+using MiniJSON = FuzzNetClient.MiniJSON;
 using MessageScreens;
 
 public class FlashSaleMgr : SingletonMonoBehaviour<FlashSaleMgr> {

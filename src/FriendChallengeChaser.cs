@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
-using SelnoRelClient;
-using SelnoRelClient.HugoTrollRace2.Leaderboard;
-using SelnoRelClient.HugoTrollRace2.FriendChase;
-using SelnoRelClient.HugoTrollRace2.FriendChallenge;
+using FuzzNetClient;
+using FuzzNetClient.HugoTrollRace2.Leaderboard;
+using FuzzNetClient.HugoTrollRace2.FriendChase;
+using FuzzNetClient.HugoTrollRace2.FriendChallenge;
 
 /// <summary>
 /// Manages the list of friends to chase.

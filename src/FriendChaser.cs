@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SelnoRelClient;
-using SelnoRelClient.HugoTrollRace2.Leaderboard;
-using SelnoRelClient.HugoTrollRace2.FriendChase;
+using FuzzNetClient;
+using FuzzNetClient.HugoTrollRace2.Leaderboard;
+using FuzzNetClient.HugoTrollRace2.FriendChase;
 
 /// <summary>
 /// Manages the list of friends to chase.
@@ -93,14 +93,14 @@ public class FriendChaser
 
         GetFriendChaseStream getScoreStream = new GetFriendChaseStream(lCurrentScore, 10);
                         
-        ConnectivityMonitor.Primary.SelnoRelter.Send(getScoreStream); // Send request to selnorel
+        ConnectivityMonitor.Primary.FuzzNetter.Send(getScoreStream); // Send request to selnorel
 
-        getScoreStream.selnorelRequestCompleteCallback = _OnGetFriendChaseStreamComplete;
+        getScoreStream.fuzznetRequestCompleteCallback = _OnGetFriendChaseStreamComplete;
     }
 
-    protected virtual void _OnGetFriendChaseStreamComplete(SelnoRelRequest lRequest)
+    protected virtual void _OnGetFriendChaseStreamComplete(FuzzNetRequest lRequest)
     {
-        if (lRequest.selnorelError != null)
+        if (lRequest.fuzznetError != null)
         {
             // Any error disables the chaser for good. Nothing in this class sets the flag back.
             m_FriendChaserDisabled = true;
@@ -114,7 +114,7 @@ public class FriendChaser
             return;
         }
 
-        GetFriendChaseStreamResponse con = lRequest.selnorelResponse as GetFriendChaseStreamResponse;
+        GetFriendChaseStreamResponse con = lRequest.fuzznetResponse as GetFriendChaseStreamResponse;
         int length = con.FriendChaseScores.Length;
 
         if (length == 0)

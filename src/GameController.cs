@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Text;
-using MoonBug.Global;
 using FuzzNetClient;
 using FuzzNetClient.Facebook.SignIn;
 using FuzzNetClient.Matchmaking.MatchmakingCommon.Play;

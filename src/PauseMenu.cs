@@ -215,7 +215,7 @@ public class PauseMenu : UISingletonScreen<PauseMenu>
     {
         Debug.Log("PromoPurchaseComplete");
         SingletonMonoBehaviour<UI>.Instance.DoDoubleGemIAP();
-        SingletonMonoBehaviour<User>.Instance.TryCommitChanges(true);
+        SingletonMonoBehaviour<User>.Instance.TryCommitChanges();
         if (IsScreenActive)
         {
             InitialisePromoItem();

@@ -11,13 +11,13 @@ using BrivaRo.Fulfillment;
 using BrivaRo.Leaderboards;
 using BrivaRo.Leaderboards.Standard;
 
-using SelnoRelClient;
-using SelnoRelClient.Leaderboards.Standard;
-using SelnoRelClient.HugoTrollRace2.Shop;
-using SelnoRelClient.HugoTrollRace2.Achievement;
-using SelnoRelClient.HugoTrollRace2.Leaderboard;
-using SelnoRelClient.HugoTrollRace2.CloudValue.Change;
-using SelnoRelClient.HugoTrollRace2.CloudValue.ChangeResponse;
+using FuzzNetClient;
+using FuzzNetClient.Leaderboards.Standard;
+using FuzzNetClient.HugoTrollRace2.Shop;
+using FuzzNetClient.HugoTrollRace2.Achievement;
+using FuzzNetClient.HugoTrollRace2.Leaderboard;
+using FuzzNetClient.HugoTrollRace2.CloudValue.Change;
+using FuzzNetClient.HugoTrollRace2.CloudValue.ChangeResponse;
 
 using Facebook.Unity;
 
@@ -653,7 +653,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 		if (m_Awarded == false)
 		{
 
-            List<SelnoRelRequest> lLeaderboardRequests = new List<SelnoRelRequest>();
+            List<FuzzNetRequest> lLeaderboardRequests = new List<FuzzNetRequest>();
 
             // LeaderboardType.BestScore's name is used both as the server leaderboard key and as
             // the local User setting that CheckBests compares against.
@@ -662,7 +662,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
             GameController.Instance.RunCount++;
 
             if (lLeaderboardRequests.Count > 0)
-                GameController.Instance.selnoRelter.Send(lLeaderboardRequests.ToArray(), new SelnoRelClient.BasicSelnoRelter.Options() { errorMode = SelnoRelClient.BasicSelnoRelter.ErrorMode.REPORT_ERROR });
+                GameController.Instance.fuzzNetter.Send(lLeaderboardRequests.ToArray(), new FuzzNetClient.BasicFuzzNetter.Options() { errorMode = FuzzNetClient.BasicFuzzNetter.ErrorMode.REPORT_ERROR });
 
 
 			int lDistance = (int)StatsController.Instance.runTime;
@@ -696,11 +696,11 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
         }
 	}
 
-    bool CheckBestsAndSubmitToServer(LeaderboardType lLeaderboardType, int lScore, List<SelnoRelRequest> lLeaderboardRequests)
+    bool CheckBestsAndSubmitToServer(LeaderboardType lLeaderboardType, int lScore, List<FuzzNetRequest> lLeaderboardRequests)
     {
         string key = lLeaderboardType.ToString();
 
-        lLeaderboardRequests.Add(new SelnoRelClient.HugoTrollRace2.LeaderboardOverride.SubmitScore() { LeaderboardKey = key, Score = lScore });
+        lLeaderboardRequests.Add(new FuzzNetClient.HugoTrollRace2.LeaderboardOverride.SubmitScore() { LeaderboardKey = key, Score = lScore });
 
         FFAchievementManager.Instance.UpdateLeaderboard(lLeaderboardType.ToString(), lScore);
         return CheckBests(lLeaderboardType.ToString(), lScore);

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using SelnoRelClient;
-using SelnoRelClient.CloudDocument.Core;
-using SelnoRelClient.CloudDocument.CloudDocumentManager;
-using SelnoRelClient.Facebook.SignIn;
-using SelnoRelClient.MiderelTrollRace2;
+using FuzzNetClient;
+using FuzzNetClient.CloudDocument.Core;
+using FuzzNetClient.CloudDocument.CloudDocumentManager;
+using FuzzNetClient.Facebook.SignIn;
+using FuzzNetClient.HugoTrollRace2;
 using UnityEngine;
 
 /// <summary>
@@ -18,12 +18,12 @@ public class SwitchFacebookAccountOperation {
     private CloudDocumentManager.SynchronisationErrorDelegate m_ServerErrorDelegate = null;
     private int m_FailiureCount = 0;
 
-    private Action<SelnoRelError> m_OnComplete;
+    private Action<FuzzNetError> m_OnComplete;
     public SwitchFacebookAccountOperation(
         Action lFacebookLoginAction,
         CloudDocumentManager.SynchronisationDataRequiresUpgradeDelegate lDataRequiresUpgradeDelegate,
         CloudDocumentManager.SynchronisationErrorDelegate lServerErrorDelegate,
-        Action<SelnoRelError> lOnComplete) {
+        Action<FuzzNetError> lOnComplete) {
         m_ContinueWithFacebookLoginAction = lFacebookLoginAction;
         m_DataRequiresUpgradeDelegate = lDataRequiresUpgradeDelegate;
         m_ServerErrorDelegate = lServerErrorDelegate;
@@ -46,7 +46,7 @@ public class SwitchFacebookAccountOperation {
         FacebookLoginManager.Instance.FacebookLoginComplete -= OnFacebookLoginComplete;
         // Created even on error, because FinaliseCloudManager dereferences it on every path.
         m_CloudDocumentMgr = SingletonMonoBehaviour<User>.Instance.CreateCloudDocumentManager();
-        if(request.selnorelError == null) {
+        if(request.fuzznetError == null) {
             Debug.Log("[User] Facebook login complete");
             m_CloudDocumentMgr.OnConflictOccurred += OnConflict;
             m_CloudDocumentMgr.OnDataRequiresUpgrade += OnDataRequiresUpgrade;
@@ -55,9 +55,9 @@ public class SwitchFacebookAccountOperation {
             m_CloudDocumentMgr.Synchronise();
             m_FailiureCount = 0;
         } else {
-            Debug.Log("[User] Facebook login error:" + request.selnorelError.message);
+            Debug.Log("[User] Facebook login error:" + request.fuzznetError.message);
             FinaliseCloudManager();
-            m_OnComplete(request.selnorelError);
+            m_OnComplete(request.fuzznetError);
         }
     }
 
@@ -77,7 +77,7 @@ public class SwitchFacebookAccountOperation {
         acceptState(remote);
     }
 
-    private void OnSyncError(SelnoRelError error) {
+    private void OnSyncError(FuzzNetError error) {
         Debug.Log("[User] Account switch Failed with sync error:" + error.message);
         FinaliseCloudManager();
         // Errors go to both the server error delegate and the completion callback.

@@ -1,0 +1,5 @@
+public enum DecorationLevel
+{
+    Fantastic,
+    Reduced
+}

@@ -1,0 +1,5 @@
+public class EndlessTrackNodeData
+{
+    public EndlessThemeDescriptor themeDescriptor;
+    public EndlessTheme.Section section;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class GameThemePackageSet
+{
+    public GameThemePackage[] gameThemePackages = { new GameThemePackage() };
+}

@@ -1,0 +1,4 @@
+public interface ITrackController
+{
+    void ResetLaneItems();
+}

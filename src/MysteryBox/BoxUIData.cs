@@ -1,0 +1,7 @@
+namespace MysteryBox
+{
+    public class BoxUIData
+    {
+        public string spriteName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace MysteryBox
+{
+    public enum EMysteryBoxStyle
+    {
+        Default
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace ResourceMan
+{
+    /// <summary>
+    /// Marks a string field as an asset path in the given theme (null: any) with the given file
+    /// extension.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ResManAssetAttribute : Attribute
+    {
+        public string theme { get; private set; }
+        public string extension { get; private set; }
+
+        public ResManAssetAttribute(string lTheme, string lExtension)
+        {
+            theme = lTheme;
+            extension = lExtension;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Section names, laid in order (the tutorial run).
+/// </summary>
+[Serializable]
+public class TrackSectionListData
+{
+    public string[] sections = { "Hurdles", "Arches", "Wall" };
+}

@@ -1,0 +1,4 @@
+public static class TrackSystemHelper
+{
+    public static bool hideTrackGizmos = false;
+}

@@ -1,0 +1,242 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Root of the screens. Besides the menu entry points it follows the game's states to put up the
+/// screens of a run (HUD, death, save-me, results), and it hands the back key to the top screen or,
+/// while the wait panel is up, to the wait panel's cancel.
+/// </summary>
+public class UI : SingletonMonoBehaviour<UI>
+{
+    public delegate void WaitBackButtonPressedDelegate();
+
+    public event WaitBackButtonPressedDelegate OnWaitBackButtonPressed;
+
+    [SerializeField] UIButton m_WaitCancelButton;
+
+    /// <summary>
+    /// Distance of the current run; the HUD keeps it.
+    /// </summary>
+    public float m_Distance;
+
+    bool m_WaitPanelShown;
+    bool m_Paused;
+    float m_PausedTimeScale = 1f;
+
+    public HUDEndlessPage GetHUDEndlessPage
+    {
+        get { return UISingletonScreen<HUDEndlessPage>.Instance; }
+    }
+
+    void Start()
+    {
+        m_WaitCancelButton.onClick.Add(new EventDelegate(_WaitCancelPressed));
+        SingletonMonoBehaviour<GameController>.Instance.OnDidBeginState += _OnStateBegun;
+    }
+
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            if (m_WaitPanelShown)
+            {
+                _WaitCancelPressed();
+            }
+            else
+            {
+                UIScreen.BackKeyPressed();
+            }
+        }
+    }
+
+    public void BeginGame()
+    {
+        UIScreen.ClearStack(false);
+        UISingletonScreen<LoadingScreen>.Instance.ShowMenu();
+    }
+
+    public void LoadingEndCallback()
+    {
+        _ShowMainMenu();
+    }
+
+    public void CloudSyncingEndCallback()
+    {
+        _ShowMainMenu();
+    }
+
+    public void DisplayWaitPanelWithCancelButton(bool lShow)
+    {
+        m_WaitPanelShown = lShow;
+        DisplayPanel("WaitPanel", lShow);
+    }
+
+    /// <summary>
+    /// Shows or hides the panel of that name anywhere under the UI.
+    /// </summary>
+    public UIPanel DisplayPanel(string lPanelName, bool lShow)
+    {
+        UIPanel lPanel = UIScreen.FindPanel(transform, lPanelName);
+        if (lPanel == null)
+        {
+            Debug.LogWarning("[UI] No panel named " + lPanelName);
+            return null;
+        }
+        lPanel.gameObject.SetActive(lShow);
+        return lPanel;
+    }
+
+    public void DoDoubleGemIAP()
+    {
+        SingletonMonoBehaviour<User>.Instance.SetSettingCloud("GemDoubler", true);
+    }
+
+    public void EndFlowRestartGame(Action lOnRestart)
+    {
+        lOnRestart();
+        _RestartRun();
+    }
+
+    /// <summary>
+    /// Called once the results have faded to black and the game is back in MainMenu.
+    /// </summary>
+    public void EndGameCompleteRestartMainMenu()
+    {
+        _ShowMainMenu();
+        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(false, Color.black, null);
+    }
+
+    /// <summary>
+    /// Reloads the worn character once a popup has changed it, if the main menu shows it.
+    /// </summary>
+    public void FrontendCharacterUpdate()
+    {
+        if (UIScreen.IsScreenInStack(UISingletonScreen<MainMenuScreen>.Instance))
+        {
+            SingletonMonoBehaviour<CharacterManager>.Instance.ReloadCharacter();
+        }
+    }
+
+    public UILabel GetLabel(string lLabelName)
+    {
+        UILabel[] lLabels = GetComponentsInChildren<UILabel>(true);
+        for (int i = 0; i < lLabels.Length; ++i)
+        {
+            if (lLabels[i].gameObject.name == lLabelName)
+            {
+                return lLabels[i];
+            }
+        }
+        return null;
+    }
+
+    public void SetSprite(UISprite lSprite, string lSpriteName)
+    {
+        lSprite.spriteName = lSpriteName;
+        lSprite.enabled = !string.IsNullOrEmpty(lSpriteName);
+    }
+
+    public void Pause()
+    {
+        if (!m_Paused)
+        {
+            // Time already frozen by an application pause resumes at normal speed.
+            m_PausedTimeScale = Time.timeScale > 0f ? Time.timeScale : 1f;
+            m_Paused = true;
+        }
+        Time.timeScale = 0f;
+    }
+
+    /// <summary>
+    /// With lRestoreTimeScale false time stays frozen and only the pause is forgotten.
+    /// </summary>
+    public void Unpause(bool lRestoreTimeScale)
+    {
+        if (m_Paused && lRestoreTimeScale)
+        {
+            Time.timeScale = m_PausedTimeScale;
+        }
+        m_Paused = false;
+    }
+
+    public void PauseMenuRestartYesCallback()
+    {
+        Unpause(true);
+        SingletonMonoBehaviour<GameController>.Instance.RunEnd();
+        _RestartRun();
+    }
+
+    public void PauseMenuExitYesCallback()
+    {
+        Unpause(true);
+        UIScreen.ClearStack(false);
+        SingletonMonoBehaviour<GameController>.Instance.RunEnd();
+        SingletonMonoBehaviour<GameController>.Instance.ExitGame();
+        _ShowMainMenu();
+    }
+
+    void _RestartRun()
+    {
+        UIScreen.ClearStack(false);
+        SingletonMonoBehaviour<GameController>.Instance.ExitGame();
+        SingletonMonoBehaviour<GameController>.Instance.GameIntro();
+    }
+
+    void _ShowMainMenu()
+    {
+        UIScreen.ClearStack(false);
+        UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
+    }
+
+    void _WaitCancelPressed()
+    {
+        if (OnWaitBackButtonPressed != null)
+        {
+            OnWaitBackButtonPressed();
+        }
+    }
+
+    void _OnStateBegun(GameController.State lOldState, GameController.State lNewState)
+    {
+        switch (lNewState)
+        {
+        case GameController.State.Intro:
+            UIScreen.ClearStack(false);
+            GetHUDEndlessPage.ResetRun();
+            break;
+        case GameController.State.Endless:
+            // Back from the save-me or the boss the HUD is still up with the run's values.
+            if (!UIScreen.IsScreenInStack(GetHUDEndlessPage))
+            {
+                GetHUDEndlessPage.ShowMenu();
+            }
+            break;
+        case GameController.State.Death:
+            // The save-me offer waits under the cutscene until the cutscene hides itself.
+            UISingletonScreen<SaveMeScreen>.Instance.ShowMenu();
+            UISingletonScreen<DeathCutsceneScreen>.Instance.ShowMenu();
+            break;
+        case GameController.State.Result:
+            SingletonMonoBehaviour<GameController>.Instance.RunEnd();
+            GetHUDEndlessPage.HideMenu();
+            _ShowEndFlow();
+            break;
+        }
+    }
+
+    /// <summary>
+    /// The results stay at the bottom; the goals, then the boss unlock, are seen first when needed.
+    /// </summary>
+    void _ShowEndFlow()
+    {
+        UISingletonScreen<ScoreEndFlow>.Instance.ShowMenu();
+        if (UISingletonScreen<BossUnlockEndScreen>.Instance.NeedToShow())
+        {
+            UISingletonScreen<BossUnlockEndScreen>.Instance.ShowMenu();
+        }
+        if (UISingletonScreen<GoalsEndScreen>.Instance.NeedToShow())
+        {
+            UISingletonScreen<GoalsEndScreen>.Instance.ShowMenu();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public static class ValidationUtility
+{
+    public interface IValidatable
+    {
+        void RunValidation();
+    }
+}

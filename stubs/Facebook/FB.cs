@@ -1,0 +1,117 @@
+// Stand-in for the Facebook SDK (6.x API): signs in the account named by FACEBOOK_STANDIN_USER (default 1001).
+using System;
+using System.Collections;
+using UnityEngine;
+
+public delegate void InitDelegate();
+
+public delegate void FacebookDelegate(FBResult result);
+
+public class FBResult
+{
+    private string m_Text;
+    private string m_Error;
+
+    public FBResult(string lText, string lError)
+    {
+        m_Text = lText;
+        m_Error = lError;
+    }
+
+    public string Text
+    {
+        get { return m_Text; }
+    }
+
+    public string Error
+    {
+        get { return m_Error; }
+    }
+}
+
+public sealed class FB
+{
+    // The session lives on a scene object, so a fresh scene (Engine.Reset) starts signed out.
+    private static FBSession s_Session;
+
+    private static FBSession Session
+    {
+        get
+        {
+            if (s_Session == null)
+            {
+                GameObject lObject = new GameObject();
+                lObject.name = "FacebookStandIn";
+                s_Session = lObject.AddComponent<FBSession>();
+            }
+            return s_Session;
+        }
+    }
+
+    public static bool IsInitialized
+    {
+        get { return s_Session != null && s_Session.m_Initialized; }
+    }
+
+    public static bool IsLoggedIn
+    {
+        get { return s_Session != null && s_Session.m_UserId != null; }
+    }
+
+    public static string UserId
+    {
+        get { return IsLoggedIn ? s_Session.m_UserId : ""; }
+    }
+
+    public static string AccessToken
+    {
+        get { return IsLoggedIn ? s_Session.m_AccessToken : ""; }
+    }
+
+    public static void Init(InitDelegate onInitComplete)
+    {
+        Session.m_Initialized = true;
+        if (onInitComplete != null)
+        {
+            onInitComplete();
+        }
+    }
+
+    public static void Login(string scope, FacebookDelegate callback)
+    {
+        Session.StartCoroutine(Session.SignIn(callback));
+    }
+
+    public static void Logout()
+    {
+        if (s_Session != null)
+        {
+            s_Session.m_UserId = null;
+            s_Session.m_AccessToken = null;
+        }
+    }
+}
+
+public class FBSession : MonoBehaviour
+{
+    internal bool m_Initialized;
+    internal string m_UserId;
+    internal string m_AccessToken;
+
+    internal IEnumerator SignIn(FacebookDelegate lCallback)
+    {
+        // The login dialog takes at least a frame.
+        yield return null;
+        string lUser = Environment.GetEnvironmentVariable("FACEBOOK_STANDIN_USER");
+        if (string.IsNullOrEmpty(lUser))
+        {
+            lUser = "1001";
+        }
+        m_UserId = lUser;
+        m_AccessToken = "fbtoken-" + lUser;
+        if (lCallback != null)
+        {
+            lCallback(new FBResult("{\"user_id\":\"" + m_UserId + "\",\"access_token\":\"" + m_AccessToken + "\"}", null));
+        }
+    }
+}
