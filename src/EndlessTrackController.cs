@@ -19,6 +19,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
     DecorationLevel m_DecorationLevel;
     List<EndlessTrackNode> m_Nodes = new List<EndlessTrackNode>();
     float m_StartZ;
+    Vector3 m_HomePosition;
 
     public EndlessTrackControllerData data
     {
@@ -101,15 +102,18 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
         return Mathf.Min(currentNode.speed + lGain, m_Data.maxVelocity);
     }
 
+    void Start()
+    {
+        m_HomePosition = transform.position;
+    }
+
+    /// <summary>
+    /// Empties the track and moves it back to where it was built, in case the scene was shifted.
+    /// </summary>
     public void Reset()
     {
-        for (int i = 0; i < m_Nodes.Count; ++i)
-            RemoveNode(m_Nodes[i]);
-        m_Nodes.Clear();
-        currentNode = null;
-        m_StartZ = transform.position.z;
-        endlessState.Reset();
-        bossExitState.Reset();
+        transform.position = m_HomePosition;
+        ContinueFrom(m_HomePosition.z);
     }
 
     /// <summary>
@@ -124,8 +128,13 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
 
     public void ContinueFrom(float lZ)
     {
-        Reset();
+        for (int i = 0; i < m_Nodes.Count; ++i)
+            RemoveNode(m_Nodes[i]);
+        m_Nodes.Clear();
+        currentNode = null;
         m_StartZ = lZ;
+        endlessState.Reset();
+        bossExitState.Reset();
     }
 
     public EndlessTrackNode AddNode(EndlessThemeDescriptor lDescriptor, EndlessTheme.Section lSection)
@@ -134,7 +143,6 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
         EndlessTrackNode lNode = EndlessTrackNode.Create(transform, LastNode != null ? LastNode.EndZ : m_StartZ, lSection, builder.Take(lContext, lSection.model));
         EndlessTrackNodeData lNodeData = new EndlessTrackNodeData();
         lNodeData.themeDescriptor = lDescriptor;
-        lNodeData.section = lSection;
         lNode.userData = lNodeData;
         lNode.themeContext = lContext;
         m_Nodes.Add(lNode);

@@ -26,7 +26,6 @@ public class EndlessTrackNode : MonoBehaviour
     public Context themeContext;
     public float length;
     public float speed;
-    public string modelPath;
     public List<LaneItem> laneItems = new List<LaneItem>();
 
     public float StartZ
@@ -49,7 +48,8 @@ public class EndlessTrackNode : MonoBehaviour
     {
         EndlessTrackNode lNode = new GameObject(lSection.name).AddComponent<EndlessTrackNode>();
         lNode.transform.parent = lParent;
-        lNode.transform.position = new Vector3(0f, 0f, lZ);
+        Vector3 lOrigin = HugoController.Instance.TrackOrigin;
+        lNode.transform.position = new Vector3(lOrigin.x, lOrigin.y, lZ);
         lNode.length = lSection.length;
         lNode.speed = lSection.speed;
         lNode.trackInstance = lModel;

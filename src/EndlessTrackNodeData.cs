@@ -1,5 +1,4 @@
 public class EndlessTrackNodeData
 {
     public EndlessThemeDescriptor themeDescriptor;
-    public EndlessTheme.Section section;
 }

@@ -79,11 +79,24 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
         }
     }
 
+    /// <summary>
+    /// Lanes and floor are measured from the track (the origin until it is built), which the scene
+    /// transposer may have shifted.
+    /// </summary>
+    public Vector3 TrackOrigin
+    {
+        get
+        {
+            EndlessTrackController lTrack = GameController.Instance.endlessTrackController;
+            return lTrack != null ? lTrack.transform.position : Vector3.zero;
+        }
+    }
+
     public bool OnGround
     {
         get
         {
-            return m_HugoTransformRoot.position.y <= 0.001f;
+            return m_HugoTransformRoot.position.y <= TrackOrigin.y + 0.001f;
         }
     }
 
@@ -92,7 +105,7 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
         get
         {
             Vector3 lPosition = m_HugoTransformRoot.position;
-            lPosition.y = 0f;
+            lPosition.y = TrackOrigin.y;
             return lPosition;
         }
     }
@@ -154,15 +167,16 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
         Vector3 lPosition = m_HugoTransformRoot.position;
         lPosition.z += CurrentVelocityDelta;
 
-        lPosition.x = Approach(lPosition.x, m_Lane * m_LaneWidth, m_LaneChangeSpeed * lDeltaTime);
+        Vector3 lOrigin = TrackOrigin;
+        lPosition.x = Approach(lPosition.x, lOrigin.x + m_Lane * m_LaneWidth, m_LaneChangeSpeed * lDeltaTime);
 
-        if (m_VerticalVelocity != 0f || lPosition.y > 0f)
+        if (m_VerticalVelocity != 0f || lPosition.y > lOrigin.y)
         {
             m_VerticalVelocity -= m_Gravity * lDeltaTime;
             lPosition.y += m_VerticalVelocity * lDeltaTime;
-            if (lPosition.y <= 0f)
+            if (lPosition.y <= lOrigin.y)
             {
-                lPosition.y = 0f;
+                lPosition.y = lOrigin.y;
                 m_VerticalVelocity = 0f;
                 m_DoubleJumped = false;
                 SetRunningState();
@@ -178,8 +192,7 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
         }
 
         m_HugoTransformRoot.position = lPosition;
-        if (m_FloorTransform != null)
-            m_FloorTransform.position = FloorPosition;
+        m_FloorTransform.position = FloorPosition;
     }
 
     static float Approach(float lValue, float lTarget, float lStep)
@@ -279,7 +292,7 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
     void Revive()
     {
         if (m_HasRespawnPoint)
-            m_HugoTransformRoot.position = new Vector3(m_Lane * m_LaneWidth, 0f, m_RespawnPoint.z);
+            m_HugoTransformRoot.position = new Vector3(TrackOrigin.x + m_Lane * m_LaneWidth, TrackOrigin.y, m_RespawnPoint.z);
         m_DuckTimer = 0f;
         HugoState = eState.Running;
         if (TrailEmitter != null)

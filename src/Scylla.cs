@@ -81,10 +81,8 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
         m_OutroPlaced = false;
         m_BattleTimeLeft = m_ThemePackage.theme.duration * SingletonMonoBehaviour<OutfitPowerManager>.Instance.ScyllaPower();
         m_StartZ = HugoController.Instance.GetHugoCollisionFront().z;
-        if (m_ScyllaSub != null)
-            m_ScyllaSub.gameObject.SetActive(true);
-        if (m_ScyllaAnimationManager != null)
-            m_ScyllaAnimationManager.PlayAnimation("Chase", false);
+        m_ScyllaSub.gameObject.SetActive(true);
+        m_ScyllaAnimationManager.PlayAnimation("Chase", false);
         SingletonMonoBehaviour<MusicBehaviour>.Instance.playing = MusicBehaviour.Music.Boss;
         Debug.Log("[Scylla] Battle started for " + m_BattleTimeLeft + " s");
     }
@@ -95,8 +93,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
         for (int i = 0; i < m_Nodes.Count; ++i)
             Destroy(m_Nodes[i].gameObject);
         m_Nodes.Clear();
-        if (m_ScyllaSub != null)
-            m_ScyllaSub.gameObject.SetActive(false);
+        m_ScyllaSub.gameObject.SetActive(false);
         SingletonMonoBehaviour<MusicBehaviour>.Instance.playing = MusicBehaviour.Music.Endless;
         Debug.Log("[Scylla] Battle over");
     }
@@ -146,7 +143,6 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                 m_Nodes[i].CheckLaneItems(lHugo);
         }
 
-        if (m_Scylla != null)
-            m_Scylla.position = new Vector3(0f, 0f, lHugoZ + m_DistanceAhead);
+        m_Scylla.position = new Vector3(lHugo.TrackOrigin.x, lHugo.TrackOrigin.y, lHugoZ + m_DistanceAhead);
     }
 }

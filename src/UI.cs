@@ -19,7 +19,6 @@ public class UI : SingletonMonoBehaviour<UI>
     /// </summary>
     public float m_Distance;
 
-    bool m_WaitPanelShown;
     bool m_Paused;
     float m_PausedTimeScale = 1f;
 
@@ -32,21 +31,6 @@ public class UI : SingletonMonoBehaviour<UI>
     {
         m_WaitCancelButton.onClick.Add(new EventDelegate(_WaitCancelPressed));
         SingletonMonoBehaviour<GameController>.Instance.OnDidBeginState += _OnStateBegun;
-    }
-
-    void Update()
-    {
-        if (Input.GetKeyDown(KeyCode.Escape))
-        {
-            if (m_WaitPanelShown)
-            {
-                _WaitCancelPressed();
-            }
-            else
-            {
-                UIScreen.BackKeyPressed();
-            }
-        }
     }
 
     public void BeginGame()
@@ -67,8 +51,16 @@ public class UI : SingletonMonoBehaviour<UI>
 
     public void DisplayWaitPanelWithCancelButton(bool lShow)
     {
-        m_WaitPanelShown = lShow;
         DisplayPanel("WaitPanel", lShow);
+        // While the wait panel is up the back key cancels; afterwards it is the top screen's again.
+        if (lShow)
+        {
+            SingletonMonoBehaviour<GameController>.Instance.BackButtonFN = _WaitCancelPressed;
+        }
+        else
+        {
+            UIScreen.ArmBackKey(UIScreen.TopScreen);
+        }
     }
 
     /// <summary>

@@ -63,6 +63,7 @@ public class UIScreen : MonoBehaviour
         s_Stack.Remove(this);
         s_Stack.Add(this);
         gameObject.SetActive(true);
+        ArmBackKey(this);
         if (lPrevious != null && lPrevious != this)
         {
             lPrevious.ViewChange(false);
@@ -82,6 +83,10 @@ public class UIScreen : MonoBehaviour
         bool lWasTop = TopScreen == this;
         s_Stack.Remove(this);
         gameObject.SetActive(false);
+        if (lWasTop)
+        {
+            ArmBackKey(TopScreen);
+        }
         if (lWasTop && !s_Clearing && TopScreen != null)
         {
             TopScreen.ViewChange(true);
@@ -124,11 +129,15 @@ public class UIScreen : MonoBehaviour
         return null;
     }
 
-    internal static void BackKeyPressed()
+    /// <summary>
+    /// The back key (GameController.BackButtonFN) goes to the top screen's BackButton.
+    /// </summary>
+    internal static void ArmBackKey(UIScreen lScreen)
     {
-        if (TopScreen != null)
+        GameController lController = SingletonMonoBehaviour<GameController>.Instance;
+        if (lController != null)
         {
-            TopScreen.BackButton();
+            lController.BackButtonFN = lScreen != null ? new GameController.backButtonDelegate(lScreen.BackButton) : null;
         }
     }
 

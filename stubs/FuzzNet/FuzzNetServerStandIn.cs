@@ -1,6 +1,4 @@
-// Stand-in for the game's FuzzNet server: answers the client's requests in-process. Its state is one JSON
-// file in the folder named by FUZZNET_STANDIN_DATA (default: the persistent data path); its fixed data
-// (friends, static data, strings, bulletins, config) is ServerSeed.txt beside the binaries.
+// Stand-in for the game's FuzzNet server: answers the client's requests in-process.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +21,9 @@ using UnityEngine;
 namespace FuzzNetClient
 {
     /// <summary>
-    /// State: "Accounts" (per account: "Facebook", "DisplayName", "AccessToken", "Scores", "RunCounts",
+    /// The state is one JSON file in the folder named by FUZZNET_STANDIN_DATA (default: the persistent data
+    /// path); the fixed data (friends, static data, strings, bulletins, config) is ServerSeed.txt beside the
+    /// binaries. State: "Accounts" (per account: "Facebook", "DisplayName", "AccessToken", "Scores", "RunCounts",
     /// "Pokes", "Documents") and "FacebookLinks" (Facebook user id to account). The state is read for each
     /// batch of requests and written back when a request changed it, so several clients can share it.
     /// </summary>

@@ -126,7 +126,7 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        internal Component AddComponent(Type lType)
+        public Component AddComponent(Type lType)
         {
             Component lComponent = (Component)Activator.CreateInstance(lType, true);
             InitSerialised(lComponent, 0);

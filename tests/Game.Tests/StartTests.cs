@@ -1,12 +1,39 @@
+using UnityEngine;
 using Xunit;
 
 public class StartTests
 {
     [Fact]
-    public void SceneBuilds()
+    public void LoadingReportsProgressAndEndsOnTheMainMenu()
     {
-        UnityEngine.Engine.Reset();
-        Scene.Build();
-        UnityEngine.Engine.Step(1.0f / 30.0f);
+        Host.Start();
+        Assert.Equal(GameController.State.Loading, GameController.Instance.state);
+        Assert.True(UISingletonScreen<LoadingScreen>.Instance.IsScreenActive);
+
+        Host.Wait(5f);
+
+        Assert.Contains("[LoadingScreen] Progress 0%", Host.Log);
+        Assert.Contains("[LoadingScreen] Progress 100%", Host.Log);
+        Assert.True(Host.Log.IndexOf("Progress 0%") < Host.Log.IndexOf("Progress 100%"));
+        Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
+        Assert.False(GameController.Instance.isLoading);
+        Assert.False(UISingletonScreen<LoadingScreen>.Instance.IsScreenActive);
+        Assert.Same(UISingletonScreen<MainMenuScreen>.Instance, UIScreen.TopScreen);
+        Assert.Contains("Loaded Tutorial Complete state: false", Host.Log);
+    }
+
+    [Fact]
+    public void TutorialFlagIsReadFromTheSettings()
+    {
+        string lServer = Host.Start();
+        Host.Wait(5f);
+        User.Instance.SetSetting("TutorialComplete", true);
+        PlayerPrefs.Save();
+
+        Host.Start(lServer, System.Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"));
+        Host.Wait(5f);
+
+        Assert.True(GameController.Instance.tutorialComplete);
+        Assert.Contains("Loaded Tutorial Complete state: true", Host.Log);
     }
 }
