@@ -114,11 +114,13 @@ public static class Program
         {
             for (Type lType = lBehaviour.GetType(); lType != null; lType = lType.BaseType)
             {
-                MethodInfo lInfo = lType.GetMethod(lMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (lInfo != null && lInfo.GetParameters().Length == 1)
+                foreach (MethodInfo lInfo in lType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    Type lParameter = lInfo.GetParameters()[0].ParameterType;
-                    lValue = lParameter.IsEnum ? Enum.Parse(lParameter, lArgument) : Convert.ChangeType(lArgument, lParameter, CultureInfo.InvariantCulture);
+                    if (lInfo.Name == lMethod && lInfo.GetParameters().Length == 1)
+                    {
+                        Type lParameter = lInfo.GetParameters()[0].ParameterType;
+                        lValue = lParameter.IsEnum ? Enum.Parse(lParameter, lArgument) : Convert.ChangeType(lArgument, lParameter, CultureInfo.InvariantCulture);
+                    }
                 }
             }
         }

@@ -105,6 +105,7 @@ public class CharacterManager : SingletonMonoBehaviour<CharacterManager>
             m_Character = CreateCharacter(lAvatar, CharacterHandlerHugo.CharacterType.Main, HugoController.Instance.m_CharacterAnchor);
         }
         m_Character.ChangeItem("Outfit", lGear);
+        m_Trolley.gameObject.SetActive(true);
         m_Trolley._ChangeTrolley(lSkateboard);
     }
 

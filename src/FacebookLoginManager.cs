@@ -160,7 +160,8 @@ public class FacebookLoginManager : MonoBehaviour
             MoonBug.Log("[Facebook] FB.LoginCallback, error has occured. Displaying message.");
             UISingletonScreen<Message>.Instance.DisplaySimpleMessage(
                 SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.Error_Title.ToString()),
-                SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.Error_Facebook.ToString()));
+                SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.Error_Facebook.ToString()),
+                delegate() { CancelFacebookLogin(0); });
 
             SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(false);
             SingletonMonoBehaviour<UI>.Instance.OnWaitBackButtonPressed -= cancelButtonCallback;

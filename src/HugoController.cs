@@ -147,6 +147,8 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
     {
         if (lOldState == GameController.State.Death && lNewState == GameController.State.Endless)
             Revive();
+        else if (lNewState == GameController.State.Death)
+            HugoState = eState.Damaged;
         else if (lOldState == GameController.State.Boss && HugoState == eState.Boss)
             HugoState = eState.Running;
     }

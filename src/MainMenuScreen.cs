@@ -13,6 +13,14 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
         SingletonMonoBehaviour<GameController>.Instance.GameIntro();
     }
 
+    void Update()
+    {
+        if (TopScreen == this)
+        {
+            User.Instance.HandleCloudAction();
+        }
+    }
+
     public void SetStarterPackPromoVisible(bool lVisible)
     {
         m_StarterPackPromoBadge.SetActive(lVisible);

@@ -16,6 +16,8 @@ public class PickupManager : SingletonMonoBehaviour<PickupManager>
         Debug.Log("[PickupManager] Collected " + lPickup);
         if (lPickup == ePickups.LetterPickup)
             LetterPickupManager.Instance.CollectLetter();
+        else if (lPickup == ePickups.Coin)
+            ++HUDEndlessPage.Instance.Coins;
         else
             m_Active[lPickup] = m_PickupDuration * SingletonMonoBehaviour<OutfitPowerManager>.Instance.PickupPower(lPickup);
     }

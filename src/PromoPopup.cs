@@ -160,8 +160,7 @@ public class PromoPopup : UIScreen
     virtual public bool ShouldShowNotification()
     {
         GetItemIfNull();
-        // m_PromoItem is checked before ItemId is read. With no stored reveal tick,
-        // GetTimeRemaining is zero and this returns false.
+        // m_PromoItem is checked before ItemId is read.
         return (GetTimeRemaining().TotalMilliseconds > 0 && m_PromoItem != null && ! SingletonMonoBehaviour<User>.Instance.CheckPurchase(m_PromoItem.ItemId));
     }
 
@@ -248,8 +247,7 @@ public class PromoPopup : UIScreen
         // reveal tick is stored, so the first label already counts down.
         StartCoroutine("_Tick");
 
-        // This must come after the reveal tick is stored; otherwise a first show would see zero
-        // time and leave the badge off.
+        // This must come after the reveal tick is stored.
         if(ShouldShowNotification())
         {
             UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(true);
@@ -301,8 +299,8 @@ public class PromoPopup : UIScreen
             }
             return new TimeSpan(Remaining);
         }
-        // With no stored tick the result is zero, which callers treat as no time left.
-        return new TimeSpan();
+        // Not revealed yet: the whole window is ahead.
+        return new TimeSpan((long)(m_PromoHours * TimeSpan.TicksPerHour));
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 /// <summary>
-/// Remembers whether the player has answered the rate-the-app prompt.
+/// Remembers whether the player has answered the rate-the-app prompt, and asks after each run until then.
 /// </summary>
 public static class RateThisApp
 {
@@ -8,5 +8,14 @@ public static class RateThisApp
     public static void UserHasRated()
     {
         User.Instance.SetSetting(RATED_SETTING, true);
+    }
+
+    public static void RunEnded()
+    {
+        bool lRated;
+        if (!User.Instance.GetSetting(RATED_SETTING, out lRated) || !lRated)
+        {
+            MessageScreens.MessageManager.Instance.CreateMessage("RateThisApp");
+        }
     }
 }

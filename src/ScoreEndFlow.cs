@@ -163,6 +163,8 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
             m_ScoreProgressLevels = progress;
 
         m_CurrentState = State.InitialIntro;
+        m_InitialScoreTween.ResetToBeginning();
+        m_InitialScoreTween.PlayForward();
 
         m_ShareButton.SetActive(false);
         m_ButtonGrid.Reposition();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -19,6 +20,7 @@ public class UI : SingletonMonoBehaviour<UI>
     /// </summary>
     public float m_Distance;
 
+    Queue<UIScreen> m_EndFlowPages = new Queue<UIScreen>();
     bool m_Paused;
     float m_PausedTimeScale = 1f;
 
@@ -96,6 +98,16 @@ public class UI : SingletonMonoBehaviour<UI>
     {
         _ShowMainMenu();
         SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(false, Color.black, null);
+        // The offers queue themselves; MessageManager shows those ready over the main menu.
+        foreach (CanAffordPopup lPopup in GetComponentsInChildren<CanAffordPopup>(true))
+        {
+            lPopup.CreateMessage();
+        }
+        foreach (PromoPopup lPromo in GetComponentsInChildren<PromoPopup>(true))
+        {
+            lPromo.CreateMessage();
+        }
+        RateThisApp.RunEnded();
     }
 
     /// <summary>
@@ -217,18 +229,35 @@ public class UI : SingletonMonoBehaviour<UI>
     }
 
     /// <summary>
-    /// The results stay at the bottom; the goals, then the boss unlock, are seen first when needed.
+    /// The end-flow pages that need to show are queued; the results page comes last.
     /// </summary>
     void _ShowEndFlow()
     {
-        UISingletonScreen<ScoreEndFlow>.Instance.ShowMenu();
-        if (UISingletonScreen<BossUnlockEndScreen>.Instance.NeedToShow())
-        {
-            UISingletonScreen<BossUnlockEndScreen>.Instance.ShowMenu();
-        }
+        m_EndFlowPages.Clear();
         if (UISingletonScreen<GoalsEndScreen>.Instance.NeedToShow())
         {
-            UISingletonScreen<GoalsEndScreen>.Instance.ShowMenu();
+            m_EndFlowPages.Enqueue(UISingletonScreen<GoalsEndScreen>.Instance);
+        }
+        if (UISingletonScreen<BossUnlockEndScreen>.Instance.NeedToShow())
+        {
+            m_EndFlowPages.Enqueue(UISingletonScreen<BossUnlockEndScreen>.Instance);
+        }
+        m_EndFlowPages.Enqueue(UISingletonScreen<ScoreEndFlow>.Instance);
+        // The first results point the player at the shop once the buttons are in.
+        if (!UISingletonScreen<PurchaseTutorial>.Instance.IsTutorialComplete())
+        {
+            UISingletonScreen<ScoreEndFlow>.Instance.StartTutorialStep();
+        }
+    }
+
+    /// <summary>
+    /// Each end-flow page shows once the one before, and whatever it opened, has gone.
+    /// </summary>
+    void Update()
+    {
+        if (m_EndFlowPages.Count > 0 && UIScreen.TopScreen == null && SingletonMonoBehaviour<GameController>.Instance.state == GameController.State.Result)
+        {
+            m_EndFlowPages.Dequeue().ShowMenu();
         }
     }
 }

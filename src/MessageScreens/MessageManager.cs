@@ -84,6 +84,8 @@ namespace MessageScreens
                     m_Showing = m_Queue[i];
                     m_Queue.RemoveAt(i);
                     lScreen.OnMessageManagerWillShow();
+                    // Live before ShowMenu, which may start its coroutines first (PromoPopup's timer).
+                    m_Showing.screen.gameObject.SetActive(true);
                     m_Showing.screen.ShowMenu();
                     return;
                 }

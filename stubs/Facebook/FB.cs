@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK (6.x API): signs in the account named by FACEBOOK_STANDIN_USER (default 1001).
 using System;
 using System.Collections;
+using System.IO;
 using UnityEngine;
 
 public delegate void InitDelegate();
@@ -31,8 +32,14 @@ public class FBResult
 
 public sealed class FB
 {
-    // The session lives on a scene object, so a fresh scene (Engine.Reset) starts signed out.
+    // The session lives on a scene object; as the SDK's own storage, a file in the device's folder keeps
+    // it for the next start, apart from PlayerPrefs.
     private static FBSession s_Session;
+
+    internal static string SessionFile
+    {
+        get { return Path.Combine(Application.persistentDataPath, "FacebookSession.txt"); }
+    }
 
     private static FBSession Session
     {
@@ -43,6 +50,10 @@ public sealed class FB
                 GameObject lObject = new GameObject();
                 lObject.name = "FacebookStandIn";
                 s_Session = lObject.AddComponent<FBSession>();
+                if (File.Exists(SessionFile))
+                {
+                    s_Session.SetUser(File.ReadAllText(SessionFile));
+                }
             }
             return s_Session;
         }
@@ -89,6 +100,7 @@ public sealed class FB
             s_Session.m_UserId = null;
             s_Session.m_AccessToken = null;
         }
+        File.Delete(SessionFile);
     }
 }
 
@@ -107,11 +119,17 @@ public class FBSession : MonoBehaviour
         {
             lUser = "1001";
         }
-        m_UserId = lUser;
-        m_AccessToken = "fbtoken-" + lUser;
+        SetUser(lUser);
+        File.WriteAllText(FB.SessionFile, lUser);
         if (lCallback != null)
         {
             lCallback(new FBResult("{\"user_id\":\"" + m_UserId + "\",\"access_token\":\"" + m_AccessToken + "\"}", null));
         }
+    }
+
+    internal void SetUser(string lUser)
+    {
+        m_UserId = lUser;
+        m_AccessToken = "fbtoken-" + lUser;
     }
 }

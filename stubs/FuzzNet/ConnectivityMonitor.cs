@@ -108,8 +108,8 @@ namespace FuzzNetClient
     }
 
     /// <summary>
-    /// Keeps the device's account identifier in PlayerPrefs. The first use creates an anonymous account
-    /// on the server; a social network login can move the device onto the account linked to it.
+    /// Keeps the device's account identifier in PlayerPrefs. The first use joins the server's device account;
+    /// a social network login can move the device onto the account linked to it, a log-out onto a new one.
     /// </summary>
     public static class AnonymousIdentifierManager
     {
@@ -120,7 +120,7 @@ namespace FuzzNetClient
             string lIdentifier = PlayerPrefs.GetString(IDENTIFIER_KEY, string.Empty);
             if (lIdentifier.Length == 0)
             {
-                lIdentifier = FuzzNetServerStandIn.CreateAccount();
+                lIdentifier = FuzzNetServerStandIn.DeviceAccount();
                 StoreIdentifier(lIdentifier);
             }
             return lIdentifier;
@@ -149,7 +149,7 @@ namespace FuzzNetClient
         /// </summary>
         public static void OnSocialNetworkLogout(Action onComplete)
         {
-            StoreIdentifier(string.Empty);
+            StoreIdentifier(FuzzNetServerStandIn.CreateAccount());
             AuthenticatedFuzzNetter lFuzzNetter = FuzzNetterManager.Instance.GetFuzzNetter();
             lFuzzNetter.StartSession(null);
             lFuzzNetter.EnsureSession();

@@ -43,6 +43,7 @@ public class FuzzNetGlobalConfig<T> : SingletonMonoBehaviour<T> where T : MonoBe
             return;
         }
         ConfigKeyValues = ((GetGlobalConfigResponse)lRequest.fuzznetResponse).KeyValues;
+        Debug.Log("[GlobalConfig] " + ConfigKeyValues.Count + " key-values from the server");
         OnConfigKeyValuesUpdated();
     }
 }

@@ -24,8 +24,8 @@ namespace FuzzNetClient
     /// The state is one JSON file in the folder named by FUZZNET_STANDIN_DATA (default: the persistent data
     /// path); the fixed data (friends, static data, strings, bulletins, config) is ServerSeed.txt beside the
     /// binaries. State: "Accounts" (per account: "Facebook", "DisplayName", "AccessToken", "Scores", "RunCounts",
-    /// "Pokes", "Documents") and "FacebookLinks" (Facebook user id to account). The state is read for each
-    /// batch of requests and written back when a request changed it, so several clients can share it.
+    /// "Pokes", "Documents"), "FacebookLinks" (Facebook user id to account) and "DeviceAccount". The state is
+    /// read for each batch of requests and written back when a request changed it, so several clients can share it.
     /// </summary>
     internal class FuzzNetServerStandIn
     {
@@ -113,6 +113,21 @@ namespace FuzzNetClient
             string lIdentifier = lServer.NewAccount();
             lServer.SaveIfChanged();
             return lIdentifier;
+        }
+
+        /// <summary>
+        /// The account a new device starts on: one per server folder, so devices sharing it share an account.
+        /// </summary>
+        public static string DeviceAccount()
+        {
+            FuzzNetServerStandIn lServer = Load();
+            object lIdentifier;
+            if (!lServer.m_State.TryGetValue("DeviceAccount", out lIdentifier))
+            {
+                lIdentifier = lServer.m_State["DeviceAccount"] = lServer.NewAccount();
+            }
+            lServer.SaveIfChanged();
+            return (string)lIdentifier;
         }
 
         /// <summary>

@@ -19,9 +19,11 @@ namespace FuzzNetClient.Store
         public static void GetCachedStoreData(AuthenticatedFuzzNetter fuzzNetter, Action<GetStoreFrontsResponse> onReady)
         {
             FuzzNetStaticDataCache lCache = new FuzzNetStaticDataCache(fuzzNetter, STATIC_DATA_DOCUMENT);
+            GetStaticDataResponse lCached = lCache.GetCachedStaticData();
             if (fuzzNetter == null)
             {
-                onReady(ToStoreFronts(lCache.GetCachedStaticData()));
+                Debug.Log("[StoreDataCacheManager] Store fronts of " + lCached.TimeStamp + " from the " + (PlayerPrefs.HasKey("StaticDataCache_" + STATIC_DATA_DOCUMENT) ? "cache" : "bundled pre-cache"));
+                onReady(ToStoreFronts(lCached));
                 return;
             }
             lCache.GetLatestStaticData((FuzzNetError lError, GetStaticDataResponse lStaticData) =>
@@ -30,6 +32,10 @@ namespace FuzzNetClient.Store
                 {
                     Debug.LogWarning("[StoreDataCacheManager] Could not get the store fronts: " + lError.message);
                     return;
+                }
+                if (lStaticData.TimeStamp != lCached.TimeStamp)
+                {
+                    Debug.Log("[StoreDataCacheManager] Downloaded the store fronts of " + lStaticData.TimeStamp);
                 }
                 onReady(ToStoreFronts(lStaticData));
             });

@@ -209,6 +209,12 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
+        // A character's mesh has two material slots, body and face; there is no mesh here to give them.
+        public SkinnedMeshRenderer()
+        {
+            materials = new Material[] { new Material(), new Material() };
+        }
+
         public Transform rootBone { get; set; }
         public Transform[] bones { get; set; }
     }
@@ -270,6 +276,7 @@ namespace UnityEngine
 
         public void Emit(int count)
         {
+            Debug.Log("Particles: " + name + " emitted " + count);
             Particle lParticle = new Particle();
             lParticle.position = simulationSpace == ParticleSystemSimulationSpace.World ? transform.position : Vector3.zero;
             for (int i = 0; i < count; i++)

@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using UnityEngine;
+using Xunit;
+
+public class FacebookTests
+{
+    static JsonElement Server(string lServer, string lPart)
+    {
+        return JsonDocument.Parse(File.ReadAllText(Path.Combine(lServer, "FuzzNetServerState.json"))).RootElement.GetProperty(lPart);
+    }
+
+    static int Coins()
+    {
+        int lCoins;
+        User.Instance.GetSetting("Currency_Coins", out lCoins);
+        return lCoins;
+    }
+
+    /// <summary>
+    /// Plays on until lDone: messages on top are backed out of, and a save met on the shared account is taken.
+    /// </summary>
+    static void Until(Func<bool> lDone)
+    {
+        for (int i = 0; i < 600 && !lDone(); i++)
+        {
+            UIScreen lTop = UIScreen.TopScreen;
+            if (lTop is CloudConflictScreen)
+            {
+                lTop.SendMessage("UseCloud_Callback");
+            }
+            else if (lTop is CloudSyncRequiredScreen)
+            {
+                lTop.SendMessage("DismissedCallback");
+            }
+            else if (lTop != null && !(lTop is MainMenuScreen) && !(lTop is CloudSyncScreens.CloudSynchronisingScreen))
+            {
+                Engine.PressKey(KeyCode.Escape);
+            }
+            Host.Step();
+        }
+        Assert.True(lDone());
+    }
+
+    static void ToTheMainMenu()
+    {
+        Until(delegate() { return UIScreen.TopScreen is MainMenuScreen && User.Instance.CloudActionRequired == eCloudActionRequired.None; });
+    }
+
+    /// <summary>
+    /// The upsell comes as a message; its Login is tapped.
+    /// </summary>
+    static void LoginFromUpsell()
+    {
+        MessageScreens.MessageManager.Instance.SetTutorialComplete(true);
+        MessageScreens.MessageManager.Instance.CreateMessage("FacebookUpsell");
+        Until(delegate() { return UIScreen.TopScreen == FacebookUpsell.Instance; });
+        Scene.Find("UI/FacebookUpsell/Login").SendMessage("OnClick");
+        Host.Wait(2f);
+    }
+
+    static void LogOutFromSettings()
+    {
+        PauseMenu.Instance.PauseMenuSettingsCallback();
+        Scene.Find("UI/Settings/FacebookLogout").SendMessage("OnClick");
+        Host.Wait(1f);
+    }
+
+    [Fact]
+    public void UpsellLoginLinksTheAccountGrantsTheRewardOnceAndSettingsLogsOut()
+    {
+        string lServer = Host.Start();
+        Host.Wait(5f);
+        User.Instance.SetSetting("BestScore", 1234);
+        int lCoins = Coins();
+
+        LoginFromUpsell();
+
+        string lAccount = Server(lServer, "FacebookLinks").GetProperty("1001").GetString();
+        Assert.Equal(1234, Server(lServer, "Accounts").GetProperty(lAccount).GetProperty("Scores").GetProperty("BestScore").GetInt32());
+        Assert.Equal(lAccount, PlayerPrefs.GetString("FuzzNetAccountIdentifier"));
+        Assert.Equal("1001", PlayerPrefs.GetString("FacebookUserId"));
+        Assert.Equal("Alex Moor", PlayerPrefs.GetString("FacebookName"));
+        Assert.Same(FacebookReward.Instance, UIScreen.TopScreen);
+        Assert.Equal("1000", Scene.Find("UI/FacebookReward/Grid/FacebookReward_kRewardCoins/Amount").GetComponent<UILabel>().text);
+
+        Engine.PressKey(KeyCode.Escape);
+        Host.Wait(1f);
+        Assert.Equal(lCoins + 1000, Coins());
+        Assert.False(FacebookUpsell.Instance.IsScreenActive);
+        Assert.True(GameController.Instance.hasFBLoggedInEver);
+        FacebookReward.Instance.ShowMenu();
+        FacebookReward.Instance.HideMenu();
+        Assert.Equal(lCoins + 1000, Coins());
+
+        LogOutFromSettings();
+        JsonElement lAccountData;
+        Assert.Equal("none", PlayerPrefs.GetString("FacebookUserId"));
+        Assert.Equal("1001", PlayerPrefs.GetString("PreviousFacebookUserId"));
+        Assert.False(FB.IsLoggedIn);
+        Assert.False(Server(lServer, "FacebookLinks").TryGetProperty("1001", out lAccountData));
+    }
+
+    [Fact]
+    public void LoggingInAsAnotherIdAndSayingYesSwitchesToThatAccountsSave()
+    {
+        string lServer = Host.Start();
+        string lDevice = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        Host.Wait(5f);
+        LoginFromUpsell();
+        ToTheMainMenu();
+
+        // A second device takes the account's save, signs in as 1002 (linked to a new account) and earns coins there.
+        Host.Start(lServer);
+        Host.Wait(5f);
+        ToTheMainMenu();
+        Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", "1002");
+        LoginFromUpsell();
+        ToTheMainMenu();
+        User.Instance.SetSettingCloud("Currency_Coins", 777);
+        User.Instance.CloudSyncForce();
+        Host.Wait(1f);
+        int lOtherCoins = Coins();
+        string lOtherAccount = Server(lServer, "FacebookLinks").GetProperty("1002").GetString();
+
+        // The first device again: the SDK still holds 1001, which is restored when the connection comes up.
+        Host.Start(lServer, lDevice);
+        Host.Wait(5f);
+        ToTheMainMenu();
+        Assert.True(FacebookLoginManager.Instance.IsLoggedIn());
+        Assert.NotEqual(lOtherCoins, Coins());
+        LogOutFromSettings();
+        Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", "1002");
+        LoginFromUpsell();
+
+        Assert.Same(Message.Instance, UIScreen.TopScreen);
+        Assert.Equal("Switch account?", Scene.Find("UI/Message/ManagedLabel MessageTitle").GetComponent<UILabel>().text);
+        Scene.Find("UI/Message/YesNo/Yes").SendMessage("OnClick");
+        Host.Wait(5f);
+
+        Assert.Contains("[User] Account switch completed successfully", Host.Log);
+        Assert.Equal(lOtherCoins, Coins());
+        Assert.Equal(lOtherAccount, PlayerPrefs.GetString("FuzzNetAccountIdentifier"));
+        Assert.Equal("1002", PlayerPrefs.GetString("FacebookUserId"));
+        Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
+    }
+
+    [Fact]
+    public void LoginCallbackOutcomes()
+    {
+        Host.StartToMainMenu();
+        FacebookLoginManager lManager = FacebookLoginManager.Instance;
+        int lCancelled = 0;
+        Action<bool> lConflict = null;
+        lManager.FacebookLoginCancelled += delegate() { lCancelled++; };
+        lManager.FacebookLoginPreviousAccountConflict += delegate(Action<bool> lContinue) { lConflict = lContinue; };
+
+        // An SDK error shows the message and cancels once it is dismissed.
+        lManager.gameObject.SendMessage("FBLoginCallback", new FBResult(null, "denied"));
+        Assert.Same(Message.Instance, UIScreen.TopScreen);
+        Assert.Equal("Could not log in to Facebook. Please try again later.", Scene.Find("UI/Message/ManagedLabel MessageMessage").GetComponent<UILabel>().text);
+        Assert.Equal(0, lCancelled);
+        Scene.Find("UI/Message/Simple/OK").SendMessage("OnClick");
+        Assert.Equal(1, lCancelled);
+
+        // No SDK session counts as a cancel.
+        lManager.gameObject.SendMessage("FBLoginCallback");
+        Assert.Equal(2, lCancelled);
+        Assert.False(Message.Instance.IsScreenActive);
+
+        // Another id than the one logged out asks; declining logs the SDK out.
+        PlayerPrefs.SetString("PreviousFacebookUserId", "1002");
+        FB.Login("", null);
+        Host.Step();
+        Host.Step();
+        lManager.gameObject.SendMessage("FBLoginCallback");
+        Assert.NotNull(lConflict);
+        lConflict(false);
+        Assert.False(FB.IsLoggedIn);
+    }
+
+    [Theory]
+    [InlineData(null, false)]
+    [InlineData("none", false)]
+    [InlineData("1001", true)]
+    public void HasFacebookAccountIgnoresNone(string lUserId, bool lExpected)
+    {
+        Host.Start();
+        if (lUserId != null)
+        {
+            PlayerPrefs.SetString("FacebookUserId", lUserId);
+        }
+        Assert.Equal(lExpected, FacebookLoginManager.Instance.HasFacebookAccount());
+        Assert.Equal(!lExpected, FacebookUpsell.Instance.ReadyToDisplayMessage());
+    }
+
+    [Fact]
+    public void OnlyTheFrontOperationRunsAndWaitCancelEndsItQuietly()
+    {
+        Host.StartToMainMenu();
+        bool? lFirstResult = null;
+        FacebookLoginOperation lFirst = new FacebookLoginOperation(delegate(bool lSuccess) { lFirstResult = lSuccess; });
+        FacebookLoginOperation lSecond = new FacebookLoginOperation();
+        GameController.Instance.BeginFacebookLogin(lFirst);
+        GameController.Instance.BeginFacebookLogin(lSecond);
+        Host.Step();
+        Assert.Equal(FacebookLoginOperation.eState.FacebookLogin, lFirst.State);
+        Assert.Equal(FacebookLoginOperation.eState.None, lSecond.State);
+
+        Scene.Find("UI/WaitPanel/Cancel").SendMessage("OnClick");
+        Host.Step();
+        Assert.False(lFirstResult.Value);
+        Assert.Equal(FacebookLoginOperation.eState.Completed, lFirst.State);
+        Assert.NotEqual(FacebookLoginOperation.eState.None, lSecond.State);
+        Assert.False(Message.Instance.IsScreenActive);
+    }
+
+    [Fact]
+    public void FacebookConnectedIsTrueOnlyTheFirstTime()
+    {
+        Host.StartToMainMenu();
+        Assert.False(GameController.Instance.hasFBLoggedInEver);
+        Assert.True(GameController.Instance.FacebookConnected());
+        Assert.False(GameController.Instance.FacebookConnected());
+        Assert.True(GameController.Instance.hasFBLoggedInEver);
+    }
+}

@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using FuzzNetClient;
+using FuzzNetClient.HugoTrollRace2.GameBulletins;
+using FuzzNetClient.HugoTrollRace2.StoreItems;
+using FuzzNetClient.Store.Core;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests
+{
+    /// <summary>
+    /// Starts a device whose saved settings hold these lines ("key\ti\t7000"), on the main menu with
+    /// the start-up messages (flash sale, update notice) closed by the back key.
+    /// </summary>
+    static string StartDevice(string lServer, string lDevice, params string[] lSettings)
+    {
+        if (lDevice == null)
+        {
+            lDevice = Host.NewFolder();
+            File.WriteAllLines(Path.Combine(lDevice, "PlayerPrefs.txt"), lSettings);
+        }
+        lServer = Host.Start(lServer, lDevice);
+        Host.Wait(5f);
+        return lServer;
+    }
+
+    static void BackToMainMenu()
+    {
+        for (int i = 0; i < 10 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+        {
+            Engine.PressKey(KeyCode.Escape);
+            Host.Wait(0.5f);
+        }
+        Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+    }
+
+    static void Click(string lPath)
+    {
+        Scene.Find(lPath).SendMessage("OnClick");
+        Host.Wait(0.5f);
+    }
+
+    static string Text(string lPath)
+    {
+        return Scene.Find(lPath).GetComponent<UILabel>().text;
+    }
+
+    static int Setting(string lKey)
+    {
+        int lValue;
+        User.Instance.GetSetting(lKey, out lValue);
+        return lValue;
+    }
+
+    static void SetField(object lTarget, string lField, object lValue)
+    {
+        lTarget.GetType().GetField(lField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lTarget, lValue);
+    }
+
+    static StoreItem Item(int lId, string lName, ItemCost lCost)
+    {
+        StoreItem lItem = new StoreItem();
+        lItem.ItemId = lId;
+        lItem.Name = lName;
+        lItem.Costs = new ItemCost[] { lCost };
+        return lItem;
+    }
+
+    static ItemCost Coins(int lCoins) { CoinPackage lCost = new CoinPackage(); lCost.Coins = lCoins; return lCost; }
+    static ItemCost Gems(int lGems) { GemPackage lCost = new GemPackage(); lCost.Gems = lGems; return lCost; }
+    static ItemCost Tokens(int lTokens) { TokenPackage lCost = new TokenPackage(); lCost.Tokens = lTokens; return lCost; }
+
+    /// <summary>
+    /// A known Outfit store front: coins 500, 800, 800, 500, 9000; gems 20; tokens 5.
+    /// </summary>
+    static void TestStore()
+    {
+        StoreFront lFront = new StoreFront();
+        lFront.Name = "Outfit";
+        lFront.Items = new StoreItem[] { Item(1, "hugocharacter_a_outfit", Coins(500)), Item(2, "hugocharacter_b_outfit", Coins(800)),
+            Item(3, "hugocharacter_c_outfit", Coins(800)), Item(4, "hugocharacter_d_outfit", Coins(500)), Item(5, "hugocharacter_e_outfit", Coins(9000)),
+            Item(6, "hugocharacter_f_outfit", Gems(20)), Item(7, "hugocharacter_g_outfit", Tokens(5)) };
+        StoreManager.Instance.InitStore(new StoreFront[] { lFront });
+    }
+
+    static CanAffordPopup Afford
+    {
+        get { return Scene.Find("UI/CanAffordPopup").GetComponent<CanAffordPopup>(); }
+    }
+
+    [Fact]
+    public void AfterARunAnAffordableOutfitIsOfferedBoughtAndWorn()
+    {
+        StartDevice(null, null, "Currency_Coins\ti\t7000", "Currency_Gems\ti\t0", "TutorialComplete\ti\t1");
+        BackToMainMenu();
+        MainMenuScreen.Instance.OnStartPressed();
+        Host.Wait(8f);
+        GameController.Instance.Death();
+        Host.Wait(6f);
+        SaveMeScreen.Instance.OnDeclinePressed();
+        Host.Wait(3f);
+        Click("UI/ScoreEndFlow/Bottom/Buttons/Continue");
+        Host.Wait(2f);
+
+        Assert.Same(Afford, UIScreen.TopScreen);
+        Assert.Equal("hugocharacter_adventurer_outfit", Afford.CurrentItem.Name);
+        Assert.Equal("5000", Text("UI/CanAffordPopup/Price/Label"));
+        Assert.Equal("Icon_Graphic_Coin", Scene.Find("UI/CanAffordPopup/Price/Icon").GetComponent<UISprite>().spriteName);
+        Assert.Equal("Adventurer", Text("UI/CanAffordPopup/Name"));
+        Assert.Equal("You have Coins to unlock Adventurer, a new outfit!", Text("UI/CanAffordPopup/Description"));
+        Assert.Equal("Buy", Text("UI/CanAffordPopup/Buy/Label"));
+        Assert.Equal("CoinPurchase", Scene.Find("UI/CanAffordPopup/Buy").GetComponent<UIPlaySound>().audioClip.name);
+        Assert.NotNull(Scene.Find("UI/CanAffordPopup/Icon").GetComponent<UITexture>().mainTexture);
+        CharacterHandlerHugo lPreview = CutsceneManager.Instance.CutsceneCamera.GetComponentsInChildren<CharacterHandlerHugo>(true)[0];
+        Assert.Equal(1f, lPreview.transform.localScale.x, 2);
+        int lWorn = Host.Log.Split("outfit/hugocharacter_adventurer_outfit").Length;
+
+        int lCoins = Setting("Currency_Coins");
+        Click("UI/CanAffordPopup/Buy");
+
+        Assert.Equal(lCoins - 5000, Setting("Currency_Coins"));
+        Assert.True(User.Instance.CheckPurchase("hugocharacter_adventurer_outfit"));
+        string lOutfit;
+        User.Instance.GetSetting("Outfit_Outfit", out lOutfit);
+        Assert.Equal("hugocharacter_adventurer_outfit", lOutfit);
+        Assert.False(Afford.IsScreenActive);
+        Assert.True(Host.Log.Split("outfit/hugocharacter_adventurer_outfit").Length > lWorn);
+    }
+
+    [Theory]
+    [InlineData("Cheapest", "Tokens,Coins,Gems", 1000, "hugocharacter_g_outfit")]
+    [InlineData("Cheapest", "Gems,Coins", 1000, "hugocharacter_f_outfit")]
+    [InlineData("Cheapest", "Coins,Gems", 1000, "hugocharacter_a_outfit")]
+    [InlineData("Priciest", "Coins", 1000, "hugocharacter_b_outfit")]
+    [InlineData("Priciest", "Coins", 100, null)]
+    [InlineData("Cheapest", "", 1000, null)]
+    public void CanAffordPopupPicksByCurrencyPriorityAndMode(string lMode, string lPriority, int lCoins, string lExpected)
+    {
+        Host.StartToMainMenu();
+        TestStore();
+        User.Instance.SetSetting("Currency_Coins", lCoins);
+        User.Instance.SetSetting("Currency_Gems", 50);
+        User.Instance.SetSetting("Tokens_Miderel", 5);
+        User.Instance.SetSetting("OwnedItems", "hugocharacter_d_outfit");
+        SetField(Afford, "m_Mode", Enum.Parse(typeof(CanAffordPopup.eSelectionMode), lMode));
+        SetField(Afford, "m_CurrencyPriority", Array.ConvertAll(lPriority.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
+            lName => (CanAffordPopup.CostPriorityType)Enum.Parse(typeof(CanAffordPopup.CostPriorityType), lName)));
+
+        Afford.CheckForAffordableItem();
+
+        Assert.Equal(lExpected, Afford.CurrentItem == null ? null : Afford.CurrentItem.Name);
+    }
+
+    [Fact]
+    public void CanAffordPopupListModeDropsOwnedAndMissingIds()
+    {
+        Host.StartToMainMenu();
+        TestStore();
+        User.Instance.SetSetting("OwnedItems", "hugocharacter_a_outfit");
+        List<int> lIds = new List<int> { 1, 99 };
+        SetField(Afford, "m_Mode", CanAffordPopup.eSelectionMode.List);
+        SetField(Afford, "m_ItemIdList", lIds);
+
+        Afford.CreateMessage();
+        Assert.Null(Afford.CurrentItem);
+        Assert.Empty(lIds);
+
+        lIds.AddRange(new int[] { 1, 3 });
+        Afford.CreateMessage();
+        Assert.Equal("hugocharacter_c_outfit", Afford.CurrentItem.Name);
+    }
+
+    [Fact]
+    public void StoreManagerTakesThePriceOnlyWhenFundsSuffice()
+    {
+        Host.StartToMainMenu();
+        TestStore();
+        User.Instance.SetSetting("Currency_Coins", 400);
+        User.Instance.SetSetting("Currency_Gems", 10);
+        List<string> lBought = new List<string>();
+
+        StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(1), lItem => lBought.Add(lItem.Name));
+        StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(6), lItem => lBought.Add(lItem.Name));
+        Assert.Empty(lBought);
+        Assert.Equal(400, Setting("Currency_Coins"));
+        Assert.Equal(10, Setting("Currency_Gems"));
+        Assert.False(User.Instance.CheckPurchase(1));
+
+        User.Instance.SetSetting("Currency_Coins", 600);
+        StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(1), lItem => lBought.Add(lItem.Name));
+        Assert.Equal(new string[] { "hugocharacter_a_outfit" }, lBought);
+        Assert.Equal(100, Setting("Currency_Coins"));
+        Assert.True(User.Instance.CheckPurchase(1));
+    }
+
+    [Fact]
+    public void StarterPackPromoShowsPriceAndCountdownAndIsGrantedOnlyWhenPaid()
+    {
+        StartDevice(null, null, "Currency_Gems\ti\t0", "TutorialComplete\ti\t1");
+        BackToMainMenu();
+        StarterPackPromoPopup lPromo = Scene.Find("UI/StarterPackPromo").GetComponent<StarterPackPromoPopup>();
+        lPromo.CreateMessage();
+        Host.Wait(1f);
+
+        Assert.Same(lPromo, UIScreen.TopScreen);
+        Assert.Equal("£1.99", Text("UI/StarterPackPromo/Price"));
+        Assert.Equal("Time left: 3:59", Text("UI/StarterPackPromo/Timer"));
+        Assert.Equal("Starter pack", Text("UI/StarterPackPromo/Title"));
+        Assert.Equal("Save 80%", Text("UI/StarterPackPromo/Savings"));
+        Assert.Equal("10000", Text("UI/StarterPackPromo/Grid/FacebookReward_kRewardCoins/Amount"));
+        Assert.True(Scene.Find("UI/MainMenu/StarterPackBadge").activeSelf);
+
+        Click("UI/StarterPackPromo/Buy");
+        Assert.Contains("Billing: com.example.htr2.starterpack not paid", Host.Log);
+        Assert.False(User.Instance.CheckPurchase("StarterPack"));
+        Assert.Same(lPromo, UIScreen.TopScreen);
+
+        try
+        {
+            BillingStandIn.PayForTesting = true;
+            Click("UI/StarterPackPromo/Buy");
+        }
+        finally
+        {
+            BillingStandIn.PayForTesting = false;
+        }
+        Assert.True(User.Instance.CheckPurchase("StarterPack"));
+        Assert.False(lPromo.IsScreenActive);
+        Assert.Contains("[Metrics] StarterPackPromo/Purchased 1", Host.Log);
+    }
+
+    [Fact]
+    public void PromoWindowAndTimeText()
+    {
+        Host.StartToMainMenu();
+        StarterPackPromoPopup lPromo = Scene.Find("UI/StarterPackPromo").GetComponent<StarterPackPromoPopup>();
+        Assert.Equal("2 days", lPromo.TimeSpanString(new TimeSpan(2, 3, 0, 0)));
+        Assert.Equal("3:07", lPromo.TimeSpanString(new TimeSpan(0, 3, 7, 0)));
+        Assert.Equal("45", lPromo.TimeSpanString(new TimeSpan(0, 0, 0, 45)));
+
+        Assert.True(lPromo.ReadyToDisplayMessage());
+        User.Instance.SetSetting("StarterPromoRevealTick", DateTime.Now.AddHours(-5).Ticks);
+        Assert.False(lPromo.ReadyToDisplayMessage());
+        User.Instance.SetSetting("StarterPromoLastMenuDay", DateTime.Now.AddDays(-1).DayOfYear);
+        Assert.True(lPromo.ReadyToDisplayMessage());
+        User.Instance.Purchase(400);
+        Assert.False(lPromo.ReadyToDisplayMessage());
+    }
+
+    [Fact]
+    public void FlashSaleIsAnnouncedSavedAndRestoredAndPushSaleAsksBeforeClosing()
+    {
+        string lSale = "{\"StartTimestamp\":0,\"EndTimestamp\":4102444800000,\"TimeWindow\":0,\"Identifier\":\"Push_1\"}";
+        string lServer = StartDevice(null, null, "Currency_Gems\ti\t0", "TutorialComplete\ti\t1", "ActivePushSale\ts\t" + lSale);
+        string lDevice = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        Assert.Same(FlashSalePopup.Instance, UIScreen.TopScreen);
+        Assert.Equal("23:59:5", Text("UI/FlashSale/Timer").Substring(0, 7));
+        string lSaved;
+        User.Instance.GetSetting("ActiveFlashSaleV2", out lSaved);
+        Assert.Contains("Sale_Spring", lSaved);
+        long lStart = FlashSaleMgr.Instance.activeSale.StartTimestamp;
+        BackToMainMenu();
+        PlayerPrefs.Save();
+
+        StartDevice(lServer, lDevice);
+        Assert.Equal(lStart, FlashSaleMgr.Instance.activeSale.StartTimestamp);
+        Assert.False(FlashSalePopup.Instance.IsScreenActive);
+        BackToMainMenu();
+        Click("UI/MainMenu/FlashSale");
+        Assert.Same(FlashSalePopup.Instance, UIScreen.TopScreen);
+        Assert.StartsWith("23:59:", Text("UI/FlashSale/Timer"));
+        Engine.PressKey(KeyCode.Escape);
+        Host.Wait(0.5f);
+
+        Click("UI/MainMenu/PushSale");
+        Click("UI/PushSale/Close");
+        Assert.Equal("Leave the sale?", UI.Instance.GetLabel("ManagedLabel MessageTitle").text);
+        Message.Instance.OnCrossPressed();
+        Assert.True(PushSalePopup.Instance.IsScreenActive);
+        Click("UI/PushSale/Close");
+        Message.Instance.OnTickPressed();
+        Assert.False(PushSalePopup.Instance.IsScreenActive);
+        Assert.Null(PushSaleMgr.Instance.activeSale);
+        string lSeen;
+        User.Instance.GetSetting("LastSeenPushSale", out lSeen);
+        Assert.Equal("Push_1", lSeen);
+    }
+
+    [Fact]
+    public void FlashSaleWindowRepeatsAndExpiry()
+    {
+        Host.StartToMainMenu();
+        long lNow = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow);
+        SalesBulletin lSale = Sale("A", 60000, 0);
+        FlashSaleMgr.Instance.OnBulletin(lSale);
+        Assert.InRange(lSale.EndTimestamp - lNow, 60000, 61000);
+        Assert.True(FlashSaleMgr.Instance.HasActiveSale());
+
+        FlashSaleMgr.Instance.OnBulletin(Sale("A", 1, 0));
+        Assert.Same(lSale, FlashSaleMgr.Instance.activeSale);
+
+        SalesBulletin lDerived = Sale("B", 0, lNow + 600000);
+        FlashSaleMgr.Instance.OnBulletin(lDerived);
+        Assert.InRange(lDerived.TimeWindow, 599000, 600000);
+        Assert.Same(lDerived, FlashSaleMgr.Instance.activeSale);
+
+        FlashSaleMgr.Instance.OnBulletin(Sale("C", 0, lNow - 1000));
+        Assert.Same(lDerived, FlashSaleMgr.Instance.activeSale);
+        string lSaved;
+        User.Instance.GetSetting("ActiveFlashSaleV2", out lSaved);
+        Assert.Contains("\"B\"", lSaved);
+    }
+
+    static SalesBulletin Sale(string lId, int lWindow, long lEnd)
+    {
+        SalesBulletin lSale = new SalesBulletin();
+        lSale.Identifier = lId;
+        lSale.TimeWindow = lWindow;
+        lSale.EndTimestamp = lEnd;
+        return lSale;
+    }
+}
