@@ -65,6 +65,7 @@ public class CharacterWorldTests
         Assert.True(lHugo.Distance > 1100f);
         Assert.True(lHugo.m_HugoTransformRoot.localPosition.z < 1000f);
         Assert.Contains("Particle relocation count: ", Host.Log);
+        Assert.Equal(lHugo.CurrentVelocity + 2f, Scene.Find(kAnchor + "Trolley/Trail").GetComponent<ParticleSystem>().startSpeed);
     }
 
     [Fact]
@@ -135,12 +136,12 @@ public class CharacterWorldTests
         Host.StartToMainMenu();
         Transform lHugo = HugoController.Instance.m_HugoTransformRoot;
         Transform lWheel = Scene.Find(kAnchor + "Trolley/default_cart(Clone)/wheel_front").transform;
-        foreach (float lMove in new float[] { 0.5f, -0.5f })
+        foreach (float lMove in new float[] { 1f, -1f })
         {
             lWheel.localRotation = Quaternion.identity;
             lHugo.position += new Vector3(0f, 0f, lMove);
             Host.Step();
-            Assert.True((lWheel.localRotation * Vector3.forward).y * lMove < -0.4f);
+            Assert.True((lWheel.localRotation * Vector3.forward).y * lMove < -0.8f);
         }
 
         ParticleSystem lSparks = Scene.Find("World/Hugo/TrolleyFloor/WheelSparks/SparksLF").GetComponent<ParticleSystem>();
@@ -155,6 +156,20 @@ public class CharacterWorldTests
         ParticleSystem.Particle[] lParticles = new ParticleSystem.Particle[1];
         lSparks.GetParticles(lParticles);
         Assert.True(lParticles[0].position.z < -999f);
+    }
+
+    [Fact]
+    public void ShaderGlobalsFollowTheCameraAndThePerformanceLevel()
+    {
+        Host.StartToMainMenu();
+        Assert.True(Shader.IsKeywordEnabled("V_CW_HIGH_QUALITY"));
+        foreach (float lHeight in new float[] { 0f, 12.5f, 40f })
+        {
+            Transform lCamera = CameraController.Instance.mainCamera.transform;
+            lCamera.position = new Vector3(0f, lHeight, 0f);
+            HugoCurvedWorldController.@get.LateUpdate();
+            Assert.Equal(Mathf.Lerp(0.5f, 1f, Mathf.Clamp01((lHeight - 5f) / 20f)), Shader.GetGlobalFloat("CW_GLOBAL_FOGGRADIENT_SCALE"), 4);
+        }
     }
 
     static void StartRun()
