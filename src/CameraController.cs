@@ -17,14 +17,12 @@ public class CameraController : SingletonMonoBehaviour<CameraController>
         public float bendAmplitude = 2f;
         public float bendWavelength = 800f;
 
-        public float distance { get; private set; }
-        public float bend { get; private set; }
+        float m_Distance;
 
         public void AddDistance(float lDistance, float lMaxDrawDistance)
         {
-            distance += lDistance;
-            bend = bendAmplitude * (float)Math.Sin(2.0 * Math.PI * (distance + lMaxDrawDistance) / bendWavelength);
-            Shader.SetGlobalFloat("_TrackCurveBend", bend);
+            m_Distance += lDistance;
+            Shader.SetGlobalFloat("_TrackCurveBend", bendAmplitude * (float)Math.Sin(2.0 * Math.PI * (m_Distance + lMaxDrawDistance) / bendWavelength));
         }
     }
 
@@ -48,8 +46,6 @@ public class CameraController : SingletonMonoBehaviour<CameraController>
         new CameraUse { name = "Cutscene", offset = new Vector3(-3f, 2f, 5f), rotation = new Vector3(10f, 150f, 0f) }
     };
 
-    public string currentUse { get; private set; }
-
     CameraUse m_Use;
     Vector3 m_FromPosition;
     float m_TransitionLeft;
@@ -70,7 +66,6 @@ public class CameraController : SingletonMonoBehaviour<CameraController>
         m_Use = Array.Find(m_Uses, u => u.name == lState);
         if (m_Use == null)
             Debug.LogError("[CameraController] Unknown camera use " + lState);
-        currentUse = lState;
         m_FromPosition = mainCamera.transform.position;
         m_TransitionLeft = lWithTransition ? m_TransitionTime : 0f;
     }

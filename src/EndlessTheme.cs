@@ -28,7 +28,6 @@ public class EndlessTheme
         public List<EndlessTrackNode.LaneItem> items = new List<EndlessTrackNode.LaneItem>();
     }
 
-    public string name;
     public EndlessSubTheme[] subThemes;
     public string introModel;
     public Vector3 introPos;
@@ -39,7 +38,6 @@ public class EndlessTheme
     public static EndlessTheme Load(string lName)
     {
         EndlessTheme lTheme = new EndlessTheme();
-        lTheme.name = lName;
         List<EndlessSubTheme> lSubThemes = new List<EndlessSubTheme>();
         Context lContext = ResMan.Instance.GetThemeContext(lName);
         TextAsset lText = ResMan.Instance.LoadObjectWithContext<TextAsset>(lContext, "Theme");

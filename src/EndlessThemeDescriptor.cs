@@ -36,9 +36,4 @@ public class EndlessThemeDescriptor
     {
         return ResMan.Instance.GetThemeContext(lPackage.themeNames[themeIndex]);
     }
-
-    public override string ToString()
-    {
-        return string.Format("Theme {0}.{1}{2}", themeIndex, subThemeIndex, isTransition ? " (transition)" : "");
-    }
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Stopwatch = System.Diagnostics.Stopwatch;
 using ResourceMan;
 
 /// <summary>
@@ -41,34 +40,28 @@ public class EndlessTrackBuilder
         return lObject;
     }
 
-    public GameObject Take(Context lContext, string lModel)
+    Stack<GameObject> GetPool(string lKey)
     {
         Stack<GameObject> lPool;
-        if (m_Pools.TryGetValue(PoolKey(lContext, lModel), out lPool) && lPool.Count > 0)
-            return lPool.Pop();
-        return CreateModel(lContext, lModel);
+        if (!m_Pools.TryGetValue(lKey, out lPool))
+        {
+            lPool = new Stack<GameObject>();
+            m_Pools.Add(lKey, lPool);
+        }
+        return lPool;
+    }
+
+    public GameObject Take(Context lContext, string lModel)
+    {
+        Stack<GameObject> lPool = GetPool(PoolKey(lContext, lModel));
+        return lPool.Count > 0 ? lPool.Pop() : CreateModel(lContext, lModel);
     }
 
     public void Return(GameObject lModel)
     {
-        Stack<GameObject> lPool;
-        if (!m_Pools.TryGetValue(lModel.name, out lPool))
-        {
-            lPool = new Stack<GameObject>();
-            m_Pools.Add(lModel.name, lPool);
-        }
         lModel.SetActive(false);
         lModel.transform.parent = m_PoolRoot;
-        lPool.Push(lModel);
-    }
-
-    static bool OverBudget(Stopwatch lWatch, YieldTimer lTimer)
-    {
-        if (lWatch.Elapsed.TotalSeconds < lTimer.maxProcessTime)
-            return false;
-        lWatch.Reset();
-        lWatch.Start();
-        return true;
+        GetPool(lModel.name).Push(lModel);
     }
 
     public IEnumerator FillPools(int lThemeIndex, bool lRefreshObjects, YieldTimer lTimer, Action<float> lOnProgress)
@@ -77,18 +70,11 @@ public class EndlessTrackBuilder
         Context lContext = lDescriptor.GetThemeContext(m_Controller.themePackage);
         List<EndlessTheme.Section> lSections = lDescriptor.GetTheme(m_Controller.themePackage).sections;
         int lPoolSize = m_Controller.data.poolSizePerModel;
-        Stopwatch lWatch = Stopwatch.StartNew();
 
         for (int i = 0; i < lSections.Count; ++i)
         {
-            string lKey = PoolKey(lContext, lSections[i].model);
-            Stack<GameObject> lPool;
-            if (!m_Pools.TryGetValue(lKey, out lPool))
-            {
-                lPool = new Stack<GameObject>();
-                m_Pools.Add(lKey, lPool);
-            }
-            else if (lRefreshObjects)
+            Stack<GameObject> lPool = GetPool(PoolKey(lContext, lSections[i].model));
+            if (lRefreshObjects)
             {
                 while (lPool.Count > 0)
                     UnityEngine.Object.Destroy(lPool.Pop());
@@ -97,8 +83,11 @@ public class EndlessTrackBuilder
             while (lPool.Count < lPoolSize)
             {
                 lPool.Push(CreateModel(lContext, lSections[i].model));
-                if (OverBudget(lWatch, lTimer))
+                if (lTimer.OverBudget)
+                {
                     yield return null;
+                    lTimer.ResumedFromYield();
+                }
             }
             if (lOnProgress != null)
                 lOnProgress((i + 1) / (float)lSections.Count);
@@ -125,7 +114,6 @@ public class EndlessTrackBuilder
         foreach (Stack<GameObject> lPool in m_Pools.Values)
             lModels.AddRange(lPool);
 
-        Stopwatch lWatch = Stopwatch.StartNew();
         for (int i = 0; i < lModels.Count; ++i)
         {
             lModels[i].transform.position = lPosition;
@@ -133,8 +121,11 @@ public class EndlessTrackBuilder
             lModels[i].SetActive(false);
             if (lOnProgress != null)
                 lOnProgress((i + 1) / (float)lModels.Count);
-            if (OverBudget(lWatch, lTimer))
+            if (lTimer.OverBudget)
+            {
                 yield return null;
+                lTimer.ResumedFromYield();
+            }
         }
         if (lOnProgress != null)
             lOnProgress(1f);

@@ -63,11 +63,11 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
             HugoController lHugo = SingletonMonoBehaviour<HugoController>.Instance;
             UiInstance.m_Distance += lHugo.CurrentVelocityDelta * lHugo.DistanceScale;
             Score = Mathf.FloorToInt(UiInstance.m_Distance);
-            m_FriendChaser.UpdateProgress(Score, Coins, Mathf.FloorToInt(UiInstance.m_Distance));
+            m_FriendChaser.UpdateProgress(Score, Coins, Score);
             m_FriendDifferenceLabel.text = m_FriendChaser.DisplayableScoreDifference.ToString();
         }
         m_ScoreLabel.text = Score.ToString();
         m_CoinsLabel.text = Coins.ToString();
-        m_DistanceLabel.text = Mathf.FloorToInt(UiInstance.m_Distance) + "m";
+        m_DistanceLabel.text = Score + "m";
     }
 }

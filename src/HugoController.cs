@@ -155,7 +155,7 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
 
     void Update()
     {
-        if (HugoState == eState.None || HugoState == eState.Damaged)
+        if (!CanAct)
         {
             CurrentVelocityDelta = 0f;
             return;

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 using FuzzNetClient;
 using FuzzNetClient.Leaderboards.Standard;
 using FuzzNetClient.HugoTrollRace2.Leaderboard;
@@ -26,7 +25,7 @@ public static class LeaderboardHelper
                 lCallback(null);
                 return;
             }
-            lCallback(DescendingBubbleSortByResultValue((lReq.fuzznetResponse as GetFriendScoresResponse).Entries));
+            lCallback((lReq.fuzznetResponse as GetFriendScoresResponse).Entries);
         };
         ConnectivityMonitor.Primary.FuzzNetter.Send(lRequest, new FuzzNetter.Options() { networkErrorAsFuzzNetError = true });
     }

@@ -34,6 +34,9 @@ public class PickupManager : SingletonMonoBehaviour<PickupManager>
 
     void Update()
     {
+        if (m_Active.Count == 0)
+            return;
+
         List<ePickups> lPickups = new List<ePickups>(m_Active.Keys);
         for (int i = 0; i < lPickups.Count; ++i)
         {

@@ -23,7 +23,7 @@ public class PriceRewardLabel : MonoBehaviour
             InAppPurchaseManager.Instance.GetCostOfItem((InAppPurchaseCost)lCost, lCostString =>
             {
                 m_Label.text = (string.IsNullOrEmpty(lCostString) || lCostString.Equals("ERROR"))
-                    ? LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Buy.ToString())
+                    ? LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Buy)
                     : lCostString;
             });
             return;

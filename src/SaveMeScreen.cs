@@ -63,13 +63,12 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>
         }
         if (!m_TutorialChecked)
         {
-            // A player who never had gems is shown the gem tutorial first, which grants some.
+            // The gem tutorial shows only to a player who never had gems, and grants some.
             m_TutorialChecked = true;
-            int lGems;
-            if (!User.Instance.GetSetting("Currency_Gems", out lGems))
+            UISingletonScreen<GemTutorial>.Instance.ShowMenu();
+            if (TopScreen != this)
             {
                 m_TimerHeld = true;
-                UISingletonScreen<GemTutorial>.Instance.ShowMenu();
                 return;
             }
         }

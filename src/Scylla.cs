@@ -8,20 +8,8 @@ using ResourceMan;
 /// The boss: lays its arena track ahead of Hugo for the battle time, then its outro track, whose
 /// end is where the endless track picks up again.
 /// </summary>
-public class Scylla : SingletonMonoBehaviour<Scylla>
+public class Scylla : SingletonMonoBehaviour<Scylla>, ITrackController
 {
-    class BossTrackController : ITrackController
-    {
-        public Scylla m_Owner;
-
-        public void ResetLaneItems()
-        {
-            float lZ = HugoController.Instance.GetHugoCollisionFront().z;
-            for (int i = 0; i < m_Owner.m_Nodes.Count; ++i)
-                m_Owner.m_Nodes[i].ClearLaneItems(lZ - 1f, lZ + m_Owner.m_ResetClearDistance);
-        }
-    }
-
     public Transform m_Scylla;
     public AnimationManager m_ScyllaAnimationManager;
     public Transform m_ScyllaSub;
@@ -32,7 +20,6 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
     public event Action<Vector3> OnOutroTrackPlaced;
 
     BossThemePackage m_ThemePackage;
-    BossTrackController m_TrackController = new BossTrackController();
     List<EndlessTrackNode> m_Nodes = new List<EndlessTrackNode>();
     bool m_InBattle;
     bool m_OutroPlaced;
@@ -43,14 +30,15 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
     {
         get
         {
-            return m_TrackController;
+            return this;
         }
     }
 
-    public override void Awake()
+    public void ResetLaneItems()
     {
-        base.Awake();
-        m_TrackController.m_Owner = this;
+        float lZ = HugoController.Instance.GetHugoCollisionFront().z;
+        for (int i = 0; i < m_Nodes.Count; ++i)
+            m_Nodes[i].ClearLaneItems(lZ - 1f, lZ + m_ResetClearDistance);
     }
 
     public IEnumerator Load(BossThemePackage lThemePackage, DecorationLevel lDecorationLevel, YieldTimer lTimer, Action<float> lOnProgress)
@@ -143,6 +131,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                 m_Nodes[i].CheckLaneItems(lHugo);
         }
 
-        m_Scylla.position = new Vector3(lHugo.TrackOrigin.x, lHugo.TrackOrigin.y, lHugoZ + m_DistanceAhead);
+        Vector3 lOrigin = lHugo.TrackOrigin;
+        m_Scylla.position = new Vector3(lOrigin.x, lOrigin.y, lHugoZ + m_DistanceAhead);
     }
 }

@@ -70,7 +70,7 @@ public class UI : SingletonMonoBehaviour<UI>
     /// </summary>
     public UIPanel DisplayPanel(string lPanelName, bool lShow)
     {
-        UIPanel lPanel = UIScreen.FindPanel(transform, lPanelName);
+        UIPanel lPanel = UIScreen.FindNamed<UIPanel>(transform, lPanelName);
         if (lPanel == null)
         {
             Debug.LogWarning("[UI] No panel named " + lPanelName);
@@ -123,15 +123,7 @@ public class UI : SingletonMonoBehaviour<UI>
 
     public UILabel GetLabel(string lLabelName)
     {
-        UILabel[] lLabels = GetComponentsInChildren<UILabel>(true);
-        for (int i = 0; i < lLabels.Length; ++i)
-        {
-            if (lLabels[i].gameObject.name == lLabelName)
-            {
-                return lLabels[i];
-            }
-        }
-        return null;
+        return UIScreen.FindNamed<UILabel>(transform, lLabelName);
     }
 
     public void SetSprite(UISprite lSprite, string lSpriteName)

@@ -107,7 +107,7 @@ public class UIScreen : MonoBehaviour
     /// </summary>
     public UIPanel DisplayPanel(string lPanelName, bool lShow)
     {
-        UIPanel lPanel = FindPanel(transform, lPanelName);
+        UIPanel lPanel = FindNamed<UIPanel>(transform, lPanelName);
         if (lPanel == null)
         {
             return UiInstance.DisplayPanel(lPanelName, lShow);
@@ -116,14 +116,14 @@ public class UIScreen : MonoBehaviour
         return lPanel;
     }
 
-    internal static UIPanel FindPanel(Transform lRoot, string lPanelName)
+    internal static T FindNamed<T>(Transform lRoot, string lName) where T : Component
     {
-        UIPanel[] lPanels = lRoot.GetComponentsInChildren<UIPanel>(true);
-        for (int i = 0; i < lPanels.Length; ++i)
+        T[] lFound = lRoot.GetComponentsInChildren<T>(true);
+        for (int i = 0; i < lFound.Length; ++i)
         {
-            if (lPanels[i].gameObject.name == lPanelName)
+            if (lFound[i].gameObject.name == lName)
             {
-                return lPanels[i];
+                return lFound[i];
             }
         }
         return null;

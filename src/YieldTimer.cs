@@ -1,4 +1,4 @@
-using UnityEngine;
+using Stopwatch = System.Diagnostics.Stopwatch;
 
 /// <summary>
 /// The time budget of a loading job between two yields: the job yields once maxProcessTime seconds
@@ -8,16 +8,21 @@ public class YieldTimer
 {
     public float maxProcessTime;
 
-    float m_ResumedAt;
+    Stopwatch m_SinceResumed = Stopwatch.StartNew();
 
     public YieldTimer(float lMaxProcessTime)
     {
         maxProcessTime = lMaxProcessTime;
-        m_ResumedAt = Time.realtimeSinceStartup;
+    }
+
+    public bool OverBudget
+    {
+        get { return m_SinceResumed.Elapsed.TotalSeconds >= maxProcessTime; }
     }
 
     public void ResumedFromYield()
     {
-        m_ResumedAt = Time.realtimeSinceStartup;
+        m_SinceResumed.Reset();
+        m_SinceResumed.Start();
     }
 }

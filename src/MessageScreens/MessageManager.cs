@@ -14,7 +14,6 @@ namespace MessageScreens
         public class MessageData
         {
             public object messageData;
-            internal string messageName;
             internal UIScreen screen;
             internal bool prepared;
         }
@@ -31,7 +30,6 @@ namespace MessageScreens
         public void CreateMessage(string lMessageName, object lMessageData)
         {
             MessageData lMessage = new MessageData();
-            lMessage.messageName = lMessageName;
             lMessage.messageData = lMessageData;
             lMessage.screen = _FindScreen(lMessageName);
             if (lMessage.screen == null)

@@ -11,7 +11,7 @@ namespace MysteryBox
         public BoxUIData GetBoxUIData(EMysteryBoxType lType, EMysteryBoxStyle lStyle)
         {
             BoxUIData lData = new BoxUIData();
-            lData.spriteName = lStyle == EMysteryBoxStyle.Default ? "MysteryBox_" + lType : "MysteryBox_" + lType + "_" + lStyle;
+            lData.spriteName = "MysteryBox_" + lType;
             return lData;
         }
 

@@ -508,10 +508,11 @@ namespace FuzzNetClient
         static FuzzNetResponse Bulletins()
         {
             List<FuzzNetClient.Bulletin.Core.Bulletin> lBulletins = new List<FuzzNetClient.Bulletin.Core.Bulletin>();
+            long lNow = Now;
             foreach (Dictionary<string, object> lBulletin in List(Seed, "Bulletins"))
             {
-                if ((!lBulletin.ContainsKey("StartTimestamp") || Convert.ToInt64(lBulletin["StartTimestamp"]) <= Now)
-                    && (!lBulletin.ContainsKey("EndTimestamp") || Convert.ToInt64(lBulletin["EndTimestamp"]) > Now))
+                if ((!lBulletin.ContainsKey("StartTimestamp") || Convert.ToInt64(lBulletin["StartTimestamp"]) <= lNow)
+                    && (!lBulletin.ContainsKey("EndTimestamp") || Convert.ToInt64(lBulletin["EndTimestamp"]) > lNow))
                 {
                     lBulletins.Add((FuzzNetClient.Bulletin.Core.Bulletin)FuzzNetClientTools.ConvertObject(lBulletin));
                 }

@@ -1,35 +1,11 @@
-// Stand-in for NGUI: lays its active children out in fixed-size cells.
+// Stand-in for NGUI: lays its active children out in a row of fixed-width cells.
 using UnityEngine;
 
-public class UIGrid : MonoBehaviour
+public class UIGrid : UIWidgetContainer
 {
-    public enum Arrangement
-    {
-        Horizontal,
-        Vertical,
-    }
-
-    public Arrangement arrangement = Arrangement.Horizontal;
     public float cellWidth = 200f;
-    public float cellHeight = 200f;
-    public bool hideInactive = true;
-    public bool repositionNow;
 
-    protected void Start()
-    {
-        Reposition();
-    }
-
-    protected void Update()
-    {
-        if (repositionNow)
-        {
-            repositionNow = false;
-            Reposition();
-        }
-    }
-
-    public virtual void Reposition()
+    public override void Reposition()
     {
         int lIndex = 0;
         for (int i = 0; i < transform.childCount; i++)
@@ -39,10 +15,7 @@ public class UIGrid : MonoBehaviour
             {
                 continue;
             }
-            float lZ = lChild.localPosition.z;
-            lChild.localPosition = (arrangement == Arrangement.Horizontal)
-                ? new Vector3(lIndex * cellWidth, 0f, lZ)
-                : new Vector3(0f, -lIndex * cellHeight, lZ);
+            lChild.localPosition = new Vector3(lIndex * cellWidth, 0f, lChild.localPosition.z);
             lIndex++;
         }
     }

@@ -1,30 +1,13 @@
-// Stand-in for NGUI: stacks its children top to bottom, each row cellHeight tall plus padding.
+// Stand-in for NGUI: stacks its children top to bottom, each row cellHeight tall.
 using UnityEngine;
 
-public class UITable : MonoBehaviour
+public class UITable : UIWidgetContainer
 {
     public float cellHeight = 100f;
-    public float padding;
-    public bool hideInactive = true;
-    public bool repositionNow;
 
-    protected void Start()
+    public override void Reposition()
     {
-        Reposition();
-    }
-
-    protected void Update()
-    {
-        if (repositionNow)
-        {
-            repositionNow = false;
-            Reposition();
-        }
-    }
-
-    public virtual void Reposition()
-    {
-        float lY = -padding;
+        float lY = 0f;
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform lChild = transform.GetChild(i);
@@ -33,7 +16,7 @@ public class UITable : MonoBehaviour
                 continue;
             }
             lChild.localPosition = new Vector3(0f, lY, lChild.localPosition.z);
-            lY -= cellHeight + 2f * padding;
+            lY -= cellHeight;
         }
     }
 }

@@ -6,7 +6,6 @@ public abstract class UITweener : MonoBehaviour
 {
     public float delay;
     public float duration = 1f;
-    public bool ignoreTimeScale = true;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     private float m_Elapsed;
@@ -16,7 +15,8 @@ public abstract class UITweener : MonoBehaviour
 
     protected void Update()
     {
-        m_Elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+        // Real time, as NGUI's default: tweens run on while the game is paused.
+        m_Elapsed += Time.unscaledDeltaTime;
         if (m_Elapsed < delay)
         {
             return;

@@ -78,7 +78,11 @@ namespace UnityEngine
         {
             foreach (GameObject lRoot in s_Roots)
             {
-                MarkDestroyed(lRoot);
+                foreach (Component lComponent in lRoot.GetComponentsInChildren<Component>(true))
+                {
+                    lComponent.m_Destroyed = true;
+                    lComponent.m_GameObject.m_Destroyed = true;
+                }
             }
             s_Roots.Clear();
             s_Coroutines.Clear();
@@ -103,19 +107,6 @@ namespace UnityEngine
                     Call(lBehaviour, "OnApplicationPause", paused);
                     Call(lBehaviour, "OnApplicationFocus", !paused);
                 }
-            }
-        }
-
-        private static void MarkDestroyed(GameObject lObject)
-        {
-            lObject.m_Destroyed = true;
-            foreach (Component lComponent in lObject.m_Components)
-            {
-                lComponent.m_Destroyed = true;
-            }
-            foreach (Transform lChild in lObject.transform.m_Children)
-            {
-                MarkDestroyed(lChild.gameObject);
             }
         }
 

@@ -70,51 +70,6 @@ namespace UnityEngine
             }
         }
 
-        // Unity's GameObject.Find: an active object by name, or by "root/child/..." path.
-        public static GameObject Find(string name)
-        {
-            string[] lParts = name.TrimStart('/').Split(new char[] { '/' }, 2);
-            foreach (GameObject lRoot in Engine.s_Roots.ToArray())
-            {
-                GameObject lFound = null;
-                if (lParts.Length == 2)
-                {
-                    Transform lChild = lRoot.name == lParts[0] ? lRoot.transform.Find(lParts[1]) : null;
-                    lFound = lChild != null ? lChild.gameObject : null;
-                }
-                else
-                {
-                    lFound = FindByName(lRoot, lParts[0]);
-                }
-                if (lFound != null && lFound.activeInHierarchy)
-                {
-                    return lFound;
-                }
-            }
-            return null;
-        }
-
-        private static GameObject FindByName(GameObject lObject, string lName)
-        {
-            if (!lObject.activeInHierarchy)
-            {
-                return null;
-            }
-            if (lObject.name == lName)
-            {
-                return lObject;
-            }
-            foreach (Transform lChild in lObject.transform.m_Children)
-            {
-                GameObject lFound = FindByName(lChild.gameObject, lName);
-                if (lFound != null)
-                {
-                    return lFound;
-                }
-            }
-            return null;
-        }
-
         internal void Attach(Component lComponent)
         {
             lComponent.m_GameObject = this;

@@ -108,16 +108,6 @@ namespace UnityEngine
     // A key the host presses is down, and released, within the next frame.
     public sealed class Input
     {
-        public static bool GetKey(KeyCode key)
-        {
-            return Engine.s_Keys.Contains(key);
-        }
-
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return Engine.s_Keys.Contains(key);
-        }
-
         public static bool GetKeyUp(KeyCode key)
         {
             return Engine.s_Keys.Contains(key);

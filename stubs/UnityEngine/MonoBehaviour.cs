@@ -43,30 +43,19 @@ namespace UnityEngine
 
         public void StopCoroutine(string methodName)
         {
-            StopCoroutines(methodName, null, null);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            StopCoroutines(null, routine, null);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            StopCoroutines(null, null, routine);
+            StopCoroutines(methodName);
         }
 
         public void StopAllCoroutines()
         {
-            StopCoroutines(null, null, null);
+            StopCoroutines(null);
         }
 
-        private void StopCoroutines(string lMethodName, IEnumerator lRoutine, Coroutine lCoroutine)
+        private void StopCoroutines(string lMethodName)
         {
             foreach (Coroutine c in Engine.s_Coroutines)
             {
-                if (c.m_Owner == this && (lMethodName == null || c.m_MethodName == lMethodName)
-                    && (lRoutine == null || c.m_Routine == lRoutine) && (lCoroutine == null || c == lCoroutine))
+                if (c.m_Owner == this && (lMethodName == null || c.m_MethodName == lMethodName))
                 {
                     c.m_Done = true;
                 }
@@ -81,11 +70,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             Engine.s_Invokes.RemoveAll(i => i.m_Owner == this && i.m_MethodName == methodName);
-        }
-
-        public void CancelInvoke()
-        {
-            Engine.s_Invokes.RemoveAll(i => i.m_Owner == this);
         }
     }
 
@@ -111,7 +95,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour m_Owner;
         internal string m_MethodName;
-        internal IEnumerator m_Routine;
         internal bool m_Done;
         internal int m_LastFrame;
         private Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
@@ -121,7 +104,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour lOwner, IEnumerator lRoutine, string lMethodName)
         {
             m_Owner = lOwner;
-            m_Routine = lRoutine;
             m_MethodName = lMethodName;
             m_Stack.Push(lRoutine);
         }

@@ -93,30 +93,10 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Clone(original, null);
+            return (T)Clone(original);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Instantiate(original, position, rotation, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T lCopy = (T)Clone(original, parent);
-            Component lComponent = lCopy as Component;
-            Transform lTransform = lComponent != null ? lComponent.transform : ((GameObject)(Object)lCopy).transform;
-            lTransform.position = position;
-            lTransform.rotation = rotation;
-            return lCopy;
-        }
-
-        private static Object Clone(Object lOriginal, Transform lParent)
+        private static Object Clone(Object lOriginal)
         {
             if (IsNull(lOriginal))
             {
@@ -147,15 +127,8 @@ namespace UnityEngine
                 }
             }
             Engine.s_Roots.Add(lRoot);
-            if (lParent != null)
-            {
-                lRoot.transform.SetParent(lParent, false);
-            }
-            else
-            {
-                lRoot.transform.position = lSource.transform.position;
-                lRoot.transform.rotation = lSource.transform.rotation;
-            }
+            lRoot.transform.position = lSource.transform.position;
+            lRoot.transform.rotation = lSource.transform.rotation;
             if (lRoot.activeInHierarchy)
             {
                 Engine.Propagate(lRoot, true);

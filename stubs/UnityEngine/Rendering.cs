@@ -143,9 +143,6 @@ namespace UnityEngine
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals[name] = value; }
         public static void SetGlobalTexture(string name, Texture value) { s_Globals[name] = value; }
         public static float GetGlobalFloat(string name) { return GetGlobal<float>(name); }
-        public static Color GetGlobalColor(string name) { return GetGlobal<Color>(name); }
-        public static Vector4 GetGlobalVector(string name) { return GetGlobal<Vector4>(name); }
-        public static Texture GetGlobalTexture(string name) { return GetGlobal<Texture>(name); }
         public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }
         public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
@@ -256,22 +253,12 @@ namespace UnityEngine
 
         public ParticleSystemSimulationSpace simulationSpace { get; set; }
 
-        public bool isPlaying { get; private set; }
-
-        // The particles alive: every emitted one (they never die here).
-        public int particleCount
-        {
-            get { return m_Particles.Count; }
-        }
-
         public void Play()
         {
-            isPlaying = true;
         }
 
         public void Stop()
         {
-            isPlaying = false;
         }
 
         public void Emit(int count)
@@ -305,11 +292,8 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
         }
     }
 

@@ -23,11 +23,6 @@ namespace UnityEngine
             return Load(path, typeof(Object));
         }
 
-        public static T Load<T>(string path) where T : Object
-        {
-            return Load(path, typeof(T)) as T;
-        }
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             foreach (string lExtension in s_Extensions)
@@ -176,19 +171,13 @@ namespace UnityEngine
         {
             get { return new StreamReader(new MemoryStream(m_Bytes), Encoding.UTF8, true).ReadToEnd(); }
         }
-
-        public byte[] bytes
-        {
-            get { return m_Bytes; }
-        }
     }
 
-    // http(s) fails (no network here); file:// URLs and plain paths read the file. Done one frame after creation.
+    // http(s) fails (no network here); file:// URLs and plain paths succeed if the file exists. Done one frame after creation.
     public sealed class WWW : IDisposable
     {
         private int m_DoneFrame;
         private string m_Error;
-        private byte[] m_Bytes = new byte[0];
 
         public WWW(string url)
         {
@@ -199,11 +188,7 @@ namespace UnityEngine
                 return;
             }
             string lPath = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring(7) : url;
-            if (File.Exists(lPath))
-            {
-                m_Bytes = File.ReadAllBytes(lPath);
-            }
-            else
+            if (!File.Exists(lPath))
             {
                 m_Error = "Couldn't open file " + lPath;
             }
@@ -217,21 +202,6 @@ namespace UnityEngine
         public string error
         {
             get { return isDone ? m_Error : null; }
-        }
-
-        public byte[] bytes
-        {
-            get { return isDone && m_Error == null ? m_Bytes : new byte[0]; }
-        }
-
-        public string text
-        {
-            get { return Encoding.UTF8.GetString(bytes); }
-        }
-
-        public Texture2D texture
-        {
-            get { return isDone && m_Error == null ? new Texture2D() : null; }
         }
 
         // Images are not decoded: the texture stays the blank it is.
