@@ -33,29 +33,6 @@ public class CloudTests
         }
     }
 
-    static string Device
-    {
-        get { return Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"); }
-    }
-
-    static string ServerText(string lServer)
-    {
-        return File.ReadAllText(Path.Combine(lServer, "FuzzNetServerState.json"));
-    }
-
-    static void Run(string lServer, string lDevice)
-    {
-        Host.Start(lServer, lDevice);
-        Host.Wait(5f);
-    }
-
-    static int Setting(string lKey)
-    {
-        int lValue;
-        User.Instance.GetSetting(lKey, out lValue);
-        return lValue;
-    }
-
     static void Coins(int lCoins)
     {
         User.Instance.SetSettingCloud("Currency_Coins", lCoins);
@@ -98,7 +75,7 @@ public class CloudTests
     public void SettingsAreSavedAtTheFrameEndAndReadBackInTheNextRun()
     {
         string lServer = Host.Start();
-        string lFile = Path.Combine(Device, "PlayerPrefs.txt");
+        string lFile = Path.Combine(Host.Device, "PlayerPrefs.txt");
         User.Instance.SetSetting("Test.Int", 3);
         User.Instance.SetSetting("Test.Colour", new Color(1f, 0f, 0f, 0.2f));
         Assert.Equal(-1, User.Instance.DecrementSetting("Test.Int", 4));
@@ -106,8 +83,8 @@ public class CloudTests
         Host.Step();
         Assert.Contains("Test.Int", File.ReadAllText(lFile));
 
-        Host.Start(lServer, Device);
-        Assert.Equal(3, Setting("Test.Int"));
+        Host.Start(lServer, Host.Device);
+        Assert.Equal(3, Host.Setting("Test.Int"));
         string lText;
         Color lColour;
         long lLong;
@@ -123,33 +100,32 @@ public class CloudTests
     [Fact]
     public void CloudSettingsReachTheSecondDeviceThroughTheSyncScreens()
     {
-        string lServer = Host.Start();
-        string lDeviceA = Device;
-        Host.Wait(5f);
+        string lServer = Host.Load();
+        string lDeviceA = Host.Device;
         User.Instance.SetSettingCloud("AccountVersion", 2);
         Coins(20);
-        Assert.Contains("\"Currency_Coins\":20", ServerText(lServer));
+        Assert.Contains("\"Currency_Coins\":20", Host.ServerText());
 
         // A new device's own save conflicts with the account's; it takes the cloud's.
         string lDeviceB = Host.NewFolder();
-        Run(lServer, lDeviceB);
+        Host.Load(lServer, lDeviceB);
         Assert.Same(CloudConflictScreen.Instance, UIScreen.TopScreen);
         CloudConflictScreen.Instance.UseCloud_Callback();
         Host.Step();
         Dismiss();
-        Assert.Equal(20, Setting("Currency_Coins"));
+        Assert.Equal(20, Host.Setting("Currency_Coins"));
         int lVersion;
         Assert.False(User.Instance.GetSetting("AccountVersion", out lVersion));
 
         // With no edits of its own, the next start downloads the newer save.
-        Run(lServer, lDeviceA);
+        Host.Load(lServer, lDeviceA);
         GameController.Instance.tutorialComplete = true;
         Coins(30);
-        Run(lServer, lDeviceB);
+        Host.Load(lServer, lDeviceB);
         Assert.False(GameController.Instance.tutorialComplete);
         Assert.Contains("[User] CloudActionRequired changing: None -> ProcessDownloadedDataPending", Host.Log);
         Dismiss();
-        Assert.Equal(30, Setting("Currency_Coins"));
+        Assert.Equal(30, Host.Setting("Currency_Coins"));
         Assert.True(GameController.Instance.tutorialComplete);
         Assert.Contains("[User] Cloud data applied", Host.Log);
     }
@@ -157,8 +133,7 @@ public class CloudTests
     [Fact]
     public void EditsOnBothDevicesShowBothSavesAndUseLocalUploads()
     {
-        string lServer = Host.Start();
-        Host.Wait(5f);
+        string lServer = Host.Load();
         Coins(20);
         Host.Start(lServer, Host.NewFolder());
         User.Instance.SetSettingCloud("Currency_Coins", 15);
@@ -168,24 +143,22 @@ public class CloudTests
         Assert.Same(CloudConflictScreen.Instance, UIScreen.TopScreen);
         Assert.Equal("15 2 ", Amounts("Local"));
         Assert.Equal("20 ", Amounts("Cloud"));
-        Engine.PressKey(KeyCode.Escape);
-        Host.Step();
+        Host.Back();
         Assert.Same(CloudConflictScreen.Instance, UIScreen.TopScreen);
         CloudConflictScreen.Instance.UseLocal_Callback();
         Host.Wait(1f);
         Assert.Equal(eCloudActionRequired.None, User.Instance.CloudActionRequired);
-        Assert.Contains("\"Currency_Coins\":15", ServerText(lServer));
+        Assert.Contains("\"Currency_Coins\":15", Host.ServerText());
     }
 
     [Fact]
     public void NewerServerDataAsksForAnUpdateAtMostOnceAnHour()
     {
-        string lServer = Host.Start();
-        string lDevice = Device;
-        Host.Wait(5f);
-        File.WriteAllText(Path.Combine(lServer, "FuzzNetServerState.json"), ServerText(lServer).Replace("\"DataStructureVersion\":2", "\"DataStructureVersion\":3"));
+        string lServer = Host.Load();
+        string lDevice = Host.Device;
+        File.WriteAllText(Path.Combine(lServer, "FuzzNetServerState.json"), Host.ServerText().Replace("\"DataStructureVersion\":2", "\"DataStructureVersion\":3"));
 
-        Run(lServer, lDevice);
+        Host.Load(lServer, lDevice);
         Assert.Same(CloudClientUpdateRequiredScreen.Instance, UIScreen.TopScreen);
         CloudClientUpdateRequiredScreen.Instance.Update_Callback();
         long lShown;
@@ -203,10 +176,9 @@ public class CloudTests
     [Fact]
     public void UserBaseHoldsSyncsAndDropsWritesWhileAnActionIsPending()
     {
-        string lServer = Host.Start();
-        Host.Wait(5f);
+        string lServer = Host.Load();
         Coins(20);
-        Run(lServer, Host.NewFolder());
+        Host.Load(lServer, Host.NewFolder());
         Assert.Equal(eCloudActionRequired.ConflictResolution, User.Instance.CloudActionRequired);
 
         bool lSynced = true;
@@ -218,7 +190,7 @@ public class CloudTests
         Assert.Equal(eCloudActionRequired.ProcessingDownloadedData, User.Instance.CloudActionRequired);
         User.Instance.SetSettingCloud("Currency_Gems", 7);
         Host.Wait(1f);
-        Assert.DoesNotContain("Currency_Gems", ServerText(lServer));
+        Assert.DoesNotContain("Currency_Gems", Host.ServerText());
     }
 
     [Fact]
@@ -260,7 +232,7 @@ public class CloudTests
         Sync(lTwo);
         lAccept(new CloudDocument() { Name = lRemote.Name, Timestamp = lRemote.Timestamp, Content = lRemote.Content });
         Host.Wait(0.3f);
-        Assert.Contains("\"a\":3", ServerText(lServer));
+        Assert.Contains("\"a\":3", Host.ServerText());
         Assert.Equal(new string[] { "one False", "conflict", "two True", "one False", "two True", "one False", "conflict", "two False" }, lEvents);
 
         // Calls during a running sync queue a single rerun that runs all their callbacks.
@@ -279,6 +251,6 @@ public class CloudTests
         AnonymousIdentifierManager.OnSocialNetworkLogout(delegate { });
         Host.Wait(0.3f);
         Assert.Contains("Session has changed during a synchronisation operation. Restarting operation.", Host.Log);
-        Assert.Contains("\"a\":5", ServerText(lServer));
+        Assert.Contains("\"a\":5", Host.ServerText());
     }
 }

@@ -1,21 +1,13 @@
 using System;
-using System.IO;
 using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
 public class FacebookTests
 {
-    static JsonElement Server(string lServer, string lPart)
+    static JsonElement Server(string lPart)
     {
-        return JsonDocument.Parse(File.ReadAllText(Path.Combine(lServer, "FuzzNetServerState.json"))).RootElement.GetProperty(lPart);
-    }
-
-    static int Coins()
-    {
-        int lCoins;
-        User.Instance.GetSetting("Currency_Coins", out lCoins);
-        return lCoins;
+        return JsonDocument.Parse(Host.ServerText()).RootElement.GetProperty(lPart);
     }
 
     /// <summary>
@@ -70,50 +62,47 @@ public class FacebookTests
     [Fact]
     public void UpsellLoginLinksTheAccountGrantsTheRewardOnceAndSettingsLogsOut()
     {
-        string lServer = Host.Start();
-        Host.Wait(5f);
+        Host.Load();
         User.Instance.SetSetting("BestScore", 1234);
-        int lCoins = Coins();
+        int lCoins = Host.Setting("Currency_Coins");
 
         LoginFromUpsell();
 
-        string lAccount = Server(lServer, "FacebookLinks").GetProperty("1001").GetString();
-        Assert.Equal(1234, Server(lServer, "Accounts").GetProperty(lAccount).GetProperty("Scores").GetProperty("BestScore").GetInt32());
+        string lAccount = Server("FacebookLinks").GetProperty("1001").GetString();
+        Assert.Equal(1234, Server("Accounts").GetProperty(lAccount).GetProperty("Scores").GetProperty("BestScore").GetInt32());
         Assert.Equal(lAccount, PlayerPrefs.GetString("FuzzNetAccountIdentifier"));
         Assert.Equal("1001", PlayerPrefs.GetString("FacebookUserId"));
         Assert.Equal("Alex Moor", PlayerPrefs.GetString("FacebookName"));
         Assert.Same(FacebookReward.Instance, UIScreen.TopScreen);
-        Assert.Equal("1000", Scene.Find("UI/FacebookReward/Grid/FacebookReward_kRewardCoins/Amount").GetComponent<UILabel>().text);
+        Assert.Equal("1000", Host.Text("UI/FacebookReward/Grid/FacebookReward_kRewardCoins/Amount"));
 
         Engine.PressKey(KeyCode.Escape);
         Host.Wait(1f);
-        Assert.Equal(lCoins + 1000, Coins());
+        Assert.Equal(lCoins + 1000, Host.Setting("Currency_Coins"));
         Assert.False(FacebookUpsell.Instance.IsScreenActive);
         Assert.True(GameController.Instance.hasFBLoggedInEver);
         FacebookReward.Instance.ShowMenu();
         FacebookReward.Instance.HideMenu();
-        Assert.Equal(lCoins + 1000, Coins());
+        Assert.Equal(lCoins + 1000, Host.Setting("Currency_Coins"));
 
         LogOutFromSettings();
         JsonElement lAccountData;
         Assert.Equal("none", PlayerPrefs.GetString("FacebookUserId"));
         Assert.Equal("1001", PlayerPrefs.GetString("PreviousFacebookUserId"));
         Assert.False(FB.IsLoggedIn);
-        Assert.False(Server(lServer, "FacebookLinks").TryGetProperty("1001", out lAccountData));
+        Assert.False(Server("FacebookLinks").TryGetProperty("1001", out lAccountData));
     }
 
     [Fact]
     public void LoggingInAsAnotherIdAndSayingYesSwitchesToThatAccountsSave()
     {
-        string lServer = Host.Start();
-        string lDevice = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-        Host.Wait(5f);
+        string lServer = Host.Load();
+        string lDevice = Host.Device;
         LoginFromUpsell();
         ToTheMainMenu();
 
         // A second device takes the account's save, signs in as 1002 (linked to a new account) and earns coins there.
-        Host.Start(lServer);
-        Host.Wait(5f);
+        Host.Load(lServer);
         ToTheMainMenu();
         Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", "1002");
         LoginFromUpsell();
@@ -121,26 +110,25 @@ public class FacebookTests
         User.Instance.SetSettingCloud("Currency_Coins", 777);
         User.Instance.CloudSyncForce();
         Host.Wait(1f);
-        int lOtherCoins = Coins();
-        string lOtherAccount = Server(lServer, "FacebookLinks").GetProperty("1002").GetString();
+        int lOtherCoins = Host.Setting("Currency_Coins");
+        string lOtherAccount = Server("FacebookLinks").GetProperty("1002").GetString();
 
         // The first device again: the SDK still holds 1001, which is restored when the connection comes up.
-        Host.Start(lServer, lDevice);
-        Host.Wait(5f);
+        Host.Load(lServer, lDevice);
         ToTheMainMenu();
         Assert.True(FacebookLoginManager.Instance.IsLoggedIn());
-        Assert.NotEqual(lOtherCoins, Coins());
+        Assert.NotEqual(lOtherCoins, Host.Setting("Currency_Coins"));
         LogOutFromSettings();
         Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", "1002");
         LoginFromUpsell();
 
         Assert.Same(Message.Instance, UIScreen.TopScreen);
-        Assert.Equal("Switch account?", Scene.Find("UI/Message/ManagedLabel MessageTitle").GetComponent<UILabel>().text);
+        Assert.Equal("Switch account?", Host.Text("UI/Message/ManagedLabel MessageTitle"));
         Scene.Find("UI/Message/YesNo/Yes").SendMessage("OnClick");
         Host.Wait(5f);
 
         Assert.Contains("[User] Account switch completed successfully", Host.Log);
-        Assert.Equal(lOtherCoins, Coins());
+        Assert.Equal(lOtherCoins, Host.Setting("Currency_Coins"));
         Assert.Equal(lOtherAccount, PlayerPrefs.GetString("FuzzNetAccountIdentifier"));
         Assert.Equal("1002", PlayerPrefs.GetString("FacebookUserId"));
         Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
@@ -159,7 +147,7 @@ public class FacebookTests
         // An SDK error shows the message and cancels once it is dismissed.
         lManager.gameObject.SendMessage("FBLoginCallback", new FBResult(null, "denied"));
         Assert.Same(Message.Instance, UIScreen.TopScreen);
-        Assert.Equal("Could not log in to Facebook. Please try again later.", Scene.Find("UI/Message/ManagedLabel MessageMessage").GetComponent<UILabel>().text);
+        Assert.Equal("Could not log in to Facebook. Please try again later.", Host.Text("UI/Message/ManagedLabel MessageMessage"));
         Assert.Equal(0, lCancelled);
         Scene.Find("UI/Message/Simple/OK").SendMessage("OnClick");
         Assert.Equal(1, lCancelled);

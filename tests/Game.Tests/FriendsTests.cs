@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using FuzzNetClient.Core;
 using FuzzNetClient.HugoTrollRace2.FriendChallenge;
 using FuzzNetClient.HugoTrollRace2.LeaderboardOverride;
@@ -11,22 +10,6 @@ using Xunit;
 public class FriendsTests
 {
     const string ROW = "UI/FriendsLeaderboard/Friends/List/LBEntry_";
-
-    static string Text(string lPath)
-    {
-        return Scene.Find(lPath).GetComponent<UILabel>().text;
-    }
-
-    static void Click(string lPath)
-    {
-        Scene.Find(lPath).SendMessage("OnClick");
-        Host.Wait(0.5f);
-    }
-
-    static string ServerState()
-    {
-        return File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("FUZZNET_STANDIN_DATA"), "FuzzNetServerState.json"));
-    }
 
     /// <summary>
     /// A chaser whose events are written down as "show Name", "hide" and "passed Name".
@@ -43,52 +26,49 @@ public class FriendsTests
     public void FriendsPageListsFriendsCollectsAndPokes()
     {
         Host.StartToMainMenu();
-        Click("UI/MainMenu/Friends");
-        Assert.Equal("Could not log in to Facebook. Please try again later.", Text("UI/FriendsLeaderboard/Friends/Error"));
+        Host.Click("UI/MainMenu/Friends");
+        Assert.Equal("Could not log in to Facebook. Please try again later.", Host.Text("UI/FriendsLeaderboard/Friends/Error"));
 
         GameController.Instance.BeginFacebookLogin(new FacebookLoginOperation());
         Host.Wait(3f);
-        Click("UI/MainMenu/Friends");
+        Host.Click("UI/MainMenu/Friends");
 
         Assert.False(Scene.Find("UI/FriendsLeaderboard/Friends/Error").activeSelf);
         string[] lNames = { "Eva Sand", "Maja Berg", "Tom Lund", "Ida Holm", "Ole Dahl", "Ben Ek", "Alex Moor" };
         for (int i = 0; i < lNames.Length; i++)
         {
-            Assert.Equal((i + 1).ToString(), Text(ROW + i + "/Rank"));
-            Assert.Equal(lNames[i], Text(ROW + i + "/Name"));
+            Assert.Equal((i + 1).ToString(), Host.Text(ROW + i + "/Rank"));
+            Assert.Equal(lNames[i], Host.Text(ROW + i + "/Name"));
             Assert.Equal(i < 3, Scene.Find(ROW + i + "/Medal").activeSelf);
         }
-        Assert.Equal("125000", Text(ROW + "0/Score"));
+        Assert.Equal("125000", Host.Text(ROW + "0/Score"));
         Assert.Equal("RGBA(1.000, 0.843, 0.000, 1.000)", Scene.Find(ROW + "0/Medal").GetComponent<UISprite>().color.ToString());
         Assert.Equal("RGBA(0.330, 0.410, 0.800, 1.000)", Scene.Find(ROW + "6/Background").GetComponent<UISprite>().color.ToString());
         Assert.False(Scene.Find(ROW + "6/Poke").activeSelf);
-        Assert.Equal("7", Text(ROW + "4/Runs"));
+        Assert.Equal("7", Host.Text(ROW + "4/Runs"));
 
-        int lCoins;
-        User.Instance.GetSetting("Currency_Coins", out lCoins);
-        Click(ROW + "4/Collect");
-        int lAfter;
-        User.Instance.GetSetting("Currency_Coins", out lAfter);
-        Assert.Equal(lCoins + 250, lAfter);
-        Assert.Equal("0", Text(ROW + "4/Runs"));
+        int lCoins = Host.Setting("Currency_Coins");
+        Host.Click(ROW + "4/Collect");
+        Assert.Equal(lCoins + 250, Host.Setting("Currency_Coins"));
+        Assert.Equal("0", Host.Text(ROW + "4/Runs"));
         Assert.False(Scene.Find(ROW + "4/Collect").activeSelf);
-        Assert.Contains("\"fb-2004\":0", ServerState());
+        Assert.Contains("\"fb-2004\":0", Host.ServerText());
 
-        Click(ROW + "1/Poke");
+        Host.Click(ROW + "1/Poke");
         Assert.Contains("[Metrics] PokeFriend", Host.Log);
         Assert.False(Scene.Find(ROW + "1/Poke").activeSelf);
         long lPoked;
         Assert.True(User.Instance.GetSetting("LastPoke-fb-2001", out lPoked));
-        Assert.Contains("\"Friend\":\"fb-2001\"", ServerState());
+        Assert.Contains("\"Friend\":\"fb-2001\"", Host.ServerText());
 
         Assert.Contains("Error downloading image at url:http://graph.facebook.com/2005/picture", Host.Log);
 
-        Click("UI/FriendsLeaderboard/GameCenter");
+        Host.Click("UI/FriendsLeaderboard/GameCenter");
         Assert.Contains("Leaderboards shown", Host.Log);
 
         Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
-        Click("UI/MainMenu/Friends");
-        Assert.Equal("Could not refresh the leaderboard. Please try again later.", Text("UI/FriendsLeaderboard/Friends/Error"));
+        Host.Click("UI/MainMenu/Friends");
+        Assert.Equal("Could not refresh the leaderboard. Please try again later.", Host.Text("UI/FriendsLeaderboard/Friends/Error"));
     }
 
     [Fact]
@@ -101,8 +81,8 @@ public class FriendsTests
         {
             Host.Step();
         }
-        Assert.Equal("Ben Ek", Text("UI/HUDEndless/FriendChase/Name"));
-        Assert.Equal((120 - lHUD.Score).ToString(), Text("UI/HUDEndless/FriendChase/Difference"));
+        Assert.Equal("Ben Ek", Host.Text("UI/HUDEndless/FriendChase/Name"));
+        Assert.Equal((120 - lHUD.Score).ToString(), Host.Text("UI/HUDEndless/FriendChase/Difference"));
 
         for (int i = 0; i < 600 && lHUD.Score < 121; i++)
         {
@@ -110,7 +90,7 @@ public class FriendsTests
         }
         Host.Wait(0.5f);
         Assert.Contains("[HUD] Passed Ben Ek at 120", Host.Log);
-        Assert.Equal("Ole Dahl", Text("UI/HUDEndless/FriendChase/Name"));
+        Assert.Equal("Ole Dahl", Host.Text("UI/HUDEndless/FriendChase/Name"));
     }
 
     [Fact]

@@ -38,6 +38,31 @@ public static class Host
         return lServerFolder;
     }
 
+    /// <summary>
+    /// Start, then the 5 s that loading takes.
+    /// </summary>
+    public static string Load(string lServerFolder = null, string lDevice = null)
+    {
+        lServerFolder = Start(lServerFolder, lDevice);
+        Wait(5f);
+        return lServerFolder;
+    }
+
+    public static string Device
+    {
+        get { return Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"); }
+    }
+
+    /// <summary>
+    /// A new device whose saved settings hold these lines ("key\ti\t7000").
+    /// </summary>
+    public static string NewDevice(params string[] lSettings)
+    {
+        string lDevice = NewFolder();
+        File.WriteAllLines(Path.Combine(lDevice, "PlayerPrefs.txt"), lSettings);
+        return lDevice;
+    }
+
     public static string NewFolder()
     {
         string lFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -63,8 +88,62 @@ public static class Host
     /// </summary>
     public static void StartToMainMenu()
     {
-        Start();
-        Wait(5f);
+        Load();
         Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
+    }
+
+    /// <summary>
+    /// A device whose tutorial was done in an earlier run, so MessageManager shows messages from the start.
+    /// </summary>
+    public static void StartAfterTutorial(bool lOffline)
+    {
+        string lServer = Load();
+        User.Instance.SetSetting("TutorialComplete", true);
+        PlayerPrefs.Save();
+        Start(lServer, Device);
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", lOffline ? "1" : null);
+        Wait(5f);
+    }
+
+    public static string ServerText()
+    {
+        return File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("FUZZNET_STANDIN_DATA"), "FuzzNetServerState.json"));
+    }
+
+    public static int Setting(string lKey)
+    {
+        int lValue;
+        User.Instance.GetSetting(lKey, out lValue);
+        return lValue;
+    }
+
+    public static string Text(string lPath)
+    {
+        return Scene.Find(lPath).GetComponent<UILabel>().text;
+    }
+
+    public static void Click(string lPath)
+    {
+        Scene.Find(lPath).SendMessage("OnClick");
+        Wait(0.5f);
+    }
+
+    public static void Back()
+    {
+        Engine.PressKey(KeyCode.Escape);
+        Step();
+    }
+
+    /// <summary>
+    /// Backs out of the messages on top (offers queued by other jobs) until the screen is on top.
+    /// </summary>
+    public static void BackTo(UIScreen lScreen)
+    {
+        for (int i = 0; i < 5 && UIScreen.TopScreen != lScreen; i++)
+        {
+            Back();
+            Wait(0.5f);
+        }
+        Assert.Same(lScreen, UIScreen.TopScreen);
     }
 }

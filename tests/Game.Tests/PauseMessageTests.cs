@@ -22,12 +22,6 @@ public class PauseMessageTests
         Host.Step();
     }
 
-    static void Back()
-    {
-        Engine.PressKey(KeyCode.Escape);
-        Host.Step();
-    }
-
     static int Count(string lText)
     {
         return Regex.Matches(Host.Log, Regex.Escape(lText)).Count;
@@ -47,33 +41,6 @@ public class PauseMessageTests
         Engine.SetApplicationPaused(false);
         Host.Step();
         Host.Step();
-    }
-
-    /// <summary>
-    /// A device whose tutorial is done, so MessageManager shows messages from the start.
-    /// </summary>
-    static void StartAfterTutorial(bool lOffline)
-    {
-        string lServer = Host.Start();
-        Host.Wait(5f);
-        User.Instance.SetSetting("TutorialComplete", true);
-        PlayerPrefs.Save();
-        Host.Start(lServer, Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"));
-        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", lOffline ? "1" : null);
-        Host.Wait(5f);
-    }
-
-    /// <summary>
-    /// Backs out of the messages on top (offers queued by other jobs) until the screen is on top.
-    /// </summary>
-    static void BackTo(UIScreen lScreen)
-    {
-        for (int i = 0; i < 5 && UIScreen.TopScreen != lScreen; i++)
-        {
-            Back();
-            Host.Wait(0.5f);
-        }
-        Assert.Same(lScreen, UIScreen.TopScreen);
     }
 
     [Fact]
@@ -96,7 +63,7 @@ public class PauseMessageTests
         Assert.NotEmpty(Text("PauseMenu/Pause/Daily/Word/Label"));
         Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
         Assert.Equal(0f, Time.timeScale);
-        Back();
+        Host.Back();
         Assert.False(PauseMenu.Instance.IsScreenActive);
         Assert.True(Shown("HUDEndless"));
         Assert.Equal(1f, Time.timeScale);
@@ -121,7 +88,7 @@ public class PauseMessageTests
         Assert.Equal("Quit", Text("Message/ManagedLabel MessageTitle"));
         Call("Message", "OnCrossPressed");
         Assert.Same(PauseMenu.Instance, UIScreen.TopScreen);
-        Back();
+        Host.Back();
         Assert.Same(Message.Instance, UIScreen.TopScreen);
         Call("Message", "OnTickPressed");
         Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
@@ -140,7 +107,7 @@ public class PauseMessageTests
         Assert.Equal(1, Count("System Paused"));
         Engine.SetApplicationPaused(false);
         Host.Step();
-        Back();
+        Host.Back();
 
         GameController.Instance.SkipPauseOnNextResume(true);
         PauseThenResume();
@@ -148,7 +115,7 @@ public class PauseMessageTests
         Assert.Equal(1f, Time.timeScale);
         PauseThenResume();
         Assert.True(PauseMenu.Instance.IsScreenActive);
-        Back();
+        Host.Back();
 
         Engine.SetApplicationPaused(true);
         HugoAdverts.Instance.DisplayAdvert(HugoAdverts.AdSector.DOUBLE_VIDEO, null);
@@ -175,7 +142,7 @@ public class PauseMessageTests
         Assert.False(Shown("Message/YesNo"));
         Assert.Equal("Icon_Gem", Message.Instance.m_MessageIcon.spriteName);
         Assert.True(Shown("Message/Icon"));
-        Back();
+        Host.Back();
         Assert.False(Message.Instance.IsScreenActive);
 
         Message.Instance.DisplayYesNoMessage("Sure?", "Really", delegate { lRan += "yes "; }, delegate { lRan += "no "; });
@@ -183,7 +150,7 @@ public class PauseMessageTests
         Assert.True(Shown("Message/YesNo"));
         Assert.False(Shown("Message/Simple"));
         Assert.False(Shown("Message/Icon"));
-        Back();
+        Host.Back();
         Message.Instance.DisplayYesNoMessage("Sure?", "Really", delegate { lRan += "yes "; });
         Call("Message", "OnTickPressed");
         Assert.Equal("ok no yes ", lRan);
@@ -196,8 +163,8 @@ public class PauseMessageTests
     [Fact]
     public void UpdateNoticeShowsTheServerStringsAndOpensTheStore()
     {
-        StartAfterTutorial(false);
-        BackTo(UpdateAvailablePopup.Instance);
+        Host.StartAfterTutorial(false);
+        Host.BackTo(UpdateAvailablePopup.Instance);
         Assert.Equal("Update available", Text("UpdateAvailable/title"));
         Assert.Equal("Tap Update to visit the store.", Text("UpdateAvailable/content4"));
         Call("UpdateAvailable", "OnUpdateClicked");
@@ -207,7 +174,7 @@ public class PauseMessageTests
     [Fact]
     public void MessageWaitsWhileItsScreenIsNotReady()
     {
-        StartAfterTutorial(true);
+        Host.StartAfterTutorial(true);
         Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
         MessageManager.Instance.CreateMessage("UpdateAvailable");
         Host.Wait(1f);
@@ -220,25 +187,25 @@ public class PauseMessageTests
     [Fact]
     public void RunEndShowsTheGemTutorialThenTheRatePrompt()
     {
-        StartAfterTutorial(false);
-        BackTo(MainMenuScreen.Instance);
+        Host.StartAfterTutorial(false);
+        Host.BackTo(MainMenuScreen.Instance);
         Run();
         Scene.Find("GameController").SendMessage("Death");
         Host.Wait(3f);
         Assert.Same(GemTutorial.Instance, UIScreen.TopScreen);
         Assert.Equal(0f, Time.timeScale);
-        Back();
+        Host.Back();
         int lGems;
         Assert.True(User.Instance.GetSetting("Currency_Gems", out lGems));
         Assert.Equal(5, lGems);
         Assert.Equal(1f, Time.timeScale);
         Host.Wait(1.5f);
         Assert.Equal("4", Text("SaveMe/Timer"));
-        Back();
+        Host.Back();
         Host.Wait(3f);
         Call("ScoreEndFlow", "ContinuePressed");
         Host.Wait(3f);
-        BackTo(RateMeScreen.Instance);
+        Host.BackTo(RateMeScreen.Instance);
 
         Call("RateThisApp", "RateYesCallback");
         Host.Step();
@@ -248,7 +215,7 @@ public class PauseMessageTests
         Assert.False(RateMeScreen.Instance.IsScreenActive);
 
         CloudSyncRequiredScreen.Instance.ShowMenu();
-        Back();
+        Host.Back();
         Assert.Same(CloudSyncRequiredScreen.Instance, UIScreen.TopScreen);
     }
 
@@ -258,8 +225,8 @@ public class PauseMessageTests
     [InlineData("RateLaterCallback", true)]
     public void RatePromptIsNotAskedAgainOnceAnswered(string lAnswer, bool lAskedAgain)
     {
-        StartAfterTutorial(false);
-        BackTo(MainMenuScreen.Instance);
+        Host.StartAfterTutorial(false);
+        Host.BackTo(MainMenuScreen.Instance);
         RateThisApp.RunEnded();
         Host.Step();
         Assert.Same(RateMeScreen.Instance, UIScreen.TopScreen);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -12,27 +11,9 @@ public class RunTests
         return UISingletonScreen<T>.Instance;
     }
 
-    static int Setting(string lName)
-    {
-        int lValue;
-        User.Instance.GetSetting(lName, out lValue);
-        return lValue;
-    }
-
-    static string Label(string lPath)
-    {
-        return Scene.Find(lPath).GetComponent<UILabel>().text;
-    }
-
     static void Tap(string lPath)
     {
         Scene.Find(lPath).SendMessage("OnClick");
-        Host.Step();
-    }
-
-    static void Back()
-    {
-        Engine.PressKey(KeyCode.Escape);
         Host.Step();
     }
 
@@ -89,8 +70,8 @@ public class RunTests
         Assert.True(lHugo.CurrentVelocity > 15f && lHugo.CurrentVelocityDelta > 0f);
         Assert.True(UI.Instance.m_Distance > lDistance + 40f);
         Assert.True(Game.stats.endlessDistanceSinceTutorial > lStats + 40f && Game.stats.distanceInTheme > 0f);
-        Assert.Equal(Screen<HUDEndlessPage>().Score + "m", Label("UI/HUDEndless/Distance"));
-        Assert.Equal("5", Label("UI/HUDEndless/Coins"));
+        Assert.Equal(Screen<HUDEndlessPage>().Score + "m", Host.Text("UI/HUDEndless/Distance"));
+        Assert.Equal("5", Host.Text("UI/HUDEndless/Coins"));
         Assert.False(Scene.Find("World/IntroRoot").activeSelf);
 
         Game.StartBoss();
@@ -108,11 +89,11 @@ public class RunTests
         Host.Wait(2.5f);
         Assert.Same(Screen<GemTutorial>(), UIScreen.TopScreen);
         Assert.Equal(0f, Time.timeScale);
-        Back();
-        Assert.Equal(5, Setting("Currency_Gems"));
+        Host.Back();
+        Assert.Equal(5, Host.Setting("Currency_Gems"));
         Assert.Same(Screen<SaveMeScreen>(), UIScreen.TopScreen);
         Tap("UI/SaveMe/Continue");
-        Assert.Equal(4, Setting("Currency_Gems"));
+        Assert.Equal(4, Host.Setting("Currency_Gems"));
         Assert.Equal(GameController.State.Endless, Game.state);
 
         Game.Death();
@@ -137,7 +118,7 @@ public class RunTests
         Assert.Same(Screen<GoalsEndScreen>(), UIScreen.TopScreen);
         Assert.Single(MissionManager.Instance.GetCompletedLastRun());
         Host.Wait(4f);
-        Assert.Equal(2, Setting("Missions.Score"));
+        Assert.Equal(2, Host.Setting("Missions.Score"));
         Tap("UI/GoalsEndScreen/FullScreen");
         Assert.Empty(MissionManager.Instance.GetCompletedLastRun());
 
@@ -145,40 +126,39 @@ public class RunTests
         Assert.Same(Screen<BossUnlockEndScreen>(), UIScreen.TopScreen);
         Host.Wait(1f);
         Assert.True(Scylla.Instance.m_ScyllaSub.gameObject.activeSelf);
-        Assert.Equal(LetterPickupManager.Instance.CurrentWord, Label("UI/BossUnlockEndScreen/Word/Label"));
+        Assert.Equal(LetterPickupManager.Instance.CurrentWord, Host.Text("UI/BossUnlockEndScreen/Word/Label"));
         Tap("UI/BossUnlockEndScreen/FullScreen");
 
         Host.Step();
         Assert.Same(Screen<ScoreEndFlow>(), UIScreen.TopScreen);
-        Assert.Equal("0", Label("UI/ScoreEndFlow/Score/Value"));
+        Assert.Equal("0", Host.Text("UI/ScoreEndFlow/Score/Value"));
         Host.Wait(4f);
-        Assert.Equal(lScore.ToString(), Label("UI/ScoreEndFlow/Score/Value"));
+        Assert.Equal(lScore.ToString(), Host.Text("UI/ScoreEndFlow/Score/Value"));
         Assert.True(Scene.Find("UI/ScoreEndFlow/Score/HighScore").activeSelf);
-        Assert.Equal(lScore, Setting("BestScore"));
-        Assert.Equal(5, Setting("Currency_Coins"));
-        string lServer = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("FUZZNET_STANDIN_DATA"), "FuzzNetServerState.json"));
-        Assert.Contains("\"Scores\":{\"BestScore\":" + lScore + "}", lServer);
+        Assert.Equal(lScore, Host.Setting("BestScore"));
+        Assert.Equal(5, Host.Setting("Currency_Coins"));
+        Assert.Contains("\"Scores\":{\"BestScore\":" + lScore + "}", Host.ServerText());
 
         Assert.True(Screen<PurchaseTutorial>().IsScreenActive);
-        Back();
+        Host.Back();
         Assert.True(Scene.Find("UI/ScoreProgress_Complete").activeSelf);
         Tap("UI/ScoreProgress_Complete/Collect");
         Assert.Same(Screen<MysteryBoxRewardsPage>(), UIScreen.TopScreen);
-        Assert.Equal(1, Setting("ScoreProgress.Level"));
-        Assert.Equal(0, Setting("ScoreProgress.Score"));
-        Back();
+        Assert.Equal(1, Host.Setting("ScoreProgress.Level"));
+        Assert.Equal(0, Host.Setting("ScoreProgress.Score"));
+        Host.Back();
 
         Tap("UI/ScoreEndFlow/Bottom/Buttons/Continue");
         Host.Wait(2f);
         Assert.Equal(GameController.State.MainMenu, Game.state);
         Assert.True(Screen<MainMenuScreen>().IsScreenActive);
-        Assert.Equal(1, Setting("ResultsPageCounter"));
+        Assert.Equal(1, Host.Setting("ResultsPageCounter"));
 
         lScore = RunToResults(1f);
         Host.Wait(3f);
         Assert.Same(Screen<ScoreEndFlow>(), UIScreen.TopScreen);
-        Assert.Equal(lScore.ToString(), Label("UI/ScoreEndFlow/Score/Value"));
-        Assert.Equal(0, Setting("ResultsPageCounter"));
+        Assert.Equal(lScore.ToString(), Host.Text("UI/ScoreEndFlow/Score/Value"));
+        Assert.Equal(0, Host.Setting("ResultsPageCounter"));
         Tap("UI/ScoreEndFlow/Bottom/Buttons/Restart");
         Assert.Equal(GameController.State.Intro, Game.state);
     }
@@ -193,7 +173,7 @@ public class RunTests
         User.Instance.SetSetting("BestScore", 100);
         object lResult = typeof(ScoreEndFlow).GetMethod("CheckBests", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Screen<ScoreEndFlow>(), new object[] { "BestScore", lScore });
         Assert.Equal(lNewBest, (bool)lResult);
-        Assert.Equal(lSaved, Setting("BestScore"));
+        Assert.Equal(lSaved, Host.Setting("BestScore"));
     }
 
     [Fact]
@@ -219,7 +199,7 @@ public class RunTests
         Assert.Equal("MysteryBox_Tier3", Scene.Find("UI/ScoreProgress_Normal/Chest").GetComponent<UISprite>().spriteName);
         User.Instance.SetSetting("ScoreProgress.Level", 3);
         Screen<ScoreEndFlow>().CollectScoreProgressPrize();
-        Assert.Equal(3, Setting("ScoreProgress.Level"));
+        Assert.Equal(3, Host.Setting("ScoreProgress.Level"));
     }
 
     [Fact]

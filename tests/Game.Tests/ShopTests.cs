@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using FuzzNetClient;
 using FuzzNetClient.HugoTrollRace2.GameBulletins;
@@ -11,50 +10,6 @@ using Xunit;
 
 public class ShopTests
 {
-    /// <summary>
-    /// Starts a device whose saved settings hold these lines ("key\ti\t7000"), on the main menu with
-    /// the start-up messages (flash sale, update notice) closed by the back key.
-    /// </summary>
-    static string StartDevice(string lServer, string lDevice, params string[] lSettings)
-    {
-        if (lDevice == null)
-        {
-            lDevice = Host.NewFolder();
-            File.WriteAllLines(Path.Combine(lDevice, "PlayerPrefs.txt"), lSettings);
-        }
-        lServer = Host.Start(lServer, lDevice);
-        Host.Wait(5f);
-        return lServer;
-    }
-
-    static void BackToMainMenu()
-    {
-        for (int i = 0; i < 10 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
-        {
-            Engine.PressKey(KeyCode.Escape);
-            Host.Wait(0.5f);
-        }
-        Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
-    }
-
-    static void Click(string lPath)
-    {
-        Scene.Find(lPath).SendMessage("OnClick");
-        Host.Wait(0.5f);
-    }
-
-    static string Text(string lPath)
-    {
-        return Scene.Find(lPath).GetComponent<UILabel>().text;
-    }
-
-    static int Setting(string lKey)
-    {
-        int lValue;
-        User.Instance.GetSetting(lKey, out lValue);
-        return lValue;
-    }
-
     static void SetField(object lTarget, string lField, object lValue)
     {
         lTarget.GetType().GetField(lField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(lTarget, lValue);
@@ -94,34 +49,34 @@ public class ShopTests
     [Fact]
     public void AfterARunAnAffordableOutfitIsOfferedBoughtAndWorn()
     {
-        StartDevice(null, null, "Currency_Coins\ti\t7000", "Currency_Gems\ti\t0", "TutorialComplete\ti\t1");
-        BackToMainMenu();
+        Host.Load(null, Host.NewDevice("Currency_Coins\ti\t7000", "Currency_Gems\ti\t0", "TutorialComplete\ti\t1"));
+        Host.BackTo(MainMenuScreen.Instance);
         MainMenuScreen.Instance.OnStartPressed();
         Host.Wait(8f);
         GameController.Instance.Death();
         Host.Wait(6f);
         SaveMeScreen.Instance.OnDeclinePressed();
         Host.Wait(3f);
-        Click("UI/ScoreEndFlow/Bottom/Buttons/Continue");
+        Host.Click("UI/ScoreEndFlow/Bottom/Buttons/Continue");
         Host.Wait(2f);
 
         Assert.Same(Afford, UIScreen.TopScreen);
         Assert.Equal("hugocharacter_adventurer_outfit", Afford.CurrentItem.Name);
-        Assert.Equal("5000", Text("UI/CanAffordPopup/Price/Label"));
+        Assert.Equal("5000", Host.Text("UI/CanAffordPopup/Price/Label"));
         Assert.Equal("Icon_Graphic_Coin", Scene.Find("UI/CanAffordPopup/Price/Icon").GetComponent<UISprite>().spriteName);
-        Assert.Equal("Adventurer", Text("UI/CanAffordPopup/Name"));
-        Assert.Equal("You have Coins to unlock Adventurer, a new outfit!", Text("UI/CanAffordPopup/Description"));
-        Assert.Equal("Buy", Text("UI/CanAffordPopup/Buy/Label"));
+        Assert.Equal("Adventurer", Host.Text("UI/CanAffordPopup/Name"));
+        Assert.Equal("You have Coins to unlock Adventurer, a new outfit!", Host.Text("UI/CanAffordPopup/Description"));
+        Assert.Equal("Buy", Host.Text("UI/CanAffordPopup/Buy/Label"));
         Assert.Equal("CoinPurchase", Scene.Find("UI/CanAffordPopup/Buy").GetComponent<UIPlaySound>().audioClip.name);
         Assert.NotNull(Scene.Find("UI/CanAffordPopup/Icon").GetComponent<UITexture>().mainTexture);
         CharacterHandlerHugo lPreview = CutsceneManager.Instance.CutsceneCamera.GetComponentsInChildren<CharacterHandlerHugo>(true)[0];
         Assert.Equal(1f, lPreview.transform.localScale.x, 2);
         int lWorn = Host.Log.Split("outfit/hugocharacter_adventurer_outfit").Length;
 
-        int lCoins = Setting("Currency_Coins");
-        Click("UI/CanAffordPopup/Buy");
+        int lCoins = Host.Setting("Currency_Coins");
+        Host.Click("UI/CanAffordPopup/Buy");
 
-        Assert.Equal(lCoins - 5000, Setting("Currency_Coins"));
+        Assert.Equal(lCoins - 5000, Host.Setting("Currency_Coins"));
         Assert.True(User.Instance.CheckPurchase("hugocharacter_adventurer_outfit"));
         string lOutfit;
         User.Instance.GetSetting("Outfit_Outfit", out lOutfit);
@@ -185,35 +140,35 @@ public class ShopTests
         StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(1), lItem => lBought.Add(lItem.Name));
         StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(6), lItem => lBought.Add(lItem.Name));
         Assert.Empty(lBought);
-        Assert.Equal(400, Setting("Currency_Coins"));
-        Assert.Equal(10, Setting("Currency_Gems"));
+        Assert.Equal(400, Host.Setting("Currency_Coins"));
+        Assert.Equal(10, Host.Setting("Currency_Gems"));
         Assert.False(User.Instance.CheckPurchase(1));
 
         User.Instance.SetSetting("Currency_Coins", 600);
         StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(1), lItem => lBought.Add(lItem.Name));
         Assert.Equal(new string[] { "hugocharacter_a_outfit" }, lBought);
-        Assert.Equal(100, Setting("Currency_Coins"));
+        Assert.Equal(100, Host.Setting("Currency_Coins"));
         Assert.True(User.Instance.CheckPurchase(1));
     }
 
     [Fact]
     public void StarterPackPromoShowsPriceAndCountdownAndIsGrantedOnlyWhenPaid()
     {
-        StartDevice(null, null, "Currency_Gems\ti\t0", "TutorialComplete\ti\t1");
-        BackToMainMenu();
+        Host.Load(null, Host.NewDevice("Currency_Gems\ti\t0", "TutorialComplete\ti\t1"));
+        Host.BackTo(MainMenuScreen.Instance);
         StarterPackPromoPopup lPromo = Scene.Find("UI/StarterPackPromo").GetComponent<StarterPackPromoPopup>();
         lPromo.CreateMessage();
         Host.Wait(1f);
 
         Assert.Same(lPromo, UIScreen.TopScreen);
-        Assert.Equal("£1.99", Text("UI/StarterPackPromo/Price"));
-        Assert.Equal("Time left: 3:59", Text("UI/StarterPackPromo/Timer"));
-        Assert.Equal("Starter pack", Text("UI/StarterPackPromo/Title"));
-        Assert.Equal("Save 80%", Text("UI/StarterPackPromo/Savings"));
-        Assert.Equal("10000", Text("UI/StarterPackPromo/Grid/FacebookReward_kRewardCoins/Amount"));
+        Assert.Equal("£1.99", Host.Text("UI/StarterPackPromo/Price"));
+        Assert.Equal("Time left: 3:59", Host.Text("UI/StarterPackPromo/Timer"));
+        Assert.Equal("Starter pack", Host.Text("UI/StarterPackPromo/Title"));
+        Assert.Equal("Save 80%", Host.Text("UI/StarterPackPromo/Savings"));
+        Assert.Equal("10000", Host.Text("UI/StarterPackPromo/Grid/FacebookReward_kRewardCoins/Amount"));
         Assert.True(Scene.Find("UI/MainMenu/StarterPackBadge").activeSelf);
 
-        Click("UI/StarterPackPromo/Buy");
+        Host.Click("UI/StarterPackPromo/Buy");
         Assert.Contains("Billing: com.example.htr2.starterpack not paid", Host.Log);
         Assert.False(User.Instance.CheckPurchase("StarterPack"));
         Assert.Same(lPromo, UIScreen.TopScreen);
@@ -221,7 +176,7 @@ public class ShopTests
         try
         {
             BillingStandIn.PayForTesting = true;
-            Click("UI/StarterPackPromo/Buy");
+            Host.Click("UI/StarterPackPromo/Buy");
         }
         finally
         {
@@ -254,33 +209,33 @@ public class ShopTests
     public void FlashSaleIsAnnouncedSavedAndRestoredAndPushSaleAsksBeforeClosing()
     {
         string lSale = "{\"StartTimestamp\":0,\"EndTimestamp\":4102444800000,\"TimeWindow\":0,\"Identifier\":\"Push_1\"}";
-        string lServer = StartDevice(null, null, "Currency_Gems\ti\t0", "TutorialComplete\ti\t1", "ActivePushSale\ts\t" + lSale);
-        string lDevice = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        string lServer = Host.Load(null, Host.NewDevice("Currency_Gems\ti\t0", "TutorialComplete\ti\t1", "ActivePushSale\ts\t" + lSale));
+        string lDevice = Host.Device;
         Assert.Same(FlashSalePopup.Instance, UIScreen.TopScreen);
-        Assert.Equal("23:59:5", Text("UI/FlashSale/Timer").Substring(0, 7));
+        Assert.Equal("23:59:5", Host.Text("UI/FlashSale/Timer").Substring(0, 7));
         string lSaved;
         User.Instance.GetSetting("ActiveFlashSaleV2", out lSaved);
         Assert.Contains("Sale_Spring", lSaved);
         long lStart = FlashSaleMgr.Instance.activeSale.StartTimestamp;
-        BackToMainMenu();
+        Host.BackTo(MainMenuScreen.Instance);
         PlayerPrefs.Save();
 
-        StartDevice(lServer, lDevice);
+        Host.Load(lServer, lDevice);
         Assert.Equal(lStart, FlashSaleMgr.Instance.activeSale.StartTimestamp);
         Assert.False(FlashSalePopup.Instance.IsScreenActive);
-        BackToMainMenu();
-        Click("UI/MainMenu/FlashSale");
+        Host.BackTo(MainMenuScreen.Instance);
+        Host.Click("UI/MainMenu/FlashSale");
         Assert.Same(FlashSalePopup.Instance, UIScreen.TopScreen);
-        Assert.StartsWith("23:59:", Text("UI/FlashSale/Timer"));
+        Assert.StartsWith("23:59:", Host.Text("UI/FlashSale/Timer"));
         Engine.PressKey(KeyCode.Escape);
         Host.Wait(0.5f);
 
-        Click("UI/MainMenu/PushSale");
-        Click("UI/PushSale/Close");
+        Host.Click("UI/MainMenu/PushSale");
+        Host.Click("UI/PushSale/Close");
         Assert.Equal("Leave the sale?", UI.Instance.GetLabel("ManagedLabel MessageTitle").text);
         Message.Instance.OnCrossPressed();
         Assert.True(PushSalePopup.Instance.IsScreenActive);
-        Click("UI/PushSale/Close");
+        Host.Click("UI/PushSale/Close");
         Message.Instance.OnTickPressed();
         Assert.False(PushSalePopup.Instance.IsScreenActive);
         Assert.Null(PushSaleMgr.Instance.activeSale);

@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -25,13 +24,7 @@ public class StartTests
     [Fact]
     public void TutorialFlagIsReadFromTheSettings()
     {
-        string lServer = Host.Start();
-        Host.Wait(5f);
-        User.Instance.SetSetting("TutorialComplete", true);
-        PlayerPrefs.Save();
-
-        Host.Start(lServer, System.Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"));
-        Host.Wait(5f);
+        Host.StartAfterTutorial(false);
 
         Assert.True(GameController.Instance.tutorialComplete);
         Assert.Contains("Loaded Tutorial Complete state: true", Host.Log);

@@ -41,7 +41,7 @@ public class StaticDataConfigTests
     public void StoreDataStartsFromThePreCacheThenDownloadsOnceAndWorksOffline()
     {
         string lServer = Host.Start();
-        string lDevice = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        string lDevice = Host.Device;
         Assert.Equal(8000, StreetOutfitCoins());
         Host.Wait(5f);
         Assert.Equal(6000, StreetOutfitCoins());
