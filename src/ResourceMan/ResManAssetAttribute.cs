@@ -9,13 +9,8 @@ namespace ResourceMan
     [AttributeUsage(AttributeTargets.Field)]
     public class ResManAssetAttribute : Attribute
     {
-        public string theme { get; private set; }
-        public string extension { get; private set; }
-
         public ResManAssetAttribute(string lTheme, string lExtension)
         {
-            theme = lTheme;
-            extension = lExtension;
         }
     }
 }

@@ -91,7 +91,7 @@ public class CloudTests
         User.Instance.GetSetting("Test.Colour", out lText);
         User.Instance.GetSetting("Test.Colour", out lColour);
         Assert.Equal("RGBA(255, 0, 0, 51)", lText);
-        Assert.Equal(Color.red, lColour);
+        Assert.Equal(new Color(1f, 0f, 0f), lColour);
         Assert.False(User.Instance.GetSetting("Test.Missing", out lLong));
         Assert.Equal(-1L, lLong);
         Assert.Equal(0, User.Instance.DecrementSetting("Test.Int", 3));

@@ -154,7 +154,7 @@ public class FriendsTests
         lEntry.User = new UserInfo() { DisplayName = lName };
         lEntry.IsMe = lIsMe;
         LeaderboardTile lTile = ((GameObject)UnityEngine.Object.Instantiate(Scene.Find("UI/FriendsLeaderboard/Friends/Template"))).GetComponent<LeaderboardTile>();
-        lTile.Init(lEntry, "1", Color.white, Color.white, Color.blue, Color.blue);
+        lTile.Init(lEntry, "1", Color.white, Color.white, Color.black, Color.black);
         Assert.Equal(lShown, lTile.m_PlayerName.text);
         Assert.Equal(lColour != null, lTile.m_Award.gameObject.activeSelf);
         if (lColour != null)

@@ -4,6 +4,7 @@ using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Host.RemoveFolders]
 
 /// <summary>
 /// Drives the game as the host does: a fresh device (persistent path) and server folder, the scene built
@@ -16,6 +17,21 @@ public static class Host
     static StringWriter s_Log;
 
     public static string Log { get { return s_Log.ToString(); } }
+
+    // The folders that a test makes, removed when it ends.
+    static readonly string s_Folders = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class RemoveFoldersAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void After(System.Reflection.MethodInfo lTest)
+        {
+            if (Directory.Exists(s_Folders))
+            {
+                Directory.Delete(s_Folders, true);
+            }
+        }
+    }
 
     /// <summary>
     /// A new device on a new server; returns the server folder so a second device can share it.
@@ -65,7 +81,7 @@ public static class Host
 
     public static string NewFolder()
     {
-        string lFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        string lFolder = Path.Combine(s_Folders, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(lFolder);
         return lFolder;
     }

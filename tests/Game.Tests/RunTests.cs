@@ -154,26 +154,17 @@ public class RunTests
         Assert.True(Screen<MainMenuScreen>().IsScreenActive);
         Assert.Equal(1, Host.Setting("ResultsPageCounter"));
 
+        int lBest = lScore;
         lScore = RunToResults(1f);
         Host.Wait(3f);
         Assert.Same(Screen<ScoreEndFlow>(), UIScreen.TopScreen);
         Assert.Equal(lScore.ToString(), Host.Text("UI/ScoreEndFlow/Score/Value"));
+        Assert.False(Scene.Find("UI/ScoreEndFlow/Score/HighScore").activeSelf);
+        Assert.Equal(lBest, Host.Setting("BestScore"));
+        Assert.Contains("\"Scores\":{\"BestScore\":" + lBest + "}", Host.ServerText());
         Assert.Equal(0, Host.Setting("ResultsPageCounter"));
         Tap("UI/ScoreEndFlow/Bottom/Buttons/Restart");
         Assert.Equal(GameController.State.Intro, Game.state);
-    }
-
-    [Theory]
-    [InlineData(99, false, 100)]
-    [InlineData(100, false, 100)]
-    [InlineData(101, true, 101)]
-    public void OnlyAHigherScoreIsSavedAsTheBest(int lScore, bool lNewBest, int lSaved)
-    {
-        Host.StartToMainMenu();
-        User.Instance.SetSetting("BestScore", 100);
-        object lResult = typeof(ScoreEndFlow).GetMethod("CheckBests", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Screen<ScoreEndFlow>(), new object[] { "BestScore", lScore });
-        Assert.Equal(lNewBest, (bool)lResult);
-        Assert.Equal(lSaved, Host.Setting("BestScore"));
     }
 
     [Fact]
