@@ -163,6 +163,23 @@ public class RunTests
         Assert.Equal(GameController.State.Intro, Game.state);
     }
 
+    [Fact]
+    public void AnOfflineRunEndsOnItsResultsWithTheScoreProgressBar()
+    {
+        Host.Start(null, Host.NewDevice("Currency_Gems\ti\t3"));
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
+        Host.Wait(5f);
+        Host.Click("UI/MainMenu/Start");
+        Host.Wait(8f);
+        Game.Death();
+        Host.Wait(3f);
+        Host.Click("UI/SaveMe/Decline");
+        Host.Wait(3f);
+        Assert.True(Screen<ScoreEndFlow>().IsScreenActive);
+        Assert.True(Scene.Find("UI/ScoreProgress_Normal").activeSelf);
+        Assert.DoesNotContain("Exception", Host.Log);
+    }
+
     [Theory]
     [InlineData(99, false, 100)]
     [InlineData(100, false, 100)]
