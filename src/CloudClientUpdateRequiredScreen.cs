@@ -34,7 +34,7 @@ public class CloudClientUpdateRequiredScreen : UISingletonScreen<CloudClientUpda
         // True when the last shown time is within m_MinutesFrequencyToShow minutes of now, in
         // either direction. With 30 set, a showing 10 minutes ago gives true.
         User.Instance.GetSetting("CloudUpdate.LastShown", out m_LastTimeShown);
-        return Mathf.Abs((float)(FuzzNetTime.UtcNow - FuzzNetTime.EpochToDateTime(m_LastTimeShown, true)).TotalMinutes) < m_MinutesFrequencyToShow;
+        return Mathf.Abs((float)(FuzzNetTime.UtcNow - FuzzNetTime.EpochToDateTime(m_LastTimeShown, false)).TotalMinutes) < m_MinutesFrequencyToShow;
     }
 
     /// <summary>

@@ -174,6 +174,19 @@ public class CloudTests
     }
 
     [Fact]
+    public void AnOlderSaveIsUpgradedOnce()
+    {
+        string lServer = Host.Load();
+        string lFile = Path.Combine(Host.Device, "PlayerPrefs.txt");
+        File.WriteAllText(lFile, File.ReadAllText(lFile).Replace("\"dataStructureVersion\":2", "\"dataStructureVersion\":1"));
+
+        Host.Load(lServer, Host.Device);
+        Assert.Contains("[User] Upgrading cloud data from version 1 to 2", Host.Log);
+        Host.Load(lServer, Host.Device);
+        Assert.DoesNotContain("Upgrading cloud data", Host.Log);
+    }
+
+    [Fact]
     public void UserBaseHoldsSyncsAndDropsWritesWhileAnActionIsPending()
     {
         string lServer = Host.Load();

@@ -402,6 +402,7 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
                                     hasRan = true;
 
                                     CDM.m_LocalDocument.content = newContent;
+                                    CDM.m_LocalDocument.dataStructureVersion = CDM.m_DataStructureVersion;
                                     CDM.m_LocalDocument.lastSaveTime = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow);
                                     Synchronise_Step2();
                                 });
