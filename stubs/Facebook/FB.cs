@@ -119,6 +119,15 @@ public class FBSession : MonoBehaviour
         {
             lUser = "1001";
         }
+        // "cancel" closes the dialog with no session; "error" answers as a failing SDK does.
+        if (lUser == "cancel" || lUser == "error")
+        {
+            if (lCallback != null)
+            {
+                lCallback(new FBResult(null, lUser == "error" ? "The login failed" : null));
+            }
+            yield break;
+        }
         SetUser(lUser);
         File.WriteAllText(FB.SessionFile, lUser);
         if (lCallback != null)

@@ -135,37 +135,40 @@ public class FacebookTests
     }
 
     [Fact]
-    public void LoginCallbackOutcomes()
+    public void CancelEndsQuietlyAndAnErrorShowsTheMessageAndEndsTheLogin()
     {
-        Host.StartToMainMenu();
-        FacebookLoginManager lManager = FacebookLoginManager.Instance;
-        int lCancelled = 0;
-        Action<bool> lConflict = null;
-        lManager.FacebookLoginCancelled += delegate() { lCancelled++; };
-        lManager.FacebookLoginPreviousAccountConflict += delegate(Action<bool> lContinue) { lConflict = lContinue; };
+        Host.Load();
+        Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", "cancel");
+        LoginFromUpsell();
+        Assert.Same(FacebookUpsell.Instance, UIScreen.TopScreen);
+        Assert.False(Scene.Find("UI/WaitPanel").activeSelf);
+        Assert.False(FB.IsLoggedIn);
+        Assert.DoesNotContain("FacebookLinks", Host.ServerText());
 
-        // An SDK error shows the message and cancels once it is dismissed.
-        lManager.gameObject.SendMessage("FBLoginCallback", new FBResult(null, "denied"));
+        Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", "error");
+        Host.Click("UI/FacebookUpsell/Login");
         Assert.Same(Message.Instance, UIScreen.TopScreen);
         Assert.Equal("Could not log in to Facebook. Please try again later.", Host.Text("UI/Message/ManagedLabel MessageMessage"));
-        Assert.Equal(0, lCancelled);
-        Scene.Find("UI/Message/Simple/OK").SendMessage("OnClick");
-        Assert.Equal(1, lCancelled);
+        Host.Click("UI/Message/Simple/OK");
+        Assert.Same(FacebookUpsell.Instance, UIScreen.TopScreen);
 
-        // No SDK session counts as a cancel.
-        lManager.gameObject.SendMessage("FBLoginCallback");
-        Assert.Equal(2, lCancelled);
-        Assert.False(Message.Instance.IsScreenActive);
+        Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", null);
+        Host.Click("UI/FacebookUpsell/Login");
+        Host.Wait(2f);
+        Assert.Same(FacebookReward.Instance, UIScreen.TopScreen);
+        Assert.Equal("1001", PlayerPrefs.GetString("FacebookUserId"));
+    }
 
-        // Another id than the one logged out asks; declining logs the SDK out.
+    [Fact]
+    public void AnotherIdThanTheOneLoggedOutAsksAndNoEndsTheSdkSession()
+    {
+        Host.Load();
         PlayerPrefs.SetString("PreviousFacebookUserId", "1002");
-        FB.Login("", null);
-        Host.Step();
-        Host.Step();
-        lManager.gameObject.SendMessage("FBLoginCallback");
-        Assert.NotNull(lConflict);
-        lConflict(false);
+        LoginFromUpsell();
+        Assert.Equal("Switch account?", Host.Text("UI/Message/ManagedLabel MessageTitle"));
+        Host.Click("UI/Message/YesNo/No");
         Assert.False(FB.IsLoggedIn);
+        Assert.False(FacebookLoginManager.Instance.HasFacebookAccount());
     }
 
     [Theory]
