@@ -149,7 +149,10 @@ namespace FuzzNetClient
         /// </summary>
         public static void OnSocialNetworkLogout(Action onComplete)
         {
-            StoreIdentifier(FuzzNetServerStandIn.CreateAccount());
+            if (FuzzNetServerStandIn.IsReachable)
+            {
+                StoreIdentifier(FuzzNetServerStandIn.CreateAccount());
+            }
             AuthenticatedFuzzNetter lFuzzNetter = FuzzNetterManager.Instance.GetFuzzNetter();
             lFuzzNetter.StartSession(null);
             lFuzzNetter.EnsureSession();

@@ -296,10 +296,7 @@ namespace FuzzNetClient
                 Account(lTarget)["Facebook"] = lRequest.UserId;
             }
             object lName;
-            if (!Child(Seed, "FacebookUsers").TryGetValue(lRequest.UserId, out lName))
-            {
-                lName = "Player " + lRequest.UserId;
-            }
+            Child(Seed, "FacebookUsers").TryGetValue(lRequest.UserId, out lName);
             Dictionary<string, object> lOwner = Account(lExisting ?? lAccount);
             lOwner["DisplayName"] = lName;
             lOwner["AccessToken"] = Guid.NewGuid().ToString("N");
