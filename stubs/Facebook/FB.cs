@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK (6.x API): signs in the account named by FACEBOOK_STANDIN_USER (default 1001).
+// Stand-in for the Facebook SDK (6.x API): signs in the account named by FACEBOOK_STANDIN_USER (default 1001;
+// "cancel" and "error" end the login without one).
 using System;
 using System.Collections;
 using System.IO;
@@ -10,18 +11,11 @@ public delegate void FacebookDelegate(FBResult result);
 
 public class FBResult
 {
-    private string m_Text;
     private string m_Error;
 
-    public FBResult(string lText, string lError)
+    public FBResult(string lError)
     {
-        m_Text = lText;
         m_Error = lError;
-    }
-
-    public string Text
-    {
-        get { return m_Text; }
     }
 
     public string Error
@@ -124,7 +118,7 @@ public class FBSession : MonoBehaviour
         {
             if (lCallback != null)
             {
-                lCallback(new FBResult(null, lUser == "error" ? "The login failed" : null));
+                lCallback(new FBResult(lUser == "error" ? "The login failed" : null));
             }
             yield break;
         }
@@ -132,7 +126,7 @@ public class FBSession : MonoBehaviour
         File.WriteAllText(FB.SessionFile, lUser);
         if (lCallback != null)
         {
-            lCallback(new FBResult("{\"user_id\":\"" + m_UserId + "\",\"access_token\":\"" + m_AccessToken + "\"}", null));
+            lCallback(new FBResult(null));
         }
     }
 

@@ -145,7 +145,7 @@ namespace FuzzNetClient
         }
 
         /// <summary>
-        /// Moves the client onto a fresh anonymous account.
+        /// Moves the client onto a fresh anonymous account (when the server is reachable).
         /// </summary>
         public static void OnSocialNetworkLogout(Action onComplete)
         {
