@@ -70,7 +70,7 @@ namespace MessageScreens
             }
 
             UIScreen lTop = UIScreen.TopScreen;
-            if (lTop != null && !(lTop is MainMenuScreen))
+            if (!(lTop is MainMenuScreen))
             {
                 return;
             }
