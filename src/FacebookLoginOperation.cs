@@ -125,7 +125,7 @@ public class FacebookLoginOperation {
             return;
         }
         // Hidden again by Finish, or by Update while GameController is in the CloudSyncing state.
-        SingletonMonoBehaviour<UI>.Instance.DisplayPanel("Wait", true);
+        SingletonMonoBehaviour<UI>.Instance.DisplayPanel("WaitPanel", true);
         
         MetricsManager.LogEventWithParameters("Facebook", new Dictionary<string, string>() { { "Logged In", 1.ToString() } });
         bool lLoggedInWithFbBefore = false;
@@ -166,7 +166,7 @@ public class FacebookLoginOperation {
     }
 
     void Finish(bool lSuccess) {
-        SingletonMonoBehaviour<UI>.Instance.DisplayPanel("Wait", false);
+        SingletonMonoBehaviour<UI>.Instance.DisplayPanel("WaitPanel", false);
         // Completed makes Update return false, which ends polling.
         State = eState.Completed;
         if(m_ExternalCompleteHandler != null) {
@@ -179,7 +179,7 @@ public class FacebookLoginOperation {
     /// </summary>
     public bool Update() {
         if(SingletonMonoBehaviour<GameController>.Instance.state == GameController.State.CloudSyncing) {
-            SingletonMonoBehaviour<UI>.Instance.DisplayPanel("Wait", false);
+            SingletonMonoBehaviour<UI>.Instance.DisplayPanel("WaitPanel", false);
         }
         switch(State) {
             case eState.None:
