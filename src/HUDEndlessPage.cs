@@ -50,10 +50,11 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
     }
 
     /// <summary>
-    /// Back does not close the HUD; in a run GameController's back handler acts.
+    /// Back in a run opens the pause menu, as the application pause does.
     /// </summary>
     protected override void BackButton()
     {
+        UISingletonScreen<PauseMenu>.Instance.ShowMenu();
     }
 
     void Update()

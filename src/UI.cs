@@ -194,6 +194,7 @@ public class UI : SingletonMonoBehaviour<UI>
 
     void _OnStateBegun(GameController.State lOldState, GameController.State lNewState)
     {
+        DisplayPanel("HUDBoss", lNewState == GameController.State.Boss);
         switch (lNewState)
         {
         case GameController.State.Intro:
@@ -201,11 +202,12 @@ public class UI : SingletonMonoBehaviour<UI>
             GetHUDEndlessPage.ResetRun();
             break;
         case GameController.State.Endless:
-            // Back from the save-me or the boss the HUD is still up with the run's values.
-            if (!UIScreen.IsScreenInStack(GetHUDEndlessPage))
-            {
-                GetHUDEndlessPage.ShowMenu();
-            }
+            // Back from the save-me or the boss the HUD keeps the run's values; showing it again re-arms the back key.
+            GetHUDEndlessPage.ShowMenu();
+            break;
+        case GameController.State.Boss:
+            DisplayPanel("HUDEndless", false);
+            UIScreen.ArmBackKey(GetHUDEndlessPage);
             break;
         case GameController.State.Death:
             // The save-me offer waits under the cutscene until the cutscene hides itself.
