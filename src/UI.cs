@@ -105,7 +105,10 @@ public class UI : SingletonMonoBehaviour<UI>
         }
         foreach (PromoPopup lPromo in GetComponentsInChildren<PromoPopup>(true))
         {
-            lPromo.CreateMessage();
+            if (lPromo.ShouldShowNotification())
+            {
+                lPromo.CreateMessage();
+            }
         }
         RateThisApp.RunEnded();
     }
@@ -182,6 +185,7 @@ public class UI : SingletonMonoBehaviour<UI>
     {
         UIScreen.ClearStack(false);
         UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
+        UISingletonScreen<MainMenuScreen>.Instance.SetSeasonalPackPromoVisible(GetComponentsInChildren<SeasonalPackPromoPopup>(true)[0].ShouldShowNotification());
     }
 
     void _WaitCancelPressed()
