@@ -107,7 +107,18 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 
     void Complete(StoreItem lItem, PurchaseSuccessHandler lOnSuccess)
     {
-        // Token prices are taken by User.Purchase itself.
+        // Token prices are taken by User.Purchase itself. A pack lists the coins and gems it gives after its price.
+        for (int i = 1; lItem.Costs != null && i < lItem.Costs.Length; ++i)
+        {
+            if (lItem.Costs[i] is CoinPackage)
+            {
+                User.Instance.IncrementSettingCloud("Currency_Coins", ((CoinPackage)lItem.Costs[i]).Coins);
+            }
+            else if (lItem.Costs[i] is GemPackage)
+            {
+                User.Instance.IncrementSettingCloud("Currency_Gems", ((GemPackage)lItem.Costs[i]).Gems);
+            }
+        }
         User.Instance.Purchase(lItem.ItemId);
         if (User.Instance.CheckPurchase(lItem.ItemId) && lOnSuccess != null)
         {
