@@ -173,6 +173,7 @@ public class ShopTests
         Assert.False(User.Instance.CheckPurchase("StarterPack"));
         Assert.Same(lPromo, UIScreen.TopScreen);
 
+        int lCoins = Host.Setting("Currency_Coins");
         try
         {
             BillingStandIn.PayForTesting = true;
@@ -183,8 +184,46 @@ public class ShopTests
             BillingStandIn.PayForTesting = false;
         }
         Assert.True(User.Instance.CheckPurchase("StarterPack"));
+        Assert.Equal(lCoins + 10000, Host.Setting("Currency_Coins"));
+        Assert.Equal(25, Host.Setting("Currency_Gems"));
         Assert.False(lPromo.IsScreenActive);
         Assert.Contains("[Metrics] StarterPackPromo/Purchased 1", Host.Log);
+    }
+
+    [Fact]
+    public void SeasonalPackAndItsBadgeShowOnlyOnceTheSeasonHasStarted()
+    {
+        Host.Load(null, Host.NewDevice("Currency_Gems\ti\t10", "TutorialComplete\ti\t1"));
+        Dictionary<string, object> lConfig = (Dictionary<string, object>)typeof(HTR2GlobalConfig).GetProperty("ConfigKeyValues", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(HTR2GlobalConfig.Instance);
+        GameObject lBadge = Scene.Find("UI/MainMenu/SeasonalPackBadge");
+        long lRevealed;
+
+        lConfig["SeasonalPromoStartTime"] = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow.AddDays(1));
+        RunBackToTheMenu();
+        Assert.False(User.Instance.GetSetting("SeasonalPromoRevealTick", out lRevealed));
+        Assert.False(lBadge.activeSelf);
+
+        lConfig["SeasonalPromoStartTime"] = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow.AddDays(-1));
+        RunBackToTheMenu();
+        Assert.True(User.Instance.GetSetting("SeasonalPromoRevealTick", out lRevealed));
+        Assert.True(lBadge.activeSelf);
+    }
+
+    /// <summary>
+    /// A run from the main menu to its results and back, past the offers that show there.
+    /// </summary>
+    static void RunBackToTheMenu()
+    {
+        Host.BackTo(MainMenuScreen.Instance);
+        MainMenuScreen.Instance.OnStartPressed();
+        Host.Wait(8f);
+        GameController.Instance.Death();
+        Host.Wait(6f);
+        SaveMeScreen.Instance.OnDeclinePressed();
+        Host.Wait(3f);
+        Host.Click("UI/ScoreEndFlow/Bottom/Buttons/Continue");
+        Host.Wait(2f);
+        Host.BackTo(MainMenuScreen.Instance);
     }
 
     [Fact]
