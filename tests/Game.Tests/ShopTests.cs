@@ -50,15 +50,7 @@ public class ShopTests
     public void AfterARunAnAffordableOutfitIsOfferedBoughtAndWorn()
     {
         Host.Load(null, Host.NewDevice("Currency_Coins\ti\t7000", "Currency_Gems\ti\t0", "TutorialComplete\ti\t1"));
-        Host.BackTo(MainMenuScreen.Instance);
-        MainMenuScreen.Instance.OnStartPressed();
-        Host.Wait(8f);
-        GameController.Instance.Death();
-        Host.Wait(6f);
-        SaveMeScreen.Instance.OnDeclinePressed();
-        Host.Wait(3f);
-        Host.Click("UI/ScoreEndFlow/Bottom/Buttons/Continue");
-        Host.Wait(2f);
+        RunToTheMenu();
 
         Assert.Same(Afford, UIScreen.TopScreen);
         Assert.Equal("hugocharacter_adventurer_outfit", Afford.CurrentItem.Name);
@@ -199,20 +191,22 @@ public class ShopTests
         long lRevealed;
 
         lConfig["SeasonalPromoStartTime"] = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow.AddDays(1));
-        RunBackToTheMenu();
+        RunToTheMenu();
+        Host.BackTo(MainMenuScreen.Instance);
         Assert.False(User.Instance.GetSetting("SeasonalPromoRevealTick", out lRevealed));
         Assert.False(lBadge.activeSelf);
 
         lConfig["SeasonalPromoStartTime"] = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow.AddDays(-1));
-        RunBackToTheMenu();
+        RunToTheMenu();
+        Host.BackTo(MainMenuScreen.Instance);
         Assert.True(User.Instance.GetSetting("SeasonalPromoRevealTick", out lRevealed));
         Assert.True(lBadge.activeSelf);
     }
 
     /// <summary>
-    /// A run from the main menu to its results and back, past the offers that show there.
+    /// A run from the main menu to its results and back to the menu, where offers may show.
     /// </summary>
-    static void RunBackToTheMenu()
+    static void RunToTheMenu()
     {
         Host.BackTo(MainMenuScreen.Instance);
         MainMenuScreen.Instance.OnStartPressed();
@@ -223,7 +217,6 @@ public class ShopTests
         Host.Wait(3f);
         Host.Click("UI/ScoreEndFlow/Bottom/Buttons/Continue");
         Host.Wait(2f);
-        Host.BackTo(MainMenuScreen.Instance);
     }
 
     [Fact]
