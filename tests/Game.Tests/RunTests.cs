@@ -173,11 +173,7 @@ public class RunTests
         Host.Start(null, Host.NewDevice("Currency_Gems\ti\t3"));
         Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
         Host.Wait(5f);
-        Host.Click("UI/MainMenu/Start");
-        Host.Wait(8f);
-        Game.Death();
-        Host.Wait(3f);
-        Host.Click("UI/SaveMe/Decline");
+        RunToResults(1f);
         Host.Wait(3f);
         Assert.True(Screen<ScoreEndFlow>().IsScreenActive);
         Assert.True(Scene.Find("UI/ScoreProgress_Normal").activeSelf);
