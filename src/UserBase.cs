@@ -262,8 +262,8 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
     public virtual void SetSettingCloud(string lKey, UnityEngine.Color lValue)
     {
         m_LocalSavePending = true;
-        ObscuredPrefs.SetColor(lKey, lValue);
-        SetCloudDocumentValue(lKey, lValue);
+        ObscuredPrefs.SetString(lKey, ColorToString(lValue));
+        SetCloudDocumentValue(lKey, ColorToString(lValue));
     }
 
     public virtual void SetSettingCloud(string lKey, bool lValue)
@@ -694,6 +694,12 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
         else
         {            
             LogError("[User] Cloud synchronization error type:" + error.GetType().Name + " message: " + error.message);
+            // The failed sync has ended, so a resumed download or an accepted conflict no longer
+            // holds later syncs back.
+            if (CloudActionRequired == eCloudActionRequired.ProcessingDownloadedData)
+            {
+                CloudActionRequired = eCloudActionRequired.None;
+            }
             Cloud_OnSynchronisationError(error);
         }
     }
