@@ -377,10 +377,10 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
                     }
 
                     // Merged after loading so values set before the first sync win over stored
-                    // ones.
+                    // ones; Set marks them as edits, so they are uploaded.
                     if (CDM.m_PreSyncPool != null) {
                         foreach (string k in CDM.m_PreSyncPool.Keys) {
-                            CDM.m_LocalDocument.content[k] = CDM.m_PreSyncPool[k];
+                            CDM.Set(k, CDM.m_PreSyncPool[k]);
                         }
                         CDM.m_PreSyncPool = null;
                     }
