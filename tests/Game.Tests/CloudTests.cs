@@ -103,6 +103,7 @@ public class CloudTests
         string lServer = Host.Load();
         string lDeviceA = Host.Device;
         User.Instance.SetSettingCloud("AccountVersion", 2);
+        User.Instance.SetSettingCloud("Test.Colour", new Color(1f, 0f, 0f));
         Coins(20);
         Assert.Contains("\"Currency_Coins\":20", Host.ServerText());
 
@@ -115,7 +116,10 @@ public class CloudTests
         Dismiss();
         Assert.Equal(20, Host.Setting("Currency_Coins"));
         int lVersion;
+        Color lColour;
         Assert.False(User.Instance.GetSetting("AccountVersion", out lVersion));
+        Assert.True(User.Instance.GetSetting("Test.Colour", out lColour));
+        Assert.Equal(new Color(1f, 0f, 0f), lColour);
 
         // With no edits of its own, the next start downloads the newer save.
         Host.Load(lServer, lDeviceA);
@@ -204,6 +208,36 @@ public class CloudTests
         User.Instance.SetSettingCloud("Currency_Gems", 7);
         Host.Wait(1f);
         Assert.DoesNotContain("Currency_Gems", Host.ServerText());
+    }
+
+    [Fact]
+    public void ANetworkErrorAfterAConflictIsAcceptedLetsLaterSyncsRun()
+    {
+        string lServer = Host.Load();
+        Coins(20);
+        Host.Load(lServer, Host.NewFolder());
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
+        CloudConflictScreen.Instance.UseLocal_Callback();
+        Host.Wait(1f);
+        Assert.Equal(eCloudActionRequired.None, User.Instance.CloudActionRequired);
+
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", null);
+        User.Instance.CloudSyncForce();
+        Host.Wait(1f);
+        Assert.Equal(eCloudActionRequired.ConflictResolution, User.Instance.CloudActionRequired);
+    }
+
+    [Fact]
+    public void AValueSetBeforeTheFirstSyncOverAStoredDocumentIsUploaded()
+    {
+        Host.Start();
+        AuthenticatedFuzzNetter lNet = FuzzNetterManager.Instance.GetFuzzNetter();
+        MemoryStorage lStorage = new MemoryStorage();
+        Sync(new CloudDocumentManager("Doc", 1, lNet, lStorage));
+        CloudDocumentManager lNext = new CloudDocumentManager("Doc", 1, lNet, lStorage);
+        lNext.Set("a", 1);
+        Sync(lNext);
+        Assert.Contains("\"a\":1", Host.ServerText());
     }
 
     [Fact]
