@@ -41,6 +41,7 @@ public class FacebookLoginManager : MonoBehaviour
     public event FacebookLoginPreviousAccountConflictHandler FacebookLoginPreviousAccountConflict; // Invoked if we need to determine what user to use (FB or existing device account)
 
     UI.WaitBackButtonPressedDelegate cancelButtonCallback = null;
+    FacebookLoginCompleteHandler m_RestoreCompleteHandler = null;
     void Awake()
     {               
         // Clear any details from a previous login
@@ -207,6 +208,7 @@ public class FacebookLoginManager : MonoBehaviour
                             {
                                 // Cancelled login - logout of FB SDK, if other properties are needed add here.
                                 SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(false);                                
+                                SingletonMonoBehaviour<UI>.Instance.OnWaitBackButtonPressed -= cancelButtonCallback;
                                 // Ending the SDK session means the next Login shows the SDK dialog
                                 // instead of reusing this account.
                                 FB.Logout();
@@ -247,8 +249,11 @@ public class FacebookLoginManager : MonoBehaviour
         if (FB.IsInitialized)
         {
             // The restore result reaches callback through FacebookLoginComplete, which
-            // CompleteFacebookLogin fires.
-            FacebookLoginComplete += (cf) => { callback(cf); };
+            // CompleteFacebookLogin fires. The handler stays for later logins too, so the previous
+            // restore's handler is removed first and only one is ever subscribed.
+            FacebookLoginComplete -= m_RestoreCompleteHandler;
+            m_RestoreCompleteHandler = (cf) => { callback(cf); };
+            FacebookLoginComplete += m_RestoreCompleteHandler;
 
             // API Logins            
             string fbUserId = PlayerPrefs.GetString("FacebookUserId", "none");
@@ -346,8 +351,10 @@ public class FacebookLoginManager : MonoBehaviour
                {
                    Debug.LogError(fuzznetError.message);
                }
-
-               Debug.Log("[Facebook] Completing facebook login, new access token received: " + ((request.fuzznetResponse as ConnectFacebookResponse).NewAccessToken != null));
+               else
+               {
+                   Debug.Log("[Facebook] Completing facebook login, new access token received: " + ((request.fuzznetResponse as ConnectFacebookResponse).NewAccessToken != null));
+               }
                CompleteFacebookLogin(connectFacebook);
            };
 
@@ -390,6 +397,8 @@ public class FacebookLoginManager : MonoBehaviour
         }
         else
         {
+            SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(false);
+            SingletonMonoBehaviour<UI>.Instance.OnWaitBackButtonPressed -= cancelButtonCallback;
             FireFacebookLoginComplete(connectFacebook);
         }
     }

@@ -157,7 +157,10 @@ public class FacebookLoginOperation {
         State = eState.WaitForSync;
         SingletonMonoBehaviour<User>.Instance.CloudSyncForce(lSyncSuccess => {
             if(lSyncSuccess) {
-                State = eState.WaitForCloudActions;
+                // Update may already have moved on while a cloud action was pending.
+                if(State == eState.WaitForSync) {
+                    State = eState.WaitForCloudActions;
+                }
             } else {
                 // Reports success anyway, because the Facebook login itself succeeded.
                 Debug.LogError("Facebook Login Operation: Facebook logged in, but Cloud sync failed. Cloud sync will occur again later, but may trigger conflicts");
