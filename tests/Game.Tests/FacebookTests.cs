@@ -65,8 +65,14 @@ public class FacebookTests
         Host.Load();
         User.Instance.SetSetting("BestScore", 1234);
         int lCoins = Host.Setting("Currency_Coins");
+        // The connection goes down and up again: a second restore, yet one restore callback hears the login.
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
+        Host.Step();
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", null);
+        Host.Wait(1f);
 
         LoginFromUpsell();
+        Assert.Equal(2, Host.Log.Substring(Host.Log.IndexOf("FB.Login called")).Split("RestoreFacebookSession callback").Length);
 
         string lAccount = Server("FacebookLinks").GetProperty("1001").GetString();
         Assert.Equal(1234, Server("Accounts").GetProperty(lAccount).GetProperty("Scores").GetProperty("BestScore").GetInt32());
@@ -152,7 +158,14 @@ public class FacebookTests
         Host.Click("UI/Message/Simple/OK");
         Assert.Same(FacebookUpsell.Instance, UIScreen.TopScreen);
 
+        // The server login fails: the same message, without the wait panel over it.
         Environment.SetEnvironmentVariable("FACEBOOK_STANDIN_USER", null);
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
+        Host.Click("UI/FacebookUpsell/Login");
+        Assert.Same(Message.Instance, UIScreen.TopScreen);
+        Assert.False(Scene.Find("UI/WaitPanel").activeSelf);
+        Host.Click("UI/Message/Simple/OK");
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", null);
         Host.Click("UI/FacebookUpsell/Login");
         Host.Wait(2f);
         Assert.Same(FacebookReward.Instance, UIScreen.TopScreen);
