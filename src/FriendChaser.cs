@@ -134,10 +134,10 @@ public class FriendChaser
         }
 
         // Feed in m_FriendChaseScores backwards to ensure correct order for Stack pop operations.
-        for (int lFriend = 0; lFriend < length; ++lFriend)
+        for (int lFriend = length - 1; lFriend >= 0; --lFriend)
         {
-            // The stack is last-in-first-out, so the last element of FriendChaseScores ends up on
-            // top and is chased first.
+            // The stack is last-in-first-out, so the first element of FriendChaseScores, the
+            // nearest friend, ends up on top and is chased first.
             m_FriendChaseScores.Push(con.FriendChaseScores[lFriend]);
         }
 

@@ -440,7 +440,7 @@ namespace FuzzNetClient
         }
 
         /// <summary>
-        /// The Count friends with the nearest best scores above CurrentScore, highest first.
+        /// The Count friends with the nearest best scores above CurrentScore, nearest first.
         /// </summary>
         FuzzNetResponse FriendChaseStream(GetFriendChaseStream lRequest)
         {
@@ -455,7 +455,6 @@ namespace FuzzNetClient
                 }
             }
             List<FriendChaseScore> lNearest = lAbove.OrderBy(f => f.Score).Take(lRequest.Count).ToList();
-            lNearest.Reverse();
             return new GetFriendChaseStreamResponse() { FriendChaseScores = lNearest.ToArray() };
         }
 
