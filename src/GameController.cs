@@ -375,7 +375,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 		}
 		
 		set{
-			if (m_UserNotifications.Value != value)
+			if (UserNotificationsEnabled != value)
 			{
 				m_UserNotifications = value;
 				SingletonMonoBehaviour<User>.Instance.SetSetting("UserNotifications", m_UserNotifications.Value);

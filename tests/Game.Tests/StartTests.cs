@@ -29,4 +29,17 @@ public class StartTests
         Assert.True(GameController.Instance.tutorialComplete);
         Assert.Contains("Loaded Tutorial Complete state: true", Host.Log);
     }
+
+    [Fact]
+    public void NotificationSettingIsStoredWhenSetBeforeItIsRead()
+    {
+        Host.Start();
+        GameController.Instance.UserNotificationsEnabled = false;
+        Host.Wait(1f);
+
+        bool lEnabled;
+        Assert.True(User.Instance.GetSetting("UserNotifications", out lEnabled));
+        Assert.False(lEnabled);
+        Assert.DoesNotContain("Registered for push notifications", Host.Log);
+    }
 }
