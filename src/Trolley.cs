@@ -39,6 +39,7 @@ public class Trolley : MonoBehaviour
     bool m_UIState;
 
     List<ParticleSystem> m_Sparks;
+    List<Material> m_CartMaterials = new List<Material>();
     float               m_SparksDistance = 10;
 
     public void Awake()
@@ -245,7 +246,7 @@ public class Trolley : MonoBehaviour
 
             string lPath = string.Format("Trolley/{0}", lName);
 
-            if (m_Trolley_HandleGO != null)
+            if (m_Trolley_ChassisGO != null)
             {
                 // The handle was moved under the handle mount, so destroying the chassis would not
                 // remove it. It is destroyed on its own.
@@ -259,6 +260,11 @@ public class Trolley : MonoBehaviour
                     m_Trolley_TrailGO = null;
                 }
             }
+            foreach (Material lMaterial in m_CartMaterials)
+            {
+                UnityEngine.Object.Destroy(lMaterial);
+            }
+            m_CartMaterials.Clear();
 
             // The prefab loads from Resources at "Trolleys/<name>" and its texture from
             // "Trolleys/<name>_col". The texture goes on every mesh, inactive ones included.
@@ -275,6 +281,7 @@ public class Trolley : MonoBehaviour
             {
                 // Renderer.material gives each renderer its own material instance.
                 r.material.mainTexture = t;
+                m_CartMaterials.Add(r.material);
             }
 
             Transform lTrollyTransfrom = m_Trolley_ChassisGO.transform;
@@ -306,7 +313,7 @@ public class Trolley : MonoBehaviour
                 // The handle goes under the mount so the UI swing rotates it.
                 Generic.ObjectAttach(m_Trolley_HandleGO.transform, m_TrolleyHandleTransform);
             }
-            else
+            else if (m_Trolley_HandleGO != null)
             {
                 // Without a mount, the handle stays under the chassis at a fixed local position.
                 m_Trolley_HandleGO.transform.localPosition = new Vector3(0, 0.4039968f, 0.09796799f);

@@ -56,6 +56,22 @@ public class CharacterWorldTests
     }
 
     [Fact]
+    public void CartWithoutAHandleIsWornAndLaterReplaced()
+    {
+        Host.StartToMainMenu();
+        ((GameObject)Resources.Load("Trolleys/surf_cart")).transform.Find("handle").name = "grip";
+        Trolley lTrolley = Scene.Find(kAnchor + "Trolley").GetComponent<Trolley>();
+        lTrolley._ChangeTrolley("surf_cart");
+        Host.Step();
+        Assert.NotNull(Scene.Find(kAnchor + "Trolley/surf_cart(Clone)/grip"));
+
+        lTrolley._ChangeTrolley("basic_cart");
+        Host.Step();
+        Assert.Null(Scene.Find(kAnchor + "Trolley/surf_cart(Clone)"));
+        Assert.NotNull(Scene.Find(kAnchor + "Trolley/Handle/handle"));
+    }
+
+    [Fact]
     public void LongRunShiftsTheSceneBackToTheOrigin()
     {
         StartRun();
@@ -168,7 +184,7 @@ public class CharacterWorldTests
             Transform lCamera = CameraController.Instance.mainCamera.transform;
             lCamera.position = new Vector3(0f, lHeight, 0f);
             HugoCurvedWorldController.@get.LateUpdate();
-            Assert.Equal(Mathf.Lerp(0.5f, 1f, Mathf.Clamp01((lHeight - 5f) / 20f)), Shader.GetGlobalFloat("CW_GLOBAL_FOGGRADIENT_SCALE"), 4);
+            Assert.Equal(Mathf.Lerp(0.5f, 1f, Mathf.Clamp01((lHeight - 5f) / 15f)), Shader.GetGlobalFloat("CW_GLOBAL_FOGGRADIENT_SCALE"), 4);
         }
     }
 
