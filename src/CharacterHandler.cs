@@ -192,6 +192,7 @@ public class CharacterHandler : MonoBehaviour
 	{
 		Destroy(m_FaceMaterial);
 		Destroy(m_BodyMaterial);
+		Destroy(m_RenderTexture);
 	}
 	#endregion
 	#region Unity Callbacks
@@ -353,6 +354,10 @@ public class CharacterHandler : MonoBehaviour
 			{
 				// The previous outfit's body texture is unloaded before the new one is loaded.
 				Resources.UnloadAsset(m_BodyMaterial.mainTexture);
+				foreach (Material lMaterial in m_SkinnedMeshRenderer.materials)
+				{
+					Destroy(lMaterial);
+				}
 				Destroy(m_ClothingObject);
 			}
 

@@ -59,6 +59,7 @@ public class CharacterHandlerHugo : CharacterHandler
 		// Removing a handler that was never added leaves the event unchanged, so non-Main
 		// instances can unsubscribe too.
 		HugoController.Instance.CharacterActionCallback -= CharacterActionCallback;
+		base.OnDestroy();
 	}
 
 	public override void LateUpdate()

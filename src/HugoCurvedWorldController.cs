@@ -102,9 +102,9 @@ public class HugoCurvedWorldController : VacuumShaders.CurvedWorld.CurvedWorld_G
         Shader.SetGlobalVector("WindDisplacement", WindDisplacement);
         Shader.SetGlobalTexture("CW_GLOBAL_FOGGRADIENT_TEXTURE", FogGradientTexture);
 
-        // Example: min 5, max 20, camera at y 15 gives (15 - 5) / 20 = 0.5. After clamping, the
-        // scale is the lerp of 0.5 to 1, which is 0.75.
-        camHeightT = (p_MainCamera.mainCamera.transform.position.y - camMinHeight) / camMaxHeight;
+        // Example: min 5, max 20, camera at y 12.5 gives (12.5 - 5) / (20 - 5) = 0.5. After
+        // clamping, the scale is the lerp of 0.5 to 1, which is 0.75.
+        camHeightT = (p_MainCamera.mainCamera.transform.position.y - camMinHeight) / (camMaxHeight - camMinHeight);
 
         fogGradientScale = Mathf.Lerp(fogGradientMin, fogGradientMax, Mathf.Clamp01(camHeightT));
 
