@@ -1,4 +1,4 @@
-// Stand-in for the Anti-Cheat Toolkit's ObscuredPrefs: typed values kept in PlayerPrefs (bool as int, long and Color as text).
+// Stand-in for the Anti-Cheat Toolkit's ObscuredPrefs: typed values kept in PlayerPrefs (bool as int, long as text).
 using System.Globalization;
 using UnityEngine;
 
@@ -80,12 +80,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static void SetBool(string key, bool value)
         {
             SetInt(key, value ? 1 : 0);
-        }
-
-        // Kept in the Color32 text form "RGBA(r, g, b, a)", which the game parses back from GetString.
-        public static void SetColor(string key, Color value)
-        {
-            SetString(key, ((Color32)value).ToString());
         }
     }
 }
