@@ -302,6 +302,8 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
                 m_CompletedDisplay.PopTop();
 
                 m_CompletedMissions.RemoveAt(0);
+                // The next card counts from zero, also while this one slides away.
+                m_PointCounter = 0;
 
                 if (MissionManager.Instance.CurrentLevel > m_PrevLevel)
                 {
@@ -337,8 +339,9 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
     }
 
     /// <summary>
-    /// Skip path. Each remaining mission is awarded in full, less points already counted for the
-    /// current card: a 5-point mission with 2 counted adds 3.
+    /// Skip path. Each remaining mission is awarded in full, less points already added for the
+    /// current card. The last ball sent is still in flight and its point is not added yet, so a
+    /// 5-point mission with its third ball in flight adds 3.
     /// </summary>
     void _ProcessingComplete()
     {
@@ -357,7 +360,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
                 }
                 MissionManager.Instance.PostGameComplete(m_CompletedMissions[i]);
                 MissionManager.Instance.AwardBonus(m_CompletedMissions[i]);
-                MissionManager.Instance.IncreaseMissionScore(m_CompletedMissions[i].GetPoints() - m_PointCounter);
+                MissionManager.Instance.IncreaseMissionScore(m_CompletedMissions[i].GetPoints() - Mathf.Clamp(m_PointCounter - 1, 0, m_CompletedMissions[i].GetPoints()));
                 // Zeroed so that only the first remaining mission has counted points subtracted.
                 m_PointCounter = 0;
                 m_MissionPage.RefreshLevel(false);

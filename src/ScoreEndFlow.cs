@@ -226,9 +226,6 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
         // Log score | Submit to server | Add coins to HUDEndless values / User | Save Achievement Progress
 		ResultInitCallbackOld();
 		_InitialiseTiles();
-		// Set after ResultInitCallbackOld so the score submit, coin credit and challenge stats run
-		// once per result. HideMenu clears it for the next run.
-		m_Awarded = true;
 		m_FocalController = m_FocalControllerHugo;
 		m_FocalPositionTween = m_FocalController.GetComponent<TweenPosition>();
 		m_FocalScaleTween = m_FocalController.GetComponent<TweenScale>();
@@ -256,6 +253,9 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 		if (m_CountingTime <= 0f) { StartCounting(); }
 
         SetupScoreProgress();
+		// Set after ResultInitCallbackOld and SetupScoreProgress so the score submit, coin credit,
+		// challenge stats and score progress run once per result. HideMenu clears it for the next run.
+		m_Awarded = true;
 
         // Use the system screen sleep setting while on results
 		Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
@@ -504,7 +504,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
 			HugoController.Instance.PlayAnimationQueued("Highscore");
 			// Pushes the next Idle requeue in Update back by the high score animation's length.
-			m_AnimTimer += HugoController.Instance.AnimationTime("Highscore");
+			m_AnimTimer -= HugoController.Instance.AnimationTime("Highscore");
 
 			if (m_HighScoreAudio != null)
 			{
@@ -799,8 +799,9 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
         // not been collected shows the complete panel and leaves the score unchanged.
         if (lCurrentScore < m_ScoreProgressLevels[lCurrentLevel].targetPoints)
         {
-            // display the next score
-            lCurrentScore = User.Instance.IncrementSettingCloud("ScoreProgress.Score", HUDEndlessPage.Instance.Score);
+            // display the next score; a result shown again has already added it
+            if (!m_Awarded)
+                lCurrentScore = User.Instance.IncrementSettingCloud("ScoreProgress.Score", HUDEndlessPage.Instance.Score);
             // It continues the example. A run of 300 brings the total to 700, so the new bar fills
             // to 0.7.
             lTweenProgress.to = (1f / m_ScoreProgressLevels[lCurrentLevel].targetPoints) * lCurrentScore;

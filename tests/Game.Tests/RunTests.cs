@@ -163,8 +163,32 @@ public class RunTests
         Assert.Equal(lBest, Host.Setting("BestScore"));
         Assert.Contains("\"Scores\":{\"BestScore\":" + lBest + "}", Host.ServerText());
         Assert.Equal(0, Host.Setting("ResultsPageCounter"));
+        Assert.Equal(lScore, Host.Setting("ScoreProgress.Score"));
+        Screen<ScoreEndFlow>().ShowMenu();
+        Assert.Equal(lScore, Host.Setting("ScoreProgress.Score"));
         Tap("UI/ScoreEndFlow/Bottom/Buttons/Restart");
         Assert.Equal(GameController.State.Intro, Game.state);
+    }
+
+    [Theory]
+    [InlineData(0.75f)]
+    [InlineData(3.75f)]
+    [InlineData(4.75f)]
+    public void SkippingTheGoalsWhileABallFliesOrACardSlidesAwardsEachMissionOnce(float lSkipAfter)
+    {
+        Host.StartToMainMenu();
+        User.Instance.SetSetting("Currency_Gems", 3);
+        User.Instance.SetSetting("Missions.Active", "score_run_rare,coins_total_1");
+        User.Instance.SetSetting("Missions.Counter.score_run_rare", 8000f);
+        User.Instance.SetSetting("Missions.Counter.coins_total_1", 200f);
+        RunToResults(1f);
+        Assert.Same(Screen<GoalsEndScreen>(), UIScreen.TopScreen);
+        Tap("UI/GoalsEndScreen/FullScreen");
+        Host.Wait(lSkipAfter);
+        Tap("UI/GoalsEndScreen/FullScreen");
+        Host.Wait(2f);
+        Assert.Equal(4, Host.Setting("Missions.Score"));
+        Assert.Equal(8, Host.Setting("Currency_Gems"));
     }
 
     [Fact]
