@@ -538,6 +538,10 @@ public class CanAffordPopup : UIScreen, IMessage
 		{
 			return LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Gems);
 		}
+		else if(lItem.Costs[0] is TokenPackage)
+		{
+			return LocalisationManager.Instance.GetLocalisation(LocalisationEnum.MysteryBox_Tokens);
+		}
 
 		return "ERROR";
 	}

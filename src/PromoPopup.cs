@@ -122,8 +122,8 @@ public class PromoPopup : UIScreen
 
         GetItemIfNull();
         
-        // A purchased promo item is never offered again.
-        if( ! SingletonMonoBehaviour<User>.Instance.CheckPurchase(m_PromoItem.ItemId) )
+        // A promo item missing from the store, or purchased, is not offered.
+        if( m_PromoItem != null && ! SingletonMonoBehaviour<User>.Instance.CheckPurchase(m_PromoItem.ItemId) )
         {
             can_show = true;
         

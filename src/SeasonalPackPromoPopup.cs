@@ -66,13 +66,12 @@ public class SeasonalPackPromoPopup : PromoPopup , MessageScreens.IMessage
     public override void PurchaseProduct()
        {
         SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, (StoreManager.PurchaseSuccessHandler)OnPurchaseComplete, null);
-        // The badge is hidden as soon as the purchase starts, before success is reported.
-        UISingletonScreen<MainMenuScreen>.Instance.SetSeasonalPackPromoVisible(false);
     }
 
     protected override void OnPurchaseComplete(FuzzNetClient.Store.Core.StoreItem item)
     {
         base.OnPurchaseComplete(item);
+        UISingletonScreen<MainMenuScreen>.Instance.SetSeasonalPackPromoVisible(false);
         MetricsManager.LogGoogleEvent("SeasonalPackPromo", "Purchased", 1);
     }
 

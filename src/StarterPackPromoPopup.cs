@@ -19,13 +19,12 @@ public class StarterPackPromoPopup : PromoPopup , MessageScreens.IMessage
     public override void PurchaseProduct()
     {
         SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, (StoreManager.PurchaseSuccessHandler)OnPurchaseComplete, null);
-        // The badge is hidden when the purchase starts, not on completion.
-        UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(false);
     }
 
     protected override void OnPurchaseComplete(FuzzNetClient.Store.Core.StoreItem item)
     {
         base.OnPurchaseComplete(item);
+        UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(false);
         MetricsManager.LogGoogleEvent("StarterPackPromo", "Purchased", 1);
     }
 

@@ -77,6 +77,18 @@ public class ShopTests
         Assert.True(Host.Log.Split("outfit/hugocharacter_adventurer_outfit").Length > lWorn);
     }
 
+    [Fact]
+    public void ATokenOutfitIsOfferedUnderTheTokensName()
+    {
+        Host.Load(null, Host.NewDevice("Tokens_Miderel\ti\t10", "Currency_Gems\ti\t0", "TutorialComplete\ti\t1"));
+        Host.BackTo(MainMenuScreen.Instance);
+        Afford.CreateMessage();
+        Host.Wait(1f);
+        Assert.Same(Afford, UIScreen.TopScreen);
+        Assert.Equal("You have Tokens to unlock Speed Star, a new outfit!", Host.Text("UI/CanAffordPopup/Description"));
+        Assert.Equal("Unlock", Host.Text("UI/CanAffordPopup/Buy/Label"));
+    }
+
     [Theory]
     [InlineData("Cheapest", "Tokens,Coins,Gems", 1000, "hugocharacter_g_outfit")]
     [InlineData("Cheapest", "Gems,Coins", 1000, "hugocharacter_f_outfit")]
@@ -235,6 +247,14 @@ public class ShopTests
         Assert.True(lPromo.ReadyToDisplayMessage());
         User.Instance.Purchase(400);
         Assert.False(lPromo.ReadyToDisplayMessage());
+    }
+
+    [Fact]
+    public void APromoMissingFromTheStoreIsNotOffered()
+    {
+        Host.StartToMainMenu();
+        TestStore();
+        Assert.False(Scene.Find("UI/StarterPackPromo").GetComponent<StarterPackPromoPopup>().ReadyToDisplayMessage());
     }
 
     [Fact]
