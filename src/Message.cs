@@ -74,7 +74,7 @@ public class Message : UISingletonScreen<Message>
 
 	public void DisplayConnectionRequired(Action lCallback = null, string lIcon = null)
 	{
-		DisplaySimpleMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.OfflineMsgTitle),SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.NeedConnection), lCallback);
+		DisplaySimpleMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.OfflineMsgTitle),SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.NeedConnection), lCallback, lIcon);
 	}
 	
 	void SetMessageIcon(string lSpriteName)

@@ -165,7 +165,7 @@ public class PauseMenu : UISingletonScreen<PauseMenu>
                         delegate
                         {
                             SingletonMonoBehaviour<ToastManager>.Instance.ClearAllToasts();
-                            SingletonMonoBehaviour<GameController>.Instance.BackButtonFN = PauseMenuExitCallback;
+                            SingletonMonoBehaviour<GameController>.Instance.BackButtonFN = PauseMenuBackCallback;
                         });
     }
 

@@ -31,7 +31,9 @@ public class UpdateAvailablePopup : UISingletonScreen<UpdateAvailablePopup>, Mes
 
     public void MessageSetup(MessageScreens.MessageManager.MessageData pMsg)
     {
-        // Blanked first so text from an earlier message is not shown while the request is pending.
+        // Blanked and not ready until the new request's text arrives, so a pending or failed request
+        // shows neither an earlier message's text nor blank labels.
+        gotText = false;
         title.text = string.Empty;
         content1.text = string.Empty;
         content2.text = string.Empty;

@@ -89,7 +89,9 @@ public class PauseMessageTests
         Call("Message", "OnCrossPressed");
         Assert.Same(PauseMenu.Instance, UIScreen.TopScreen);
         Host.Back();
-        Assert.Same(Message.Instance, UIScreen.TopScreen);
+        Assert.False(PauseMenu.Instance.IsScreenActive);
+        PauseThenResume();
+        Call("PauseMenu", "PauseMenuExitCallback");
         Call("Message", "OnTickPressed");
         Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
         Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
@@ -169,6 +171,12 @@ public class PauseMessageTests
         Assert.Equal("Tap Update to visit the store.", Text("UpdateAvailable/content4"));
         Call("UpdateAvailable", "OnUpdateClicked");
         Assert.Contains("OpenURL: market://details?id=com.example.endlessrunner", Host.Log);
+
+        Host.BackTo(MainMenuScreen.Instance);
+        Environment.SetEnvironmentVariable("FUZZNET_OFFLINE", "1");
+        MessageManager.Instance.CreateMessage("UpdateAvailable");
+        Host.Wait(1f);
+        Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
     }
 
     [Fact]
