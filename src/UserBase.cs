@@ -261,9 +261,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
 
     public virtual void SetSettingCloud(string lKey, UnityEngine.Color lValue)
     {
-        m_LocalSavePending = true;
-        ObscuredPrefs.SetString(lKey, ColorToString(lValue));
-        SetCloudDocumentValue(lKey, ColorToString(lValue));
+        SetSettingCloud(lKey, ColorToString(lValue));
     }
 
     public virtual void SetSettingCloud(string lKey, bool lValue)
