@@ -118,8 +118,8 @@ public static class Program
                 {
                     if (lInfo.Name == lMethod && lInfo.GetParameters().Length == 1)
                     {
-                        Type lParameter = lInfo.GetParameters()[0].ParameterType;
-                        lValue = lParameter.IsEnum ? Enum.Parse(lParameter, lArgument) : Convert.ChangeType(lArgument, lParameter, CultureInfo.InvariantCulture);
+                        Type lParameterType = lInfo.GetParameters()[0].ParameterType;
+                        lValue = lParameterType.IsEnum ? Enum.Parse(lParameterType, lArgument) : Convert.ChangeType(lArgument, lParameterType, CultureInfo.InvariantCulture);
                     }
                 }
             }

@@ -114,8 +114,8 @@ public class FriendChaser
             return;
         }
 
-        GetFriendChaseStreamResponse con = lRequest.fuzznetResponse as GetFriendChaseStreamResponse;
-        int length = con.FriendChaseScores.Length;
+        GetFriendChaseStreamResponse lResponse = lRequest.fuzznetResponse as GetFriendChaseStreamResponse;
+        int length = lResponse.FriendChaseScores.Length;
 
         if (length == 0)
         {
@@ -134,11 +134,11 @@ public class FriendChaser
         }
 
         // Feed in m_FriendChaseScores backwards to ensure correct order for Stack pop operations.
-        for (int lFriend = length - 1; lFriend >= 0; --lFriend)
+        for (int lIndex = length - 1; lIndex >= 0; --lIndex)
         {
             // The stack is last-in-first-out, so the first element of FriendChaseScores, the
             // nearest friend, ends up on top and is chased first.
-            m_FriendChaseScores.Push(con.FriendChaseScores[lFriend]);
+            m_FriendChaseScores.Push(lResponse.FriendChaseScores[lIndex]);
         }
 
         m_LastBeaten = null;

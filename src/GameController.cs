@@ -500,11 +500,11 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 	}
 	
 	//Should pause the game!
-	void OnApplicationFocus(bool lPause)
+	void OnApplicationFocus(bool lHasFocus)
 	{
 		// Losing focus is treated as a pause. Because of the m_Paused check in OnApplicationPause,
 		// a focus event and a pause event for the same change notify the callback once.
-		OnApplicationPause(!lPause);
+		OnApplicationPause(!lHasFocus);
 	}
 	
 	void OnApplicationPause(bool lPause)

@@ -147,7 +147,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
 	float m_Timer;
 	float m_AnimTimer;
-	string m_MeTransform;
+	string m_MeTileName;
 	#endregion
 
 	#region Menu Functions
@@ -305,11 +305,11 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 			}
 
 			if(TopScreen == this){
-				bool flag = User.Instance.CloudActionRequired == eCloudActionRequired.None;
+				bool lShowRestartButton = User.Instance.CloudActionRequired == eCloudActionRequired.None;
 				// The restart button is hidden while a cloud action is pending. The grid is
 				// repositioned only when its visibility actually changes.
-				if(flag != m_ButtonGridRestartButton.activeSelf){
-					m_ButtonGridRestartButton.SetActive(flag);
+				if(lShowRestartButton != m_ButtonGridRestartButton.activeSelf){
+					m_ButtonGridRestartButton.SetActive(lShowRestartButton);
 					m_ButtonGrid.Reposition();
 				}
 				User.Instance.HandleCloudAction();
@@ -330,9 +330,9 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 					m_ErrorGroup.SetActive(true);
 				}
 				else{
-					m_MeTransform = null;
+					m_MeTileName = null;
 					Generic.DestroyChildren(m_TileGrid.gameObject);
-					bool flag = false;
+					bool lScoreRaised = false;
 					for (int ri = 0; ri < lResults.Length; ri++)
 					{
 						// Only the first IsMe entry is considered. If the server still holds a
@@ -340,13 +340,13 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 						// shows in the list straight away.
 						if(!lResults[ri].IsMe || lResults[ri].Score >= User.Instance.BestScore) continue;
 						lResults[ri].Score = User.Instance.BestScore;
-						flag = true;
+						lScoreRaised = true;
 						break;
 					}
 
 					// Re-sort only when a score was changed, because the raised entry may now
 					// outrank friends.
-					if(flag){
+					if(lScoreRaised){
 						lResults = LeaderboardHelper.DescendingBubbleSortByResultValue(lResults);
 					}
 
@@ -371,11 +371,11 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 							if(count > 5)
 							{
 								if(i < 2)
-									m_MeTransform = "ScoreTile_2";
+									m_MeTileName = "ScoreTile_2";
 								else if(i >= count - 2)
-									m_MeTransform = "ScoreTile_"+(count-3);
+									m_MeTileName = "ScoreTile_"+(count-3);
 								else
-									m_MeTransform = tile.name;
+									m_MeTileName = tile.name;
 							}
 						}
 						else
@@ -410,8 +410,8 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 		m_TileGrid.repositionNow = true;
 		m_TileGrid.GetComponent<FFGrid>().ResetPosition();
 		yield return null;
-		if(!string.IsNullOrEmpty(m_MeTransform))
-			m_FFGrid.CenterOnChild(m_MeTransform);
+		if(!string.IsNullOrEmpty(m_MeTileName))
+			m_FFGrid.CenterOnChild(m_MeTileName);
 	}
     #endregion
 
@@ -667,7 +667,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
                 GameController.Instance.fuzzNetter.Send(lLeaderboardRequests.ToArray(), new FuzzNetClient.BasicFuzzNetter.Options() { errorMode = FuzzNetClient.BasicFuzzNetter.ErrorMode.REPORT_ERROR });
 
 
-			int lDistance = (int)StatsController.Instance.runTime;
+			int lRunTime = (int)StatsController.Instance.runTime;
 
             // Void Gold Stats
             User.Instance.IncrementSettingCloud("Currency_Coins", HUDEndlessPage.Instance.Coins);
@@ -755,7 +755,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
 	#region RunCountLeaderboardTile Helpers
 
-	void SetButtonDisabled(GameObject lTarget, bool lEnabled)
+	void SetButtonEnabled(GameObject lTarget, bool lEnabled)
 	{
 		UIWidget lWidget = lTarget.GetComponent<UIWidget>();
 		// When lEnabled is false, the button is drawn at half alpha and its collider is turned off

@@ -47,11 +47,11 @@ public class SeasonalPackPromoPopup : PromoPopup , MessageScreens.IMessage
     {
         long startTime = SingletonMonoBehaviour<HTR2GlobalConfig>.Instance.SeasonalPromoStartTime();
 
-        DateTime expires = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        expires = expires.AddTicks(startTime * TimeSpan.TicksPerMillisecond);
+        DateTime starts = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        starts = starts.AddTicks(startTime * TimeSpan.TicksPerMillisecond);
 
         // Strictly after the start; the exact start instant still counts as not started.
-        if (FuzzNetTime.UtcNow > expires)
+        if (FuzzNetTime.UtcNow > starts)
         {
             return true;
         }

@@ -19,7 +19,7 @@ public class Trolley : MonoBehaviour
 
     float m_WheelRadius = 0.5f;
 
-    bool m_TrolleyOn;
+    bool m_TrolleyHidden;
 
     string m_CurrentTrolleyName = string.Empty;
 
@@ -109,23 +109,23 @@ public class Trolley : MonoBehaviour
         if (m_TrolleyChassisTransform != null)
         {
             // A scale under 0.1 means the cart is hidden. The handle and chassis are switched only
-            // on a change, and m_TrolleyOn is true while they are off.
+            // on a change, and m_TrolleyHidden records that they are off.
             if (m_TrolleyChassisTransform.localScale.x < 0.1f)
             {
-                if (!m_TrolleyOn && m_Trolley_HandleGO != null)
+                if (!m_TrolleyHidden && m_Trolley_HandleGO != null)
                 {
                     m_Trolley_HandleGO.SetActive(false);
                     m_Trolley_ChassisGO.SetActive(false);
-                    m_TrolleyOn = true;
+                    m_TrolleyHidden = true;
                 }
             }
             else
             {
-                if (m_TrolleyOn && m_Trolley_HandleGO != null)
+                if (m_TrolleyHidden && m_Trolley_HandleGO != null)
                 {
                     m_Trolley_HandleGO.SetActive(true);
                     m_Trolley_ChassisGO.SetActive(true);
-                    m_TrolleyOn = false;
+                    m_TrolleyHidden = false;
                 }
             }
         }

@@ -85,13 +85,13 @@ public class UpdateAvailablePopup : UISingletonScreen<UpdateAvailablePopup>, Mes
     public void OnMessageManagerWillShow() { }
 
     // -------------------------------------------------------------------------
-    string FindStringInResponse(FuzzNetClient.Localisation.Core.GetLocalisedStringsResponse response, string p)
+    string FindStringInResponse(FuzzNetClient.Localisation.Core.GetLocalisedStringsResponse response, string stringName)
     {
         // Names and values are parallel arrays matched by index. A name that is missing from the
         // response gives an empty string.
         for (int i = 0; i < response.StringNames.Length; i++)
         {
-            if (response.StringNames[i] == p)
+            if (response.StringNames[i] == stringName)
                 return response.Values[i];
         }
 

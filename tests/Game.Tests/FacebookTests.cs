@@ -92,11 +92,11 @@ public class FacebookTests
         Assert.Equal(lCoins + 1000, Host.Setting("Currency_Coins"));
 
         LogOutFromSettings();
-        JsonElement lAccountData;
+        JsonElement lLinkedAccount;
         Assert.Equal("none", PlayerPrefs.GetString("FacebookUserId"));
         Assert.Equal("1001", PlayerPrefs.GetString("PreviousFacebookUserId"));
         Assert.False(FB.IsLoggedIn);
-        Assert.False(Server("FacebookLinks").TryGetProperty("1001", out lAccountData));
+        Assert.False(Server("FacebookLinks").TryGetProperty("1001", out lLinkedAccount));
     }
 
     [Fact]
