@@ -11,7 +11,7 @@ public class TwitchInfo
 	public string[] m_TwitchList;
 	public string m_IdleAnimation = string.Empty;
 
-	public float RandomTIme()
+	public float RandomTime()
 	{
 		return Random.Range(m_MinTime, m_MaxTime);
 	}
@@ -346,7 +346,7 @@ public class CharacterHandler : MonoBehaviour
 	/// "Top" and name "Red" give "Characters/&lt;name&gt;/top/red", with the texture at
 	/// "Characters/&lt;name&gt;/top/red_col".
 	/// </summary>
-	public void ChangeItem(string lCatagory, string lName)
+	public void ChangeItem(string lCategory, string lName)
 	{
 		if (m_ClothingObject == null || m_ClothingObject.name != lName)
 		{
@@ -361,7 +361,7 @@ public class CharacterHandler : MonoBehaviour
 				Destroy(m_ClothingObject);
 			}
 
-			string lTextureName = string.Format("Characters/{0}/{1}/{2}", m_Name, lCatagory.ToLower(), lName.ToLower());
+			string lTextureName = string.Format("Characters/{0}/{1}/{2}", m_Name, lCategory.ToLower(), lName.ToLower());
 
 			Texture2D lTexture = CharacterManager.Instance.LoadTextureResource(lTextureName + "_col", null, true);
 
@@ -409,7 +409,7 @@ public class CharacterHandler : MonoBehaviour
 	{
 		m_CurrentTwitch = lTwitchInfo;
 		m_OutfitTwitchAnimations = new ShuffleBag<string>(m_CurrentTwitch.m_TwitchList);
-		Invoke("TwitchInvoke", m_CurrentTwitch.RandomTIme());															
+		Invoke("TwitchInvoke", m_CurrentTwitch.RandomTime());															
 	}
 
 	/// <summary>
@@ -436,10 +436,10 @@ public class CharacterHandler : MonoBehaviour
 				string lAnimationName = m_OutfitTwitchAnimations.Next();
 				m_AnimationManager.PlayAnimation(lAnimationName, false);
 				m_AnimationManager.PlayAnimationQueued(m_CurrentTwitch.m_IdleAnimation);
-				Invoke("TwitchInvoke", HugoController.Instance.AnimationTime(lAnimationName) + m_CurrentTwitch.RandomTIme());
+				Invoke("TwitchInvoke", HugoController.Instance.AnimationTime(lAnimationName) + m_CurrentTwitch.RandomTime());
 			}
 			else
-				Invoke("TwitchInvoke", m_CurrentTwitch.RandomTIme());
+				Invoke("TwitchInvoke", m_CurrentTwitch.RandomTime());
 		}
 	}
 	#endregion

@@ -90,7 +90,7 @@ public class FacebookLoginManager : MonoBehaviour
     /// Joins the permissions with commas, e.g. {"a","b"} gives "a,b". An empty array gives an empty
     /// string.
     /// </summary>
-    string GetPermisssionsAsString()
+    string GetPermissionsAsString()
     {
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         for (int i = 0; i < permissions.Length; ++i)
@@ -142,7 +142,7 @@ public class FacebookLoginManager : MonoBehaviour
         else
         {
             MoonBug.Log("[Facebook] FB.Login called - not signed in yet, invoking login");
-            FB.Login(GetPermisssionsAsString(), FBLoginCallback);
+            FB.Login(GetPermissionsAsString(), FBLoginCallback);
         }
     }
 
@@ -475,7 +475,7 @@ public class FacebookLoginManager : MonoBehaviour
         getImageWWW = null;
     }
 
-    public static void DeleteProfielPicture(UITexture lTexture)
+    public static void DeleteProfilePicture(UITexture lTexture)
     {
         if (lTexture != null && lTexture.mainTexture != null)
         {

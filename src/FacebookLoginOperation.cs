@@ -150,7 +150,7 @@ public class FacebookLoginOperation {
         }
         Debug.Log("[Facebook] ConnectFacebookRequest succeeded.");
 
-        SingletonMonoBehaviour<GameController>.Instance.StartCoroutine(SingletonMonoBehaviour<GameController>.Instance.UpdatePushNotificaitonRegistration(0.0f));
+        SingletonMonoBehaviour<GameController>.Instance.StartCoroutine(SingletonMonoBehaviour<GameController>.Instance.UpdatePushNotificationRegistration(0.0f));
 
         // Set before the call so that a callback arriving before CloudSyncForce returns is not
         // overwritten.

@@ -151,7 +151,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 
 	IEnumerator trackInitialiser;
 	public float trackInitialiserProgress { get; private set; }
-	bool isTrackIntitialised = false;
+	bool isTrackInitialised = false;
 	/// <summary>
 	/// This is the per-step work budget in seconds for load jobs, so 0.05 is 50 ms.
 	/// </summary>
@@ -270,7 +270,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 		// with the netter, whereas the call above passed null.
 		ConnectivityMonitor.Primary.OnConnectionUp += (fuzznet) =>
 		{
-			StartCoroutine(UpdatePushNotificaitonRegistration(0.0f));
+			StartCoroutine(UpdatePushNotificationRegistration(0.0f));
 			StoreDataCacheManager.GetCachedStoreData(fuzzNetter, OnStoreDataCacheManagerReady);
 
 			FacebookLoginManager.Instance.RestoreFacebookSession(fuzzNetter, (facebookRequest) =>
@@ -279,7 +279,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 				if (facebookRequest != null && facebookRequest.fuzznetResponse != null)
 				{
 					FacebookConnected();
-					StartCoroutine(UpdatePushNotificaitonRegistration(0.0f));
+					StartCoroutine(UpdatePushNotificationRegistration(0.0f));
 				}
 
 				// Bulletins are requested whether or not the Facebook session was restored.
@@ -674,7 +674,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 	}
 
 	
-	public IEnumerator UpdatePushNotificaitonRegistration(float waitTime = 0.0f)
+	public IEnumerator UpdatePushNotificationRegistration(float waitTime = 0.0f)
 	{
 		yield return new WaitForSeconds(waitTime);
 		
@@ -813,7 +813,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 
 	public IEnumerator CreateTrackObjectPools(int pThemeIndex)
 	{
-		if( !isTrackIntitialised )
+		if( !isTrackInitialised )
 		{
 			trackInitialiserProgress = 0;
 			// This is a small budget of 1/120 s per step so the main menu stays responsive while
@@ -846,7 +846,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 	{
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
-		if(!isTrackIntitialised)
+		if(!isTrackInitialised)
 		{
 			float startProgress = trackInitialiserProgress;
 			
@@ -938,7 +938,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 			yield return 0;
 		
 		// After this, later calls skip pool building and just open the door fully.
-		isTrackIntitialised = true;
+		isTrackInitialised = true;
 		
 		if(OnComplete != null)
 			OnComplete();
@@ -979,7 +979,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 			default:
 				// Menu-type states allow sleep only once the track pools are built; until then the
 				// device is kept awake.
-				return isTrackIntitialised ? SleepTimeout.SystemSetting : SleepTimeout.NeverSleep;
+				return isTrackInitialised ? SleepTimeout.SystemSetting : SleepTimeout.NeverSleep;
 		}
 	}
 
@@ -1045,7 +1045,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 			SingletonMonoBehaviour<HugoController>.Instance.ResetVelocity();
 
 			//Reset temp scores, like multipler - or when the endlesstrackcontroller sets off pickups!
-			SingletonMonoBehaviour<HugoController>.Instance.ResetSessionScoreMultipler();
+			SingletonMonoBehaviour<HugoController>.Instance.ResetSessionScoreMultiplier();
 			SingletonMonoBehaviour<MissionManager>.Instance.ResetSessionProgress();
 
 			EndlessThemeDescriptor theme;
@@ -1086,9 +1086,9 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 			
 			// A built track shows the door half open in the menu; otherwise the door starts
 			// closed.
-			introController.SetDoorMaterialProgress( isTrackIntitialised ? 0.5f : 0f);
+			introController.SetDoorMaterialProgress( isTrackInitialised ? 0.5f : 0f);
 			
-			if( !isTrackIntitialised )
+			if( !isTrackInitialised )
 			{
 				// The pool job is only created before the track is initialised. Update advances it
 				// while the menu is showing.

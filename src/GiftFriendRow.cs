@@ -51,7 +51,7 @@ public class GiftFriendRow : MonoBehaviour
 	public void OnDestroy()
 	{
 		// Tell Facebook login manager to clean up profile images!
-		FacebookLoginManager.DeleteProfielPicture(m_ProfilePicture);
+		FacebookLoginManager.DeleteProfilePicture(m_ProfilePicture);
 		// This only stops coroutines hosted on this row, not ones started on the page.
 		this.StopAllCoroutines();
 	}

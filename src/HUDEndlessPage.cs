@@ -39,7 +39,7 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
     void _ShowFriendChase(FriendChaseScore lFriend)
     {
         m_FriendNameLabel.text = lFriend.DisplayName;
-        FacebookLoginManager.DeleteProfielPicture(m_FriendPicture);
+        FacebookLoginManager.DeleteProfilePicture(m_FriendPicture);
         StartCoroutine(FacebookLoginManager.LoadSocialNetworkProfilePictureAsync(lFriend.ImageUrl, m_FriendPicture, null, "FriendChase"));
         m_FriendChase.SetActive(true);
     }

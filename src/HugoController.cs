@@ -406,7 +406,7 @@ public class HugoController : SingletonMonoBehaviour<HugoController>
         m_DoubleJumped = false;
     }
 
-    public void ResetSessionScoreMultipler()
+    public void ResetSessionScoreMultiplier()
     {
         ScoreMultiplier = 1f;
     }

@@ -104,7 +104,7 @@ public class LeaderboardTile : MonoBehaviour
 	/// </summary>
 	public virtual void OnDestroy()
 	{
-		FacebookLoginManager.DeleteProfielPicture(m_ProfilePicture);
+		FacebookLoginManager.DeleteProfilePicture(m_ProfilePicture);
 		StopAllCoroutines();
 	}
 }

@@ -10,13 +10,13 @@ public class PopupCharacterHandler
     /// <summary>
     /// A null lDisplayData keeps the previously set display data.
     /// </summary>
-    public void SetupCharacterForPopup (CharacterManager.WindowDisplayData lDisplayData, eAvatar lAvater, string lGear, string lHeadgear, string lSkateboard)
+    public void SetupCharacterForPopup (CharacterManager.WindowDisplayData lDisplayData, eAvatar lAvatar, string lGear, string lHeadgear, string lSkateboard)
     {
         if (lDisplayData != null)
         {
             displayData = lDisplayData;
         }
-        SingletonMonoBehaviour<CharacterManager>.Instance.LoadCharacter(lAvater, lGear, lSkateboard);
+        SingletonMonoBehaviour<CharacterManager>.Instance.LoadCharacter(lAvatar, lGear, lSkateboard);
         UpdateCharacterPosition();
         // Trigger an animation state
         SingletonMonoBehaviour<HugoController>.Instance.PlayAnimationInstant ("SkateboardIn", true);

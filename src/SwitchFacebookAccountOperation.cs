@@ -16,7 +16,7 @@ public class SwitchFacebookAccountOperation {
     private CloudDocumentManager m_CloudDocumentMgr = null;
     private CloudDocumentManager.SynchronisationDataRequiresUpgradeDelegate m_DataRequiresUpgradeDelegate = null;
     private CloudDocumentManager.SynchronisationErrorDelegate m_ServerErrorDelegate = null;
-    private int m_FailiureCount = 0;
+    private int m_FailureCount = 0;
 
     private Action<FuzzNetError> m_OnComplete;
     public SwitchFacebookAccountOperation(
@@ -53,7 +53,7 @@ public class SwitchFacebookAccountOperation {
             m_CloudDocumentMgr.OnSynchronisationComplete += OnSyncComplete;
             m_CloudDocumentMgr.OnSynchronisationError += OnSyncError;
             m_CloudDocumentMgr.Synchronise();
-            m_FailiureCount = 0;
+            m_FailureCount = 0;
         } else {
             Debug.Log("[User] Facebook login error:" + request.fuzznetError.message);
             FinaliseCloudManager();

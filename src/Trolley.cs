@@ -142,7 +142,7 @@ public class Trolley : MonoBehaviour
         }
 
         float lDistance = 0;
-        float lCircumferance = 0;
+        float lCircumference = 0;
         float lDegrees = 0;
 
         if (m_UIState)
@@ -153,10 +153,10 @@ public class Trolley : MonoBehaviour
         else
         {
             lDistance       = Vector3.Distance(m_LastPosition, m_Transform.position);
-            lCircumferance  = 2 * Mathf.PI * m_WheelRadius;
+            lCircumference  = 2 * Mathf.PI * m_WheelRadius;
             // With radius 0.5 the circumference is about 3.14, so moving 1 unit turns the wheels
             // about 114.6 degrees.
-            lDegrees        = ((360 * lDistance) / lCircumferance);
+            lDegrees        = ((360 * lDistance) / lCircumference);
 
             Plane lPlane = new Plane(m_Transform.forward, m_Transform.position);
 
@@ -284,14 +284,14 @@ public class Trolley : MonoBehaviour
                 m_CartMaterials.Add(r.material);
             }
 
-            Transform lTrollyTransfrom = m_Trolley_ChassisGO.transform;
+            Transform lTrolleyTransform = m_Trolley_ChassisGO.transform;
             Transform lTransform = null;
 
             m_Wheels = new List<Transform>();
 
-            for (int i = 0; i < lTrollyTransfrom.childCount; i++)
+            for (int i = 0; i < lTrolleyTransform.childCount; i++)
             {
-                lTransform = lTrollyTransfrom.GetChild(i);
+                lTransform = lTrolleyTransform.GetChild(i);
                 if (lTransform != null)
                 {
                     // Only direct children are checked. "wheel" is matched case-sensitively and
