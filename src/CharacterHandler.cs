@@ -372,7 +372,7 @@ public class CharacterHandler : MonoBehaviour
 			if (lClothingPrefab != null)
 			{
 				m_BodyMaterial.mainTexture = lTexture;
-			    GameObject lClothingInstance = Instantiate(lClothingPrefab) as GameObject;
+			    GameObject lClothingInstance = Instantiate(lClothingPrefab);
 				lClothingInstance.name = lName;
 
 				m_ClothingObject = lClothingInstance;

@@ -153,7 +153,7 @@ public class CloudConflictScreen : UISingletonScreen<CloudConflictScreen>
 	private void DisplayItem(Transform lGrid, string lSpriteName, string lAmount)
 	{
 		// Each row is a copy of m_DataPanel and needs "Sprite" and "Amount" children.
-		var popup = Instantiate(m_DataPanel) as GameObject;
+		var popup = Instantiate(m_DataPanel);
 		Generic.ObjectAttach(popup.transform, lGrid);
 		UI.Instance.SetSprite(popup.transform.FindChild("Sprite").GetComponent<UISprite>(), lSpriteName);
 		popup.transform.FindChild("Amount").GetComponent<UILabel>().text = lAmount;

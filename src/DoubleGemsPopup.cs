@@ -45,7 +45,7 @@ public class DoubleGemsPopup : UISingletonScreen<DoubleGemsPopup>
         // The label shows the localised Buy text until the cost callback replaces it.
         label.text = LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Buy.ToString());
         // The item's first cost must be an InAppPurchaseCost, or this cast throws.
-        InAppPurchaseManager.Instance.GetCostOfItem((InAppPurchaseCost)(object)item.Costs[0], costString =>
+        InAppPurchaseManager.Instance.GetCostOfItem((InAppPurchaseCost)item.Costs[0], costString =>
         {
             label.text = costString;
         });

@@ -27,7 +27,7 @@ public class EndlessTrackBuilder
 
     GameObject CreateModel(Context lContext, string lModel)
     {
-        GameObject lObject = (GameObject)UnityEngine.Object.Instantiate(ResMan.Instance.LoadObjectWithContext<GameObject>(lContext, lModel));
+        GameObject lObject = UnityEngine.Object.Instantiate(ResMan.Instance.LoadObjectWithContext<GameObject>(lContext, lModel));
         lObject.name = PoolKey(lContext, lModel);
         if (m_Controller.decorationLevel != DecorationLevel.Fantastic)
         {

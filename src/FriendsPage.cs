@@ -73,7 +73,7 @@ public class FriendsPage : SocialPageBase
             LeaderboardEntry lEntry = lScores[i];
 
             // Create Row
-            GameObject lPlayerListItem = Instantiate(m_ListTemplate) as GameObject;
+            GameObject lPlayerListItem = Instantiate(m_ListTemplate);
 
             lPlayerListItem.name = string.Format("LBEntry_{0}",i);
 

@@ -200,7 +200,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 		base.Awake();
 		
 		// The seed is the current millisecond, 0 to 999.
-		UnityEngine.Random.seed = (int)System.DateTime.Now.Millisecond;
+		UnityEngine.Random.seed = System.DateTime.Now.Millisecond;
 
 		//Allow TrackSystemHelper to be fully initialized before we override with editor settings.
 		TrackSystemHelper.hideTrackGizmos = hideTrackGizmos;
@@ -1079,7 +1079,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 			
 			introRoot.SetActive(true);
 			var introModelPrefab = ResourceMan.ResMan.Instance.LoadObjectWithContext<GameObject>(theme.GetThemeContext(GetActiveThemePackage().endlessThemePackage), mainTheme.introModel);
-			introModel = (GameObject)GameObject.Instantiate(introModelPrefab);
+			introModel = GameObject.Instantiate(introModelPrefab);
 			introModel.transform.position = mainTheme.introPos;
 			introModel.transform.rotation = Quaternion.Euler(mainTheme.introRot);
 			introModel.transform.parent = introRoot.transform;

@@ -258,7 +258,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 		m_Awarded = true;
 
         // Use the system screen sleep setting while on results
-		Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
     }
 
     public override void HideMenu()

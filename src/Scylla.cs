@@ -96,7 +96,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>, ITrackController
 
     EndlessTrackNode AddNode(EndlessTheme.Section lSection)
     {
-        GameObject lModel = (GameObject)Instantiate(ResMan.Instance.LoadObjectWithContext<GameObject>(ThemeContext, lSection.model));
+        GameObject lModel = Instantiate(ResMan.Instance.LoadObjectWithContext<GameObject>(ThemeContext, lSection.model));
         EndlessTrackNode lNode = EndlessTrackNode.Create(HugoController.Instance.transform.parent, NextZ, lSection, lModel);
         lNode.themeContext = ThemeContext;
         m_Nodes.Add(lNode);

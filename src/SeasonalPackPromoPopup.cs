@@ -65,7 +65,7 @@ public class SeasonalPackPromoPopup : PromoPopup , MessageScreens.IMessage
 
     public override void PurchaseProduct()
        {
-        SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, (StoreManager.PurchaseSuccessHandler)OnPurchaseComplete, null);
+        SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, OnPurchaseComplete, null);
     }
 
     protected override void OnPurchaseComplete(FuzzNetClient.Store.Core.StoreItem item)

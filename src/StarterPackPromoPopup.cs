@@ -18,7 +18,7 @@ public class StarterPackPromoPopup : PromoPopup , MessageScreens.IMessage
 
     public override void PurchaseProduct()
     {
-        SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, (StoreManager.PurchaseSuccessHandler)OnPurchaseComplete, null);
+        SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, OnPurchaseComplete, null);
     }
 
     protected override void OnPurchaseComplete(FuzzNetClient.Store.Core.StoreItem item)

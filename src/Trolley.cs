@@ -271,7 +271,7 @@ public class Trolley : MonoBehaviour
             lName = "Trolleys/" + lName;
 
             GameObject prefab = (GameObject)Resources.Load(lName);
-            m_Trolley_ChassisGO = (GameObject)Instantiate(prefab);
+            m_Trolley_ChassisGO = Instantiate(prefab);
             Generic.ObjectAttach(m_Trolley_ChassisGO.transform, m_TrolleyChassisTransform);
             Generic.ForceLayer(m_Trolley_ChassisGO, m_TrolleyChassisTransform.gameObject.layer);
 
@@ -436,7 +436,7 @@ public class Trolley : MonoBehaviour
         if (lParticleSystem != null)
         {
             RemoveTrolleyTrail();
-            m_Trolley_TrailGO = (GameObject)Instantiate(lParticleSystem.gameObject);
+            m_Trolley_TrailGO = Instantiate(lParticleSystem.gameObject);
             Transform lTransform = m_Trolley_TrailGO.transform;
 
             SingletonMonoBehaviour<HugoController>.Instance.TrailEmitter = m_Trolley_TrailGO.GetComponent<ParticleSystem>();

@@ -153,7 +153,7 @@ public class FriendsTests
         LeaderboardEntry lEntry = lMedal == null ? new LeaderboardEntry() : new DecoratedLeaderboardEntry() { MedalType = lMedal };
         lEntry.User = new UserInfo() { DisplayName = lName };
         lEntry.IsMe = lIsMe;
-        LeaderboardTile lTile = ((GameObject)UnityEngine.Object.Instantiate(Scene.Find("UI/FriendsLeaderboard/Friends/Template"))).GetComponent<LeaderboardTile>();
+        LeaderboardTile lTile = UnityEngine.Object.Instantiate(Scene.Find("UI/FriendsLeaderboard/Friends/Template")).GetComponent<LeaderboardTile>();
         lTile.Init(lEntry, "1", Color.white, Color.white, Color.black, Color.black);
         Assert.Equal(lShown, lTile.m_PlayerName.text);
         Assert.Equal(lColour != null, lTile.m_Award.gameObject.activeSelf);

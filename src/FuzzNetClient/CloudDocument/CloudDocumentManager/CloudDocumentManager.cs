@@ -537,7 +537,7 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
                         // Invoked without a null check, so a listener is required whenever
                         // shouldPauseAfterDownload is true. Only the first resume call continues
                         // the chain.
-                        CDM.OnSynchronisationPaused((Action)(() => {
+                        CDM.OnSynchronisationPaused(() => {
                             if (alreadyCalled) {
                                 Debug.LogWarning("[CloudDocumentManager] Calling Resume multiple times following OnSynchronisationPaused event. Ignoring all but first call.");
                                 return;
@@ -545,7 +545,7 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
                             alreadyCalled = true;
 
                             Synchronise_Step4((request.fuzznetResponse as GetDocumentResponse).Document);
-                        }));
+                        });
                     }
                     else {
                         Synchronise_Step4((request.fuzznetResponse as GetDocumentResponse).Document);
