@@ -220,8 +220,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
             UnityEngine.Debug.Log("Has ball? " + (pointBall != null) + "  counter = " + m_PointCounter + "    MisisonPoints = " + m_PointTweeningCard.MissionData.GetPoints());
             return;
         }
-        MissionPointBall bis = pointBall.GetComponent<MissionPointBall>();
-        bis.TweenPoint(new EventDelegate(_PointAnimationComplete));
+        pointBall.GetComponent<MissionPointBall>().TweenPoint(new EventDelegate(_PointAnimationComplete));
 
         m_SegmentProgress.FadeNextSegment();
         m_PointCounter++;
@@ -235,9 +234,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
                 return;
 
             m_PointCounter++;
-            GameObject pointBall = lGem;
-            MissionPointBall bis = pointBall.GetComponent<MissionPointBall>();
-            bis.TweenPoint(new EventDelegate(_PointAnimationComplete));
+            lGem.GetComponent<MissionPointBall>().TweenPoint(new EventDelegate(_PointAnimationComplete));
         }
         else
         {

@@ -60,7 +60,7 @@ public class PauseMenu : UISingletonScreen<PauseMenu>
             DisplayPanel("HUDBoss", false);
         }
 
-        UIPanel uiPanel = DisplayPanel("Pause", true);
+        DisplayPanel("Pause", true);
 
         m_TutorialRoot.SetActive(false);
 

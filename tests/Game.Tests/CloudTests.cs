@@ -243,7 +243,7 @@ public class CloudTests
     [Fact]
     public void DocumentManagerDecides()
     {
-        string lServer = Host.Start();
+        Host.Start();
         AuthenticatedFuzzNetter lNet = FuzzNetterManager.Instance.GetFuzzNetter();
         CloudDocumentManager lOne = new CloudDocumentManager("Doc", 1, lNet, new MemoryStorage());
         CloudDocumentManager lTwo = new CloudDocumentManager("Doc", 1, lNet, new MemoryStorage());

@@ -118,12 +118,9 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
                 return false;
             }
 
-            T outputTemp;
-            
             if (m_LocalDocument.content.ContainsKey(key)) {
                 if (m_LocalDocument.content[key] is T) {
-                    outputTemp = (T) m_LocalDocument.content[key];
-                    output = outputTemp;
+                    output = (T) m_LocalDocument.content[key];
                     return true;
                 }
             }
@@ -287,11 +284,10 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
         /// </summary>
         private CloudDocument.Core.CloudDocument ConstructLocalCloudDocument(long timestamp)
         {
-            var localDoc = new CloudDocument.Core.CloudDocument
+            return new CloudDocument.Core.CloudDocument
             {
                 Name = this.m_Name, Timestamp = timestamp, Content = m_LocalDocument.content
             };
-            return localDoc;
         }
 
         /// <summary>
@@ -653,8 +649,7 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
                     }
 
                     // The timestamp returned after the upload becomes lastSyncTime in Step7.
-                    var tempReq = request.fuzznetResponse as TimestampResponse;
-                    Synchronise_Step7(null, tempReq.Timestamp);
+                    Synchronise_Step7(null, (request.fuzznetResponse as TimestampResponse).Timestamp);
                 };
             }
 
