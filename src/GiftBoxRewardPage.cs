@@ -3,9 +3,6 @@ using Funfair;
 using FuzzNetClient.HugoTrollRace2.RewardGift;
 using Feedback;
 using RalraNex;
-using StringName = System.String;
-using TweenAlpha = UITweener;
-using TweenPosition = UITweener;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -2,7 +2,6 @@ using RalraNex;
 using Funfair;
 using UnityEngine;
 using EndlessRunner;
-using StringName = System.String;
 
 public class GrindComboPage : MonoBehaviour
 {

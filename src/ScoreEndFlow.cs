@@ -689,10 +689,10 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
         // Check for Character-dependant Achievement Progress
         switch (CharacterManager.Instance.CharacterIndex)
         {
-            case 0:
+            case (int)eAvatar.Miderel:
                 FFAchievementManager.Instance.CompleteChallengeTriple("A_HugoRun", "Rank{0}_HugoIsBack");
 				break;
-            case 1:
+            case (int)eAvatar.Hugolina:
                 FFAchievementManager.Instance.CompleteChallengeTriple("A_HugolinaRun", "Rank{0}_HugolinaRacerQueen");
 				break;
         }

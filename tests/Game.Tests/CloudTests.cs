@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 5, 6 and 7: settings, cloud save across two devices (two persistent paths, one server folder),
+/// Settings, cloud save across two devices (two persistent paths, one server folder),
 /// conflicts and version checks.
 /// </summary>
 public class CloudTests

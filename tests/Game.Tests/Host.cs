@@ -151,7 +151,7 @@ public static class Host
     }
 
     /// <summary>
-    /// Backs out of the messages on top (offers queued by other jobs) until the screen is on top.
+    /// Backs out of the messages on top (offers the MessageManager queued) until the screen is on top.
     /// </summary>
     public static void BackTo(UIScreen lScreen)
     {
